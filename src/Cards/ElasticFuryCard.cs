@@ -1,0 +1,55 @@
+using UnityEngine;
+using DalbeVel.Effects;
+using UnboundLib;
+using UnboundLib.Cards;
+using ClassesManagerReborn.Util;
+
+namespace DalbeVel.Cards
+{
+    public class ElasticFuryCard : CustomCard 
+    {
+        internal static CardInfo card = null;
+            
+        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block) 
+        {
+            card = cardInfo;
+            cardInfo.allowMultiple = true;
+            cardInfo.categories = new CardCategory[] { DalbeVel.ElasticSubCards };
+            gun.damage = 1f + PainFuelMono.furyDamageBonus;
+            gun.spread = PainFuelMono.furySpreadPenalty;
+        }
+        
+        public override void Callback() 
+        {
+            gameObject.GetOrAddComponent<ClassNameMono>().className = "Elastic";
+        }
+
+        public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats) 
+        {
+            PainFuelMono painFuel = player.gameObject.GetComponent<PainFuelMono>();
+            if (painFuel == null) return;
+            painFuel.furyStacks++;
+        }
+
+        public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats) 
+        {
+            PainFuelMono painFuel = player.gameObject.GetComponent<PainFuelMono>();
+            if (painFuel == null) return;
+            painFuel.furyStacks = Mathf.Max(0, painFuel.furyStacks - 1);
+        }
+
+        protected override string GetTitle() => "Elastic: Fury";
+
+        protected override string GetDescription() => $"While boosted: <color=#FFC94A>+{PainFuelMono.furyDamageBonus * 100:0}% damage</color>.";
+
+        protected override GameObject GetCardArt() => Assets.ElasticFuryArt;
+
+        protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Common;
+
+        protected override CardInfoStat[] GetStats() => new CardInfoStat[] { new CardInfoStat { positive = true, stat = "Damage", amount = "+10%", simepleAmount = CardInfoStat.SimpleAmount.Some } };
+
+        protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.TechWhite;
+
+        public override string GetModName() => "BELTAVIK";
+    }
+}

@@ -1,0 +1,59 @@
+using UnityEngine;
+using DalbeVel.Effects;
+using UnboundLib;
+using UnboundLib.Cards;
+using ClassesManagerReborn.Util;
+
+namespace DalbeVel.Cards
+{
+    public class ElasticPressureCard : CustomCard 
+    {
+        internal static CardInfo card = null;
+            
+        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block) 
+        {
+            card = cardInfo;
+            cardInfo.allowMultiple = true;
+            cardInfo.categories = new CardCategory[] { DalbeVel.ElasticSubCards };
+            gun.damage = 0.75f;
+            gun.dmgMOnBounce = 1.25f;
+        }
+        
+        public override void Callback() 
+        {
+            gameObject.GetOrAddComponent<ClassNameMono>().className = "Elastic";
+        }
+
+        public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats) 
+        {
+            PainFuelMono painFuel = player.gameObject.GetComponent<PainFuelMono>();
+            if (painFuel == null) return;
+            painFuel.pressureStacks++;
+        }
+
+        public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats) 
+        {
+            PainFuelMono painFuel = player.gameObject.GetComponent<PainFuelMono>();
+            if (painFuel == null) return;
+            painFuel.pressureStacks = Mathf.Max(0, painFuel.pressureStacks - 1);
+        }
+
+        protected override string GetTitle() => "Elastic: Pressure";
+
+        protected override string GetDescription() => $"While boosted: <color=#FFC94A>+{PainFuelMono.pressureDamageBonus * 100:0}% damage</color>.";
+
+        protected override GameObject GetCardArt() => Assets.ElasticPressureArt;
+
+        protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Common;
+
+        protected override CardInfoStat[] GetStats() => new CardInfoStat[]
+        {
+            new CardInfoStat { positive = false, stat = "Damage", amount = "-25%", simepleAmount = CardInfoStat.SimpleAmount.Some },
+            new CardInfoStat { positive = true, stat = "Damage On Bounce", amount = "+125%", simepleAmount = CardInfoStat.SimpleAmount.Some }
+        };
+
+        protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.TechWhite;
+
+        public override string GetModName() => "BELTAVIK";
+    }
+}

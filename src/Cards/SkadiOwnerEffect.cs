@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace DalbeVel.Cards
+{
+    public class SkadiOwnerEffect : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,42 @@
+using DalbeVel.Effects;
+using UnityEngine;
+using UnboundLib.Cards;
+using Photon.Pun;
+
+
+namespace DalbeVel.Cards
+{
+    class ImmunityBorderlineCard : CustomCard
+    {
+        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
+        {
+            var immunityZoneCategory = CardChoiceSpawnUniqueCardPatch.CustomCategories.CustomCardCategories.instance.CardCategory("ImmunityCards");
+            cardInfo.categories = new CardCategory[] { immunityZoneCategory };
+            cardInfo.allowMultiple = false;
+        }
+        public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            if (player.gameObject.GetComponent<OobImmunityMono>() == null)
+            {
+                player.gameObject.AddComponent<OobImmunityMono>();
+            }
+            ImmunityHelper.CheckUnlockImmunityMaster(player);
+        }
+        public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            OobImmunityMono aslp = player.gameObject.GetComponent<OobImmunityMono>();
+            if (aslp != null)
+            {
+                GameObject.Destroy(aslp);
+            }
+            ImmunityHelper.CheckLockImmunityMaster(player);
+        }
+        protected override string GetTitle() => "Immunity: Borderline";
+        protected override string GetDescription() => "The edge of the screen can't hurt you.\n<color=green>Border Damage Immunity</color>";
+        protected override UnityEngine.GameObject GetCardArt() => Assets.ImmunityBorderlineArt;
+        protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Common;
+        protected override CardInfoStat[] GetStats() => new CardInfoStat[] { };
+        protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.DefensiveBlue;
+        public override string GetModName() => "BELTAVIK";
+    }
+}
