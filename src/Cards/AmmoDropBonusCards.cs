@@ -120,4 +120,19 @@ namespace DalbeVel.Cards
             };
         }
     }
+
+    public class AmmoDrop_Bonus_7 : AmmoDropBonusBase
+    {
+        protected override int AmmoAmount => 7;
+        protected override string GetTitle() => "Ammo +7";
+        protected override string GetDescription() => "Bonus ammo from Ammo Drop.";
+        protected override CardInfoStat[] GetStats()
+        {
+            return new CardInfoStat[]
+            {
+                new CardInfoStat { positive = true, stat = "Ammo", amount = "+7", simepleAmount = CardInfoStat.SimpleAmount.notAssigned },
+                new CardInfoStat { positive = true, stat = "Damage", amount = "+15%", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
+            };
+        }
+    }
 }

@@ -14,6 +14,9 @@ namespace DalbeVel.Extensions
             calibrateStacks = 0;
             elasticPickStacks = 0;
             bloodPactPickStacks = 0;
+            dominionPickStacks = 0;
+            immunizePickStacks = 0;
+            balancePickStacks = 0;
         }
         public float piercingDamage;
         public int shuffles;
@@ -22,6 +25,9 @@ namespace DalbeVel.Extensions
         public int calibrateStacks;
         public int elasticPickStacks;
         public int bloodPactPickStacks;
+        public int dominionPickStacks;
+        public int immunizePickStacks;
+        public int balancePickStacks;
     }
 
     public static class CharacterStatModifiersExtension

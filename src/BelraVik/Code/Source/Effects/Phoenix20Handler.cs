@@ -141,7 +141,7 @@ namespace DalbeVel.Patches
             if (player == null || !HasAuthority(player))
                 return;
 
-            var veilborn = player.GetComponent<DalbeVel.Cards.VeilbornMono>();
+            var veilborn = player.GetComponent<global::DalbeVel.Cards.VeilbornMono>();
             if (veilborn != null && veilborn.HasActiveRespawn)
                 return;
 

@@ -89,7 +89,7 @@ namespace DalbeVel.Patches
             if (data == null) return;
 
             // Veilborn should handle its own Phoenix revive first.
-            var veilbornMono = player.GetComponent<DalbeVel.Cards.VeilbornMono>();
+            var veilbornMono = player.GetComponent<global::DalbeVel.Cards.VeilbornMono>();
             if (veilbornMono != null && veilbornMono.HasActiveRespawn)
                 return;
 

@@ -1,0 +1,38 @@
+// Stand-in for the Unity engine: the attributes scripts put on their classes and fields.
+using System;
+
+namespace UnityEngine
+{
+    // A private field that Unity serializes, so Instantiate copies it.
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
+    public sealed class SerializeField : Attribute
+    {
+    }
+
+    // AddComponent first adds the components that the class requires.
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0;
+        public Type m_Type1;
+        public Type m_Type2;
+
+        public RequireComponent(Type requiredComponent)
+        {
+            m_Type0 = requiredComponent;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2)
+        {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
+        {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+            m_Type2 = requiredComponent3;
+        }
+    }
+}

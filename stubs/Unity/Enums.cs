@@ -1,0 +1,58 @@
+// Stand-in for the Unity engine: the small enums and the exceptions of the UnityEngine namespace.
+using System;
+
+namespace UnityEngine
+{
+    public enum Space
+    {
+        World = 0,
+        Self = 1
+    }
+
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1
+    }
+
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException()
+        {
+        }
+
+        public UnityException(string message) : base(message)
+        {
+        }
+
+        public UnityException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+
+    // What Unity throws when a destroyed object is used; the stand-in returns its last state instead of throwing.
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException()
+        {
+        }
+
+        public MissingReferenceException(string message) : base(message)
+        {
+        }
+    }
+}
