@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnboundLib;
 using UnboundLib.Cards;
 using UnboundLib.Networking;
 using ModdingUtils.Extensions;

@@ -317,4 +317,102 @@ namespace DalbeVel.Cards
             fire.Activate(owner, totalDuration, burnDuration, BURN_DAMAGE_PER_TICK);
         }
     }
+
+    public class BlazingTrailCard : CustomCard
+    {
+        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
+        {
+            cardInfo.allowMultiple = true;
+        }
+
+        public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            BlazingTrailEffect effect = player.gameObject.GetComponent<BlazingTrailEffect>();
+            int previousStacks = 0;
+            if (effect == null)
+            {
+                effect = player.gameObject.AddComponent<BlazingTrailEffect>();
+            }
+            else
+            {
+                previousStacks = effect.stackCount;
+            }
+            effect.Configure(player, previousStacks + 1);
+
+            // Blazing Trail is on the player now: Scorch may be offered.
+            ScorchHelper.CheckUnlockScorch(player);
+        }
+
+        public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            bool isLastStack = true;
+            BlazingTrailEffect effect = player.gameObject.GetComponent<BlazingTrailEffect>();
+            if (effect != null)
+            {
+                effect.stackCount--;
+                isLastStack = effect.stackCount <= 0;
+                if (isLastStack)
+                {
+                    Object.Destroy(effect);
+                }
+            }
+
+            ScorchHelper.CheckLockScorchOnStackRemove(player, isLastStack);
+        }
+
+        /// <summary>
+        /// Battle start: make every player's trail match the Blazing Trail cards they hold.
+        /// </summary>
+        public static IEnumerator RepairAllEffects(IGameModeHandler gm)
+        {
+            if (PlayerManager.instance == null || PlayerManager.instance.players == null)
+                yield break;
+
+            foreach (Player p in PlayerManager.instance.players.ToArray())
+            {
+                if (p == null) continue;
+
+                int stacks = CardCheck.AmountFromAllowedMods(p, "Blazing Trail");
+                BlazingTrailEffect effect = p.gameObject.GetComponent<BlazingTrailEffect>();
+
+                if (stacks > 0)
+                {
+                    if (effect == null)
+                    {
+                        effect = p.gameObject.AddComponent<BlazingTrailEffect>();
+                    }
+                    effect.Configure(p, stacks);
+                    effect.ForceBattleStart();
+                }
+                else if (effect != null)
+                {
+                    Object.Destroy(effect);
+                }
+            }
+        }
+
+        protected override string GetTitle() => "Blazing Trail";
+        protected override string GetDescription() => "Leave a trail of fire behind you that burns enemies who touch it.";
+        protected override GameObject GetCardArt() => Assets.BlazingTrailArt;
+        protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Uncommon;
+        protected override CardInfoStat[] GetStats() => new CardInfoStat[]
+        {
+            new CardInfoStat
+            {
+                positive = true,
+                stat = "Fire Duration",
+                amount = "5s",
+                simepleAmount = CardInfoStat.SimpleAmount.notAssigned
+            },
+            new CardInfoStat
+            {
+                positive = true,
+                stat = "Burn",
+                amount = "2s",
+                simepleAmount = CardInfoStat.SimpleAmount.notAssigned
+            }
+        };
+        protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.DestructiveRed;
+        public override string GetModName() => "BELTAVIK";
+    }
 }

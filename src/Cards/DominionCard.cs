@@ -28,6 +28,14 @@ namespace DalbeVel.Cards
                 player.gameObject.AddComponent<DominionMono>();
             }
         }
+        public override void OnReassignCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            // Given back after another card's removal: no extra pick, but the mono stays with the card.
+            if (player.gameObject.GetComponent<DominionMono>() == null)
+            {
+                player.gameObject.AddComponent<DominionMono>();
+            }
+        }
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             // The card being removed still counts here: destroy the mono with the last copy only.

@@ -32,7 +32,7 @@ namespace DalbeVel.Cards
                 painFuel = player.gameObject.AddComponent<PainFuelMono>();
             }
             
-            painFuel.isDumping = true;
+            painFuel.painFuelStacks++;
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats) 
@@ -40,7 +40,7 @@ namespace DalbeVel.Cards
             PainFuelMono painFuel = player.gameObject.GetComponent<PainFuelMono>();
             if (painFuel != null)
             {
-                painFuel.isDumping = false;
+                painFuel.painFuelStacks = Mathf.Max(0, painFuel.painFuelStacks - 1);
             }
         }
 
@@ -56,7 +56,7 @@ namespace DalbeVel.Cards
 
         protected override GameObject GetCardArt()
         {
-            return Assets.PainFuel;
+            return Assets.ElasticPainFuelArt;
         }
 
         protected override CardInfo.Rarity GetRarity()

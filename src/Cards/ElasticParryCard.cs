@@ -32,7 +32,7 @@ namespace DalbeVel.Cards
                 painFuel = player.gameObject.AddComponent<PainFuelMono>();
             }
             
-            painFuel.isParrying = true;
+            painFuel.parryStacks++;
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats) 
@@ -40,7 +40,7 @@ namespace DalbeVel.Cards
             PainFuelMono painFuel = player.gameObject.GetComponent<PainFuelMono>();
             if (painFuel != null)
             {
-                painFuel.isParrying = false;
+                painFuel.parryStacks = Mathf.Max(0, painFuel.parryStacks - 1);
             }
         }
 
@@ -56,7 +56,7 @@ namespace DalbeVel.Cards
 
         protected override GameObject GetCardArt()
         {
-            return Assets.Parry;
+            return Assets.ElasticParryArt;
         }
 
         protected override CardInfo.Rarity GetRarity()

@@ -31,7 +31,7 @@ namespace DalbeVel.Cards
                 painFuel = player.gameObject.AddComponent<PainFuelMono>();
             }
             
-            painFuel.isRecouping = true;
+            painFuel.hasRecoup = true;
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats) 
@@ -39,7 +39,7 @@ namespace DalbeVel.Cards
             PainFuelMono painFuel = player.gameObject.GetComponent<PainFuelMono>();
             if (painFuel != null)
             {
-                painFuel.isRecouping = false;
+                painFuel.hasRecoup = false;
             }
         }
 
@@ -55,7 +55,7 @@ namespace DalbeVel.Cards
 
         protected override GameObject GetCardArt()
         {
-            return Assets.Recoup;
+            return Assets.ElasticRecoupArt;
         }
 
         protected override CardInfo.Rarity GetRarity()

@@ -56,7 +56,7 @@ namespace DalbeVel.Cards
         protected override string GetDescription() => "Bullets slow down as they fall.";
         protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Uncommon; // Необычная
         protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.FirepowerYellow;
-        protected override GameObject GetCardArt() => DalbeVel.Assets.FalloffForceArt;
+        protected override GameObject GetCardArt() => Assets.FalloffForceArt;
         public override string GetModName() => "BELTAVIK";
         protected override CardInfoStat[] GetStats()
         {

@@ -30,8 +30,8 @@ namespace DalbeVel.Cards
             if (player == null) return;
 
             EnsureMono(player);
-            // Count once the card list holds the new Nothing.
-            Unbound.Instance.ExecuteAfterFrames(1, () => RegisterNewNothing(player, true));
+            // The card is not among the player's cards yet: count them on the next frame.
+            Unbound.Instance.ExecuteAfterFrames(1, () => SyncTimers(player, true));
         }
 
         public override void OnReassignCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
@@ -39,7 +39,7 @@ namespace DalbeVel.Cards
             if (player == null) return;
 
             EnsureMono(player);
-            Unbound.Instance.ExecuteAfterFrames(1, () => RegisterNewNothing(player, false));
+            Unbound.Instance.ExecuteAfterFrames(1, () => SyncTimers(player, false));
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
@@ -49,14 +49,23 @@ namespace DalbeVel.Cards
             // A transformation removes the Nothing itself and has already dropped its timer.
             if (NothingTimerManager.IsInReplaceOperation(player)) return;
 
-            NothingTimerManager.RemoveOldestTimer(player);
+            // Every held card gets OnRemoveCard when any one card is taken away; only the count of Nothings
+            // the player is left with says how many timers go.
+            Unbound.Instance.ExecuteAfterFrames(1, () => SyncTimers(player, false));
         }
 
-        private static void RegisterNewNothing(Player player, bool isNewPick)
+        // One timer per Nothing held: the oldest timers go for Nothings taken away, a new one starts for a new
+        // Nothing; with It Becomes All a newly taken Nothing turns into All at once.
+        private static void SyncTimers(Player player, bool isNewPick)
         {
             if (player == null || NothingTimerManager.IsInReplaceOperation(player)) return;
 
             int count = CardCheck.Amount(player, CardName);
+            while (NothingTimerManager.GetTimerCount(player) > count)
+            {
+                NothingTimerManager.RemoveOldestTimer(player);
+            }
+
             if (!NothingTimerManager.IsNewNothingCard(player, count)) return;
 
             if (NothingTimerManager.HasItBecomesAll(player))

@@ -839,6 +839,7 @@ namespace DalbeVel
         {
             ImmunityAntiRadarCard.ClearCache();
             DeathDefyMono.ClearStaticData();
+            PhoenixSurgeMono.ClearStaticData();
             VeilbornHandler.ClearStaticState();
             Phoenix20Handler.ClearStaticState();
             ExecutionerMono.ClearPendingExecutions();

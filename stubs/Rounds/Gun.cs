@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
-using Photon.Pun;
 using UnityEngine;
 
 public class Gun : MonoBehaviour
@@ -324,7 +323,6 @@ public class Gun : MonoBehaviour
         if (attack != null)
         {
             attack.spawner = player;
-            attack.attackLevel = usedNumberOfProjectiles;
         }
         ProjectileHit hit = bullet.GetComponent<ProjectileHit>();
         if (hit != null)

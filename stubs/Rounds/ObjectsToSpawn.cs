@@ -19,13 +19,12 @@ public class ObjectsToSpawn
         Vector3 position = hit != null ? (Vector3)hit.point : spawnerTransform.position;
         Quaternion rotation = spawnerTransform != null ? spawnerTransform.rotation : Quaternion.identity;
         GameObject spawned = UnityEngine.Object.Instantiate(objectToSpawn.effect, position, rotation);
-        spawned.SetActive(true);
         SpawnedAttack attack = spawned.GetComponent<SpawnedAttack>() ?? spawned.AddComponent<SpawnedAttack>();
         if (spawnedAttack != null)
         {
             attack.spawner = spawnedAttack.spawner;
-            attack.attackLevel = spawnedAttack.attackLevel;
         }
+        spawned.SetActive(true);
         return new GameObject[] { spawned };
     }
 }

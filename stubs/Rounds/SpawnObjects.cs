@@ -15,12 +15,12 @@ public class SpawnObjects : MonoBehaviour
                 continue;
             }
             GameObject spawned = Instantiate(o, transform.position, transform.rotation);
-            spawned.SetActive(true);
             if (own != null)
             {
                 SpawnedAttack attack = spawned.GetComponent<SpawnedAttack>() ?? spawned.AddComponent<SpawnedAttack>();
                 attack.spawner = own.spawner;
             }
+            spawned.SetActive(true);
         }
     }
 }

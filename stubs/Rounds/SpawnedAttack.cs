@@ -4,7 +4,6 @@ using UnityEngine;
 public class SpawnedAttack : MonoBehaviour
 {
     public Player spawner;
-    public int attackLevel;
 
     // Colours the attack: its bullet colour and its line, trail and sprite renderers.
     public void SetColor(Color color)

@@ -254,13 +254,13 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Blood Rot";
         protected override string GetTitle() => "Aura: Blood Rot";
-        protected override string GetDescription() => "Enemies lose 1 HP every second, 2 while you hold another Aura.";
+        protected override string GetDescription() => "Damage enemies deal drains 15% of it from their own health, 30% while you hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraBloodRot_Art;
         protected override CardInfoStat[] GetStats()
         {
             return new CardInfoStat[]
             {
-                new CardInfoStat { positive = true, stat = "Enemy Regen", amount = "-1 HP/s", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
+                new CardInfoStat { positive = true, stat = "Enemy Lifesteal", amount = "-15%", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
             };
         }
         public override string GetModName() => "GARRALOR";

@@ -209,15 +209,15 @@ namespace DalbeVel.Cards
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
         {
             base.SetupCard(cardInfo, gun, cardStats, statModifiers, block);
-            statModifiers.regen = -1f;
+            statModifiers.lifeSteal = -0.15f;
         }
         protected override string GetTitle() => "Blood Rot";
-        protected override string GetDescription() => "You lose 1 HP every second. Given by an enemy's Aura: Blood Rot.";
+        protected override string GetDescription() => "Damage you deal drains 15% of it from your own health. Given by an enemy's Aura: Blood Rot.";
         protected override CardInfoStat[] GetStats()
         {
             return new CardInfoStat[]
             {
-                new CardInfoStat { positive = false, stat = "Regen", amount = "-1 HP/s", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
+                new CardInfoStat { positive = false, stat = "Lifesteal", amount = "-15%", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
             };
         }
     }
@@ -381,15 +381,15 @@ namespace DalbeVel.Cards
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
         {
             base.SetupCard(cardInfo, gun, cardStats, statModifiers, block);
-            statModifiers.regen = -2f;
+            statModifiers.lifeSteal = -0.3f;
         }
         protected override string GetTitle() => "Blood Rot (Boss)";
-        protected override string GetDescription() => "You lose 2 HP every second. Given by an enemy's Aura: Blood Rot, held with another aura.";
+        protected override string GetDescription() => "Damage you deal drains 30% of it from your own health. Given by an enemy's Aura: Blood Rot, held with another aura.";
         protected override CardInfoStat[] GetStats()
         {
             return new CardInfoStat[]
             {
-                new CardInfoStat { positive = false, stat = "Regen", amount = "-2 HP/s", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
+                new CardInfoStat { positive = false, stat = "Lifesteal", amount = "-30%", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
             };
         }
     }

@@ -22,7 +22,7 @@ namespace DalbeVel.Cards
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
         {
             cardInfo.allowMultiple = true;
-            cardInfo.GetAdditionalData().canBeReassigned = false;
+            ModdingUtils.Extensions.CardInfoExtension.GetAdditionalData(cardInfo).canBeReassigned = false;
         }
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
@@ -74,7 +74,7 @@ namespace DalbeVel.Cards
 
         protected override string GetDescription() => "Each bounce spawns 1 split (max 3). Splits don't bounce. Max 6 split copies.";
 
-        protected override UnityEngine.GameObject GetCardArt() => DalbeVel.Cards.Assets.BounceSplitArt;
+        protected override UnityEngine.GameObject GetCardArt() => Assets.BounceSplitArt;
 
         protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Uncommon;
 

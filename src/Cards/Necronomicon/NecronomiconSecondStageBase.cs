@@ -16,6 +16,7 @@ namespace DalbeVel.Cards
     {
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
         {
+            cardInfo.GetAdditionalData().canBeReassigned = false;
             cardInfo.allowMultiple = false;
             cardInfo.categories = new CardCategory[] { DalbeVel.NecroCard2 };
             ApplyStageStats(gun, statModifiers, block);

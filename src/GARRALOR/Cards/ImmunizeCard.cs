@@ -25,12 +25,12 @@ namespace DalbeVel.Cards
             global::DalbeVel.Extensions.CharacterStatModifiersExtension.GetAdditionalData(characterStats).immunizePickStacks += 1;
             GameModeManager.AddOnceHook(GameModeHooks.HookPlayerPickStart, (gm) => { DalbeVel.instance.StartCoroutine(ImmunizePick(player)); return new List<object>().GetEnumerator(); });
         }
+        public override void OnReassignCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            player.gameObject.GetOrAddComponent<ImmunizeMono>();
+        }
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            bool cardStillEquipped = player?.data?.currentCards != null &&
-                player.data.currentCards.Any(c => c == card);
-            if (cardStillEquipped) return;
-
             ImmunizeMono mono = player.gameObject.GetComponent<ImmunizeMono>();
             if (mono != null)
             {

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnboundLib;
 using UnboundLib.Cards;
 using ModdingUtils.Extensions;
-using DalbeVel.Extensions;
 using CardThemeLib;
 using DalbeVel.Effects;
 

@@ -57,6 +57,13 @@ public class CardChoice : MonoBehaviour
         titles.Enqueue(title);
     }
 
+    // How many of the host's titles for the player are still to be picked.
+    public int QueuedPicks(int playerID)
+    {
+        Queue<string> titles;
+        return queued.TryGetValue(playerID, out titles) ? titles.Count : 0;
+    }
+
     // Picks `picks` cards for the player. IsPicking and pickrID hold for a couple of frames before each card is
     // chosen, so effects waiting on the pick can set the player's blacklist first.
     public IEnumerator DoPick(int picks, int playerID, PickerType pickerType = PickerType.Team)

@@ -31,8 +31,8 @@ public class PlayerManager : MonoBehaviour
     public List<Player> players = new List<Player>();
     public SoundEvent[] soundCharacterSpawn = new SoundEvent[0];
 
-    // Called with the dead player and how many players are still alive.
-    private Action<Player, int> PlayerDiedAction;
+    // Called with the dead player and how many players are still alive; kept when the managers are made again.
+    private static Action<Player, int> PlayerDiedAction;
 
     private void Awake()
     {

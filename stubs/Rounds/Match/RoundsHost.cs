@@ -5,6 +5,21 @@ public static class RoundsHost
 {
     private static GameObject game;
 
+    static RoundsHost()
+    {
+        Engine.Cleared += OnCleared;
+    }
+
+    // Managers asked for while Engine.Clear ran (by an OnDestroy) are left outside the cleared scene: drop them.
+    private static void OnCleared()
+    {
+        if (game != null)
+        {
+            Object.DestroyImmediate(game);
+        }
+        game = null;
+    }
+
     // The game's scene always holds its managers; they are made again after Engine.Clear().
     internal static void EnsureGame()
     {

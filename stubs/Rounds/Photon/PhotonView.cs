@@ -17,20 +17,8 @@ namespace Photon.Pun
         {
             get
             {
-                if (viewID == 0)
-                {
-                    Register();
-                }
+                Register();
                 return viewID;
-            }
-            set
-            {
-                if (viewID != 0 && views.TryGetValue(viewID, out PhotonView old) && old == this)
-                {
-                    views.Remove(viewID);
-                }
-                viewID = value;
-                views[viewID] = this;
             }
         }
 
@@ -44,8 +32,13 @@ namespace Photon.Pun
             get { return PhotonNetwork.LocalPlayer; }
         }
 
+        // A copy (Instantiate) carries its original's id: it gets its own.
         private void Awake()
         {
+            if (viewID != 0 && Find(viewID) != this)
+            {
+                viewID = 0;
+            }
             Register();
         }
 

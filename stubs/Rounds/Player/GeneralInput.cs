@@ -3,13 +3,14 @@ using UnityEngine;
 
 public class GeneralInput : MonoBehaviour
 {
-    // Horizontal run direction (-1..1 on x); aim; a jump or a block asked for (cleared once used).
+    // Horizontal run direction (-1..1 on x); aim (passed on to data.aimDirection when it changes); a jump or a block asked for (cleared once used).
     public Vector3 direction;
     public Vector3 aimDirection = Vector3.right;
     public bool jumpWasPressed;
     public bool shieldWasPressed;
 
     private CharacterData data;
+    private Vector3 lastAim;
 
     private void Awake()
     {
@@ -18,8 +19,9 @@ public class GeneralInput : MonoBehaviour
 
     private void Update()
     {
-        if (aimDirection.sqrMagnitude > 0.0001f)
+        if (aimDirection != lastAim && aimDirection.sqrMagnitude > 0.0001f)
         {
+            lastAim = aimDirection;
             data.aimDirection = aimDirection.normalized;
         }
     }

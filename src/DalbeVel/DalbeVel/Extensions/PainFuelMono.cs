@@ -10,6 +10,22 @@ namespace DalbeVel.Effects
 {
     public class PainFuelMono : WasDealtDamageTrigger
     {
+        // Значения, которые показывают и задают карты Elastic.
+        public const float accelerateMovementBonus = 0.2f;
+        public const float furyDamageBonus = 0.1f;
+        public const float furySpreadPenalty = 0.05f;
+        public const float quickenBulletSpeedBonus = 0.15f;
+        public const float baseDevourDamageBonus = 3f;
+        public const float devourDamagePerSecond = 10f;
+        public const float baseRapidDamageBonus = 3f;
+        public const float rapidDamagePerSecond = 1f;
+        public const float pressureDamageBonus = 0.2f;
+        public const float reflexDamageBonus = 0.5f;
+        public const float cadenceDamageBonus = 0.1f;
+        public const float frenzyDamagePenaltyPerSecond = 0.1f;
+        public const int maxAggressiveStacks = 5;
+        public const float parrySpreadPenalty = 0.05f;
+
         public int painFuelStacks = 0;
         public int reflexStacks = 0;
         public int parryStacks = 0;

@@ -13,12 +13,11 @@ namespace ModdingUtils.MonoBehaviours
     public abstract class ReversibleEffect : MonoBehaviour
     {
         public Player player;
-        public Gun gun;
-        public GunAmmo gunAmmo;
         public CharacterData data;
-        public HealthHandler health;
-        public Block block;
-        public CharacterStatModifiers characterStatModifiers;
+        public GunAmmo gunAmmo;
+        private Gun gun;
+        private Block block;
+        private CharacterStatModifiers characterStatModifiers;
 
         public GunStatModifier gunStatModifier = new GunStatModifier();
         public GunAmmoStatModifier gunAmmoStatModifier = new GunAmmoStatModifier();
@@ -41,7 +40,6 @@ namespace ModdingUtils.MonoBehaviours
             {
                 data = player.data;
             }
-            health = GetComponent<HealthHandler>();
             block = GetComponent<Block>();
             characterStatModifiers = GetComponent<CharacterStatModifiers>();
             gun = data.GetGun();

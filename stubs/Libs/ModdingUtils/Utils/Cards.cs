@@ -16,13 +16,11 @@ namespace ModdingUtils.Utils
     {
         public static readonly Cards instance = new Cards();
 
-        // Which copy of a card the player holds several of is meant.
+        // Which copy is meant of a card the player holds several of.
         public enum SelectionType
         {
-            All,
             Oldest,
-            Newest,
-            Random
+            Newest
         }
 
         private readonly List<CardInfo> hiddenCards = new List<CardInfo>();
@@ -77,7 +75,7 @@ namespace ModdingUtils.Utils
 
         // May the player be offered the card: not hidden, none of its categories blacklisted for the player,
         // not a second copy of a card that does not allow multiples, and every other library's rule.
-        public bool PlayerIsAllowedCard(Player player, CardInfo card)
+        internal bool PlayerIsAllowedCard(Player player, CardInfo card)
         {
             if (card == null || player == null)
             {
@@ -123,11 +121,20 @@ namespace ModdingUtils.Utils
         // (the card is not among the player's cards yet), then the card into the player's cards.
         // reassign: the card is given back after the player's cards were reset (a card was removed or replaced);
         // it gets OnReassignCard before OnAddCard, and a card that cannot be reassigned gets its stats, its place
-        // among the player's cards and OnReassignCard only.
+        // among the player's cards and OnReassignCard only. A card given while the player's cards wait to be
+        // re-applied (see RemoveCardFromPlayer) joins them: it is among the player's cards now and given with them.
         public void AddCardToPlayer(Player player, CardInfo card, bool reassign = false, string twoLetterCode = "", float forceDisplay = 0f, float forceDisplayDelay = 0f, bool addToCardBar = true)
         {
             if (player == null || card == null)
             {
+                return;
+            }
+            Reassignment change = PendingFor(player);
+            if (!reassign && change != null)
+            {
+                change.cards.Add(card);
+                change.isNew.Add(true);
+                player.data.currentCards.Add(card);
                 return;
             }
             CustomCard custom = card.GetComponent<CustomCard>();
@@ -159,9 +166,9 @@ namespace ModdingUtils.Utils
             }
         }
 
-        // Replaces one copy (or with All, every copy) of cardToReplace that the player holds by cardToAdd, in the
+        // Replaces one copy (the oldest or the newest) of cardToReplace that the player holds by cardToAdd, in the
         // same place among the player's cards; ends when the player's cards are re-applied (see RemoveCardFromPlayer).
-        public IEnumerator ReplaceCard(Player player, CardInfo cardToReplace, CardInfo cardToAdd, string twoLetterCode = "", float forceDisplay = 0f, float forceDisplayDelay = 0f, SelectionType selectType = SelectionType.All, bool editCardBar = true)
+        public IEnumerator ReplaceCard(Player player, CardInfo cardToReplace, CardInfo cardToAdd, string twoLetterCode = "", float forceDisplay = 0f, float forceDisplayDelay = 0f, SelectionType selectType = SelectionType.Newest, bool editCardBar = true)
         {
             Reassignment change = Change(player, cardToReplace, selectType, editCardBar, cardToAdd);
             while (change != null && !change.done && change.host != null)
@@ -170,10 +177,10 @@ namespace ModdingUtils.Utils
             }
         }
 
-        // Takes one copy (or every copy, with All) of the card from the player. The player's cards list changes at
-        // once and every card the player held gets OnRemoveCard now; on the next frame, when what those destroyed
-        // is gone, the player's stats are reset and its cards given again in order (reassigned, see AddCardToPlayer).
-        // More changes to the same player in that frame join the same re-application.
+        // Takes one copy (the oldest or the newest) of the card from the player. The player's cards list changes at
+        // once, and every card the player held gets OnRemoveCard now. Once what those destroyed is gone (two frames
+        // later), the player's stats are reset and its cards given again in order (reassigned, see AddCardToPlayer).
+        // More changes to the same player until then join the same re-application.
         public void RemoveCardFromPlayer(Player player, CardInfo card, SelectionType selectType = SelectionType.Newest, bool editCardBar = true)
         {
             Change(player, card, selectType, editCardBar, null);
@@ -197,7 +204,7 @@ namespace ModdingUtils.Utils
             {
                 return null;
             }
-            pending.TryGetValue(player, out Reassignment change);
+            Reassignment change = PendingFor(player);
             List<int> chosen = Select(change != null ? change.cards : player.data.currentCards, card, selectType);
             if (chosen.Count == 0)
             {
@@ -244,9 +251,26 @@ namespace ModdingUtils.Utils
             return change;
         }
 
+        // The re-application waiting for the player; one whose coroutine the engine destroyed is dropped.
+        private Reassignment PendingFor(Player player)
+        {
+            if (!pending.TryGetValue(player, out Reassignment change))
+            {
+                return null;
+            }
+            if (change.host == null)
+            {
+                pending.Remove(player);
+                return null;
+            }
+            return change;
+        }
+
         private IEnumerator ReapplyNextFrame(Player player, Reassignment change)
         {
-            // Destroy waits for the end of the frame: what OnRemoveCard destroyed is gone on the next one.
+            // Destroy waits for the end of the frame: what OnRemoveCard destroyed is gone after the end of this
+            // frame, or of the next one when the change came between two frames; so this waits two frames.
+            yield return null;
             yield return null;
             pending.Remove(player);
             if (player != null)
@@ -308,19 +332,12 @@ namespace ModdingUtils.Utils
                     matches.Add(i);
                 }
             }
-            if (matches.Count <= 1 || selectType == SelectionType.All)
+            if (matches.Count <= 1)
             {
                 return matches;
             }
-            switch (selectType)
-            {
-                case SelectionType.Oldest:
-                    return new List<int> { matches[0] };
-                case SelectionType.Newest:
-                    return new List<int> { matches[matches.Count - 1] };
-                default:
-                    return new List<int> { matches[UnityEngine.Random.Range(0, matches.Count)] };
-            }
+            int chosen = selectType == SelectionType.Oldest ? matches[0] : matches[matches.Count - 1];
+            return new List<int> { chosen };
         }
 
         private static bool SameCard(CardInfo a, CardInfo b)

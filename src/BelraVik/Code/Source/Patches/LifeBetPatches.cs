@@ -34,7 +34,7 @@ namespace DalbeVel.Patches
             if (!__instance.bulletCanDealDeamage)
                 return;
 
-            var effect = owner.GetComponent<DalbeVel.Cards.LifeBetEffect>();
+            var effect = owner.GetComponent<global::DalbeVel.Cards.LifeBetEffect>();
             float dmg = Mathf.Max(0f, __instance.damage * __instance.dealDamageMultiplierr);
             effect?.TryTriggerFromBullet(target, dmg);
         }

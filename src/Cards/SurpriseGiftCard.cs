@@ -1,0 +1,101 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using CardChoiceSpawnUniqueCardPatch.CustomCategories;
+using ModdingUtils.Extensions;
+using Photon.Pun;
+using UnboundLib;
+using UnboundLib.Cards;
+using UnboundLib.Networking;
+using UnboundLib.Utils;
+using UnityEngine;
+
+namespace DalbeVel.Cards
+{
+    public class SurpriseGiftCard : CustomCard
+    {
+        private const string CardName = "Surprise Gift";
+
+        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
+        {
+            cardInfo.allowMultiple = true;
+            cardInfo.GetAdditionalData().canBeReassigned = false;
+        }
+
+        public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            if (PhotonNetwork.OfflineMode || PhotonNetwork.IsMasterClient)
+            {
+                Unbound.Instance.StartCoroutine(GiveSurpriseCard(player));
+            }
+        }
+
+        private IEnumerator GiveSurpriseCard(Player player)
+        {
+            yield return null;
+
+            CardCategory[] excluded = new CardCategory[]
+            {
+                CustomCardCategories.instance.CardCategory("NoRandom"),
+            };
+            List<CardCategory> blacklist = player.data.stats.GetAdditionalData().blacklistedCategories;
+            var hidden = ModdingUtils.Utils.Cards.instance.HiddenCards;
+
+            // Any card the player could be offered right now, except another gift.
+            List<CardInfo> candidates = CardManager.cards.Values
+                .Where(c => c != null && c.enabled && c.cardInfo != null)
+                .Select(c => c.cardInfo)
+                .Where(c => c.cardName != CardName
+                         && !hidden.Contains(c)
+                         && (c.categories == null || !c.categories.Intersect(excluded).Any())
+                         && (c.categories == null || !c.categories.Any(blacklist.Contains))
+                         && (c.allowMultiple || !player.data.currentCards.Any(held => held != null && (held.sourceCard ?? held).cardName == c.cardName)))
+                .ToList();
+
+            if (candidates.Count == 0)
+                yield break;
+
+            CardInfo picked = candidates[UnityEngine.Random.Range(0, candidates.Count)];
+
+            if (PhotonNetwork.OfflineMode)
+                GiveCard(player.playerID, picked.name);
+            else
+                NetworkingManager.RPC(typeof(SurpriseGiftCard), nameof(RPCA_GiveCard),
+                    player.playerID, picked.name);
+        }
+
+        [UnboundRPC]
+        public static void RPCA_GiveCard(int playerID, string cardObjectName)
+        {
+            GiveCard(playerID, cardObjectName);
+        }
+
+        private static void GiveCard(int playerID, string cardObjectName)
+        {
+            Player target = PlayerManager.instance.players.Find(p => p.playerID == playerID);
+            if (target == null) return;
+
+            CardInfo cardToGive = ModdingUtils.Utils.Cards.instance.GetCardWithObjectName(cardObjectName);
+            if (cardToGive == null)
+            {
+                DalbeVel.LogWarning($"[Surprise Gift] Card not found by object name: '{cardObjectName}'");
+                return;
+            }
+
+            ModdingUtils.Utils.Cards.instance.AddCardToPlayer(target, cardToGive, false, "", 0, 0, true);
+            ModdingUtils.Utils.CardBarUtils.instance.ShowAtEndOfPhase(target, cardToGive);
+        }
+
+        public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+        }
+
+        protected override string GetTitle() => CardName;
+        protected override string GetDescription() => "Receive a <color=#7CFF7A>random card</color>.";
+        protected override GameObject GetCardArt() => Assets.SurpriseGiftArt;
+        protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Uncommon;
+        protected override CardInfoStat[] GetStats() => new CardInfoStat[0];
+        protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.TechWhite;
+        public override string GetModName() => "BELTAVIK";
+    }
+}
