@@ -251,7 +251,8 @@ public class Match
         Block block = data.block;
         Console.WriteLine($"Player {player.playerID}: cards: " + string.Join(", ", data.currentCards.Select(c => c.cardName)));
         Console.WriteLine($"  health {data.health:0.#}/{data.maxHealth:0.#}, damage dealt {Get(dealt, player):0.#}, taken {Get(taken, player):0.#}, respawns left {data.stats.remainingRespawns}/{data.stats.respawns}");
-        Console.WriteLine($"  gun: damage {gun.damage:0.##} x{gun.bulletDamageMultiplier:0.##}, attack speed {gun.attackSpeed:0.###}, projectiles {gun.numberOfProjectiles}, bursts {gun.bursts}, bullet speed {gun.projectileSpeed:0.##}, bounces {gun.reflects}, ammo {gun.ammo}, reload {gun.reloadTime:0.##}");
+        GunAmmo ammo = gun.GetComponentInChildren<GunAmmo>();
+        Console.WriteLine($"  gun: damage {gun.damage:0.##} x{gun.bulletDamageMultiplier:0.##}, attack speed {gun.attackSpeed:0.###}, projectiles {gun.numberOfProjectiles}, bursts {gun.bursts}, bullet speed {gun.projectileSpeed:0.##}, bounces {gun.reflects}, ammo {ammo.maxAmmo}, reload {ammo.ReloadTime():0.##}");
         Console.WriteLine($"  block: cooldown {block.Cooldown():0.##}, additional blocks {block.additionalBlocks}");
         Assembly mod = Host.Mod;
         IEnumerable<string> components = player.GetComponentsInChildren<MonoBehaviour>()
