@@ -62,7 +62,7 @@ public static class Program
             foreach (Card card in cards)
             {
                 CardInfo c = card.cardInfo;
-                Console.WriteLine($"{c.cardName} | {c.rarity} | {c.colorTheme} | {card.category} | "
+                Console.WriteLine($"{c.cardName} | {RarityLib.Utils.RarityUtils.NameOf(c.rarity)} | {CardThemeLib.CardThemeLib.instance.NameOf(c.colorTheme)} | {card.category} | "
                     + string.Join(", ", c.categories.Select(x => x.name)) + (Host.IsHidden(card) ? " | hidden" : ""));
             }
             return 0;

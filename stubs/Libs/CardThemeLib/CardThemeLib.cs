@@ -11,6 +11,19 @@ namespace CardThemeLib
 
         private readonly Dictionary<string, RegisteredTheme> themes = new Dictionary<string, RegisteredTheme>();
 
+        // The name of a theme, the game's own or a registered one (the example host lists cards with it).
+        public string NameOf(CardThemeColor.CardThemeColorType type)
+        {
+            foreach (RegisteredTheme t in themes.Values)
+            {
+                if (t.type == type)
+                {
+                    return t.name;
+                }
+            }
+            return type.ToString();
+        }
+
         // The theme type registered under name, registered now (a CardThemeColorType value after the game's own,
         // with the given colours) if it is new; the game's own themes answer to their names too.
         public CardThemeColor.CardThemeColorType CreateOrGetType(string name, CardThemeColor theme = null)

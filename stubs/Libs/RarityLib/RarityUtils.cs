@@ -48,6 +48,19 @@ namespace RarityLib.Utils
             return added.value;
         }
 
+        // The name of a rarity, the game's own or a registered one (the example host lists cards with it).
+        public static string NameOf(CardInfo.Rarity rarity)
+        {
+            foreach (Rarity r in rarities.Values)
+            {
+                if (r.value == rarity)
+                {
+                    return r.name;
+                }
+            }
+            return rarity.ToString();
+        }
+
         // The rarity registered under name; the game's own rarities answer to their names too.
         public static CardInfo.Rarity GetRarity(string name)
         {
