@@ -759,9 +759,8 @@ namespace DalbeVel
             DestroyAll<TeleportGhostEffect>();
             DestroyAll<TeleportWaveEffect>();
             DestroyAll<CircleWaveEffect>();
-            DestroyAll<EarthspearsEffect>();
+            DestroyGameObjectsWith<EarthspearsEffectRunner>();
             DestroyAll<ReaperSoulEffect>();
-            DestroyAll<ElectricBulletEffect>();
             ResetVengefulSparkEffects();
             DestroyAll<ExecutionerBullet>();
             DestroyAll<LastChanceBulletMono>();

@@ -137,6 +137,11 @@ public class ProjectileHit : MonoBehaviour
         currentHit = hit;
         RPCA_DoHit(hit.point, hit.normal, vel, viewID, colliderID, wasBlocked);
         currentHit = null;
+        // The game holds the player a bullet reached, also when a patch cancels the hit (a dodge): it flies through.
+        if (target != null && target.data != null)
+        {
+            AddPlayerToHeld(target.data.healthHandler);
+        }
     }
 
     [PunRPC]

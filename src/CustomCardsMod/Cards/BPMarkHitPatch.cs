@@ -119,7 +119,8 @@ namespace DalbeVel.Cards
             if (dying == null || PlayerManager.instance == null) return;
 
             // Execute: if someone was marking this player and a BPExecuteMono holder got the kill
-            BPLastAttackerPatch.LastHitBy.TryGetValue(dying.playerID, out int killerID);
+            if (!BPLastAttackerPatch.LastHitBy.TryGetValue(dying.playerID, out int killerID)) killerID = -1;
+            BPLastAttackerPatch.LastHitBy.Remove(dying.playerID);
             foreach (Player player in PlayerManager.instance.players)
             {
                 if (player == null || player.data == null || player.data.dead || player == dying) continue;

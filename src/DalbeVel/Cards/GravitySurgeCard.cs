@@ -16,11 +16,11 @@ namespace DalbeVel.Cards
             cardInfo.categories = new CardCategory[] { DalbeVel.GravitySurgeCategory };
             cardInfo.allowMultiple = false;
             gun.damage = 1.3f;
+            statModifiers.health = 1.5f;
         }
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            characterStats.health *= 1.5f;
             if (player.gameObject.GetComponent<GravitySurgeMono>() == null)
             {
                 player.gameObject.AddComponent<GravitySurgeMono>();
@@ -29,7 +29,6 @@ namespace DalbeVel.Cards
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            characterStats.health /= 1.5f;
             GravitySurgeMono mono = player.gameObject.GetComponent<GravitySurgeMono>();
             if (mono != null)
             {

@@ -1,0 +1,202 @@
+using System.Linq;
+using DalbeVel.Cards;
+using UnboundLib.GameModes;
+using UnityEngine;
+using Xunit;
+
+namespace DalbeVel.Tests
+{
+    public class BloodPactElasticTests : GameTest
+    {
+        // One bullet from one player at another (the other stands still, no block), and the frames until it lands.
+        private static void Shoot(Player from, Player at, float seconds = 0.3f)
+        {
+            Vector3 aim = (at.transform.position - from.transform.position).normalized;
+            from.data.aimDirection = aim;
+            from.data.input.aimDirection = aim;
+            Assert.True(from.data.weaponHandler.gun.Attack(0f, true, 1f, 1f, false));
+            Host.Advance(seconds);
+        }
+
+        private void Battle(params string[] titles)
+        {
+            Host.Advance(0.6f); // the last test's delayed hits land before this one starts
+            Pick(Me, titles);
+            Host.Advance(0.1f);
+            Trigger(GameModeHooks.HookBattleStart);
+            Host.Advance(0.1f);
+        }
+
+        private static float Stat(Player player, string stat)
+        {
+            Gun gun = player.data.weaponHandler.gun;
+            switch (stat)
+            {
+                case "damage": return gun.damage;
+                case "attackSpeed": return gun.attackSpeed;
+                case "movementSpeed": return player.data.stats.movementSpeed;
+                case "projectileSpeed": return gun.projectileSpeed;
+                case "reload": return gun.GetComponentInChildren<GunAmmo>().ReloadTime();
+                case "block": return player.data.block.Cooldown();
+                case "lifeSteal": return player.data.stats.lifeSteal;
+                default: return player.data.healthHandler.regeneration;
+            }
+        }
+
+        [Fact]
+        public void BloodPactMarksTheEnemyWhoTakesThirtyPercentMoreHalfASecondLater()
+        {
+            Battle("Blood Pact");
+            BloodPactMono mono = Me.GetComponent<BloodPactMono>();
+            Assert.Equal(Enemy.playerID, mono.MarkedPlayerID);
+            Assert.Equal(95f, Me.data.maxHealth, 3);
+            Assert.Equal(1.5f, Me.data.weaponHandler.gun.projectileSpeed, 3);
+
+            Shoot(Me, Enemy);
+            Assert.Equal(45f, Enemy.data.health, 3);
+            Host.Advance(0.6f);
+            Assert.Equal(45f - 55f * 0.3f, Enemy.data.health, 3);
+        }
+
+        [Theory]
+        [InlineData("Blood Pact: Blood Edge", "damage", 1.2f, 1.8f)]
+        [InlineData("Blood Pact: Blood Tempo", "attackSpeed", 0.24f, 0.192f)]
+        [InlineData("Blood Pact: Blood Rush", "movementSpeed", 1.2f, 1.5f)]
+        [InlineData("Blood Pact: Blood Surge", "projectileSpeed", 2.25f, 4.5f)]
+        [InlineData("Blood Pact: Blood Flow", "reload", 1.2f, 0.9f)]
+        [InlineData("Blood Pact: Blood Guard", "block", 3.2f, 2.4f)]
+        [InlineData("Blood Pact: Blood Leech", "lifeSteal", 0.5f, 1f)]
+        [InlineData("Blood Pact: Blood Mend", "regen", 10f, 20f)]
+        public void BloodBuffCardsSetTheirStatAndRaiseItWhenTheyHitAnEnemy(string title, string stat, float picked, float buffed)
+        {
+            Battle("Blood Pact", title);
+            Assert.Equal(picked, Stat(Me, stat), 3);
+
+            Shoot(Me, Enemy);
+            Assert.True(Me.GetComponent<BloodPactMono>().BloodBuffActive);
+            Assert.Equal(buffed, Stat(Me, stat), 3);
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void TheBloodBuffLastsTenSecondsAndTenMoreForEachBloodHunger(int hungers)
+        {
+            Battle(new[] { "Blood Pact", "Blood Pact: Blood Edge" }.Concat(Enumerable.Repeat("Blood Pact: Blood Hunger", hungers)).ToArray());
+            Gun gun = Me.data.weaponHandler.gun;
+            Shoot(Me, Enemy);
+            Host.Advance(9.5f + 10f * hungers);
+            Assert.Equal(1.8f, gun.damage, 3);
+            Host.Advance(0.5f);
+            Assert.Equal(1.2f, gun.damage, 3);
+        }
+
+        [Fact]
+        public void BloodReflexEmpowersTheShotAfterEachHit()
+        {
+            Battle("Blood Pact", "Blood Pact: Blood Reflex");
+            Enemy.data.maxHealth = Enemy.data.health = 1000f;
+            float[] lost = new float[3];
+            for (int i = 0; i < 3; i++)
+            {
+                float before = Enemy.data.health;
+                Shoot(Me, Enemy, 0.8f);
+                lost[i] = before - Enemy.data.health;
+            }
+            // Each hit and its 30% mark bonus: 55 x1.2, then x1.5 for each shot after a hit.
+            Assert.Equal(66f * 1.3f, lost[0], 2);
+            Assert.Equal(99f * 1.3f, lost[1], 2);
+            Assert.Equal(99f * 1.3f, lost[2], 2);
+        }
+
+        [Fact]
+        public void OfferingGivesAnExtraPickAmongBloodPactCardsOnly()
+        {
+            Pick(Me, "Blood Pact", "Blood Pact: Offering");
+
+            Assert.Equal(3, Me.data.currentCards.Count);
+            Assert.Contains(Me.data.currentCards[2].categories, c => c.name == "BloodPactSubCards");
+            var blacklist = ModdingUtils.Extensions.CharacterStatModifiersExtension.GetAdditionalData(Me.data.stats).blacklistedCategories;
+            Assert.Contains(blacklist, c => c.name == "BloodPactSubCards");
+            Assert.DoesNotContain(blacklist, c => c.name == "NonBloodPactCards");
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void OverdrawSurvivesALethalHitAtOneHealthAndDiesUnlessItHitsWithinFiveSeconds(bool hitBack)
+        {
+            Battle("Blood Pact", "Blood Pact: Overdraw");
+            Me.data.healthHandler.CallTakeDamage(Vector2.up * 200f, Me.transform.position, null, Enemy);
+            Assert.False(Me.data.dead);
+            Assert.Equal(1f, Me.data.health, 3);
+
+            if (hitBack)
+            {
+                Shoot(Me, Enemy);
+            }
+            Host.Advance(5.5f);
+            Assert.Equal(!hitBack, Me.data.dead);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ExecuteHealsAndReloadsWhenYouKillTheMarkedTargetYourself(bool myKill)
+        {
+            Battle("Blood Pact", "Blood Pact: Execute");
+            Me.data.healthHandler.CallTakeDamage(Vector2.up * 50f, Me.transform.position, null, Enemy);
+            GunAmmo ammo = Me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
+            ammo.TryUse();
+            Enemy.data.health = 10f;
+
+            if (myKill)
+            {
+                Shoot(Me, Enemy);
+            }
+            else
+            {
+                Enemy.data.healthHandler.CallTakeDamage(Vector2.up * 50f, Enemy.transform.position);
+            }
+            Assert.True(Enemy.data.dead);
+            Assert.Equal(myKill ? 95f : 45f, Me.data.health, 3);
+            Assert.Equal(myKill ? ammo.maxAmmo : ammo.maxAmmo - 1, ammo.CurrentAmmo());
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ChainMarksANewTargetWhenTheMarkedOneDies(bool chain)
+        {
+            Player third = RoundsHost.SpawnPlayer(1);
+            Battle(chain ? new[] { "Blood Pact", "Blood Pact: Chain" } : new[] { "Blood Pact" });
+            BloodPactMono mono = Me.GetComponent<BloodPactMono>();
+            Player marked = mono.MarkedPlayerID == third.playerID ? third : Enemy;
+            Assert.Equal(marked.playerID, mono.MarkedPlayerID);
+
+            marked.data.healthHandler.CallTakeDamage(Vector2.up * 200f, marked.transform.position, null, Me);
+            Host.Advance(0.1f);
+            Assert.Equal(chain ? (marked == third ? Enemy : third).playerID : -1, mono.MarkedPlayerID);
+        }
+
+        [Fact]
+        public void SealStopsTheMarkedTargetFromBlockingForTwoSeconds()
+        {
+            Battle("Blood Pact", "Blood Pact: Seal");
+            Enemy.data.maxHealth = Enemy.data.health = 1000f;
+            for (int i = 0; i < 10 && Enemy.GetComponent<BPSealedMono>() == null; i++)
+            {
+                Shoot(Me, Enemy);
+            }
+            Block block = Enemy.data.block;
+            Assert.True(Enemy.GetComponent<BPSealedMono>().IsSealed);
+            block.TryBlock();
+            Assert.False(block.IsBlocking());
+
+            Host.Advance(2f);
+            block.ResetCD(false);
+            block.TryBlock();
+            Assert.True(block.IsBlocking());
+        }
+    }
+}
