@@ -54,7 +54,7 @@ public static class Program
             return 1;
         }
         BepInPlugin info = plugin.GetType().GetCustomAttribute<BepInPlugin>();
-        List<Card> cards = CardManager.cards.Values.OrderBy(c => c.cardInfo.cardName, StringComparer.OrdinalIgnoreCase).ToList();
+        List<Card> cards = CardManager.cards.Values.Where(Host.FromMod).OrderBy(c => c.cardInfo.cardName, StringComparer.OrdinalIgnoreCase).ToList();
         Console.WriteLine($"{info.Name} {info.Version}: {cards.Count} cards registered, {cards.Count(Host.IsHidden)} hidden");
 
         if (list)
@@ -93,6 +93,13 @@ public static class Host
         }
         Advance(1.2f);
         return plugins[0];
+    }
+
+    // A card that the plugin built (the game's own cards are registered too).
+    public static bool FromMod(Card card)
+    {
+        UnboundLib.Cards.CustomCard custom = card.cardInfo.GetComponent<UnboundLib.Cards.CustomCard>();
+        return custom != null && custom.GetType().Assembly == Mod;
     }
 
     public static bool IsHidden(Card card)
@@ -195,6 +202,7 @@ public class Match
     public void PlayPoint(float seconds)
     {
         Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookPointStart));
+        GameManager.instance.battleOngoing = true;
         for (float t = 0f; t < seconds; t += Program.Step)
         {
             foreach (Player player in players)
@@ -203,6 +211,7 @@ public class Match
             }
             Engine.Step(Program.Step);
         }
+        GameManager.instance.battleOngoing = false;
         Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookPointEnd));
         foreach (Player player in players)
         {

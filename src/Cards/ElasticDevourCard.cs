@@ -15,7 +15,7 @@ namespace DalbeVel.Cards
             card = cardInfo;
             cardInfo.allowMultiple = true;
             cardInfo.categories = new CardCategory[] { DalbeVel.ElasticSubCards };
-            gun.attackSpeed = 1.5f;
+            gun.attackSpeed = 0.5f;
             gun.damage = 1f + PainFuelMono.baseDevourDamageBonus;
         }
         

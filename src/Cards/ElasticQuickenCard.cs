@@ -15,7 +15,7 @@ namespace DalbeVel.Cards
             card = cardInfo;
             cardInfo.allowMultiple = true;
             cardInfo.categories = new CardCategory[] { DalbeVel.ElasticSubCards };
-            gun.projectileSpeed = 1f;
+            gun.projectileSpeed = 1f + PainFuelMono.quickenBulletSpeedBonus;
         }
         
         public override void Callback() 

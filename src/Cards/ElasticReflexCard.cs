@@ -14,7 +14,7 @@ namespace DalbeVel.Cards
         {
             card = cardInfo;
             cardInfo.allowMultiple = true;
-            gun.bulletDamageMultiplier = 1f + PainFuelMono.reflexDamageBonus;
+            gun.damage = 0.7f;
             
             cardInfo.categories = new CardCategory[] { DalbeVel.ElasticSubCards };
         }

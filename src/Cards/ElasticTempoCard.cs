@@ -15,7 +15,7 @@ namespace DalbeVel.Cards
             card = cardInfo;
             cardInfo.allowMultiple = true;
             cardInfo.categories = new CardCategory[] { DalbeVel.ElasticSubCards };
-            gun.reloadTime = 0.2f;
+            gun.reloadTime = 0.8f;
         }
         
         public override void Callback() 

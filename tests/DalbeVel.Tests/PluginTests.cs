@@ -10,7 +10,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void StartRegistersEveryCardWithItsCategoryPass()
         {
-            Assert.Equal(198, CardManager.cards.Count);
+            Assert.Equal(198, CardManager.cards.Values.Count(Host.FromMod));
             Assert.Equal(32, DalbeVel.hiddenCards.Count);
             CardInfo aegis = CardManager.cards.Values.Single(c => c.cardInfo.cardName == "Aegis").cardInfo;
             Assert.Contains(aegis.categories, c => c.name == "NonAuraCards");

@@ -103,9 +103,9 @@ namespace DalbeVel.Cards
 
         static void Prefix(HealthHandler __instance, Vector2 damage, Vector2 position, Color blinkColor, GameObject damagingWeapon, Player damagingPlayer)
         {
-            if (damagingPlayer == null) return;
             Player victim = __instance.GetComponent<Player>();
             if (victim == null) return;
+            if (damagingPlayer == null) { LastHitBy.Remove(victim.playerID); return; }
             LastHitBy[victim.playerID] = damagingPlayer.playerID;
         }
     }
@@ -120,7 +120,6 @@ namespace DalbeVel.Cards
 
             // Execute: if someone was marking this player and a BPExecuteMono holder got the kill
             if (!BPLastAttackerPatch.LastHitBy.TryGetValue(dying.playerID, out int killerID)) killerID = -1;
-            BPLastAttackerPatch.LastHitBy.Remove(dying.playerID);
             foreach (Player player in PlayerManager.instance.players)
             {
                 if (player == null || player.data == null || player.data.dead || player == dying) continue;

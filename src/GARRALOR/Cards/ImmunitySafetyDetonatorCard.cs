@@ -70,7 +70,8 @@ namespace DalbeVel.Cards
     }
 
     /// <summary>
-    /// Skips the damage that a holder of Safety Detonator takes from an explosion of his own.
+    /// Skips the damage that a holder of Safety Detonator takes from an explosion of his own:
+    /// the game's Explosion or the mod's own (Bomberman's mines set ExplosionDamageContext).
     /// </summary>
     [HarmonyPatch(typeof(HealthHandler), "CallTakeDamage")]
     internal class SafetyDetonatorDamagePatch
@@ -82,6 +83,10 @@ namespace DalbeVel.Cards
         private static bool Prefix(HealthHandler __instance, Player ___player)
         {
             Player detonator = SafetyDetonatorExplosionPatch.currentDetonator;
+            if (detonator == null && ExplosionDamageContext.IsExplosion)
+            {
+                detonator = ExplosionDamageContext.CurrentOwner;
+            }
             if (detonator == null || ___player == null) return true;
             if (detonator != ___player) return true;
             if (___player.GetComponent<SafetyDetonatorEffect>() == null) return true;

@@ -64,6 +64,7 @@ public class MapManager : MonoBehaviour
         floor.transform.localPosition = new Vector3(0f, -10f, 0f);
         BoxCollider2D box = floor.AddComponent<BoxCollider2D>();
         box.size = new Vector2(50f, 2f);
+        floor.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(50, 2), new Rect(0f, 0f, 50f, 2f), new Vector2(0.5f, 0.5f), 1f);
         currentLevelID++;
         currentMap = new MapWrapper(map);
         return map;

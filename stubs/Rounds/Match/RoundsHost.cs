@@ -41,6 +41,7 @@ public static class RoundsHost
         camera.transform.position = new Vector3(0f, 0f, -100f);
         camera.AddComponent<Camera>().orthographicSize = 20f;
         camera.AddComponent<MainCam>();
+        GameCards.Load();
     }
 
     // Clears the players and the bullets, and makes the map.

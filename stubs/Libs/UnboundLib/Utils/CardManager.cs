@@ -67,9 +67,11 @@ namespace UnboundLib.Utils
             }
         }
 
-        // The game's own cards (those in CardChoice's pool that no mod built) count as active.
+        // The game's own cards (those in CardChoice's pool that no mod built) are registered too, as "Vanilla";
+        // cards the engine destroyed are forgotten.
         private static void AddGameCards()
         {
+            Prune();
             if (CardChoice.instance == null || CardChoice.instance.cards == null)
             {
                 return;
@@ -79,7 +81,32 @@ namespace UnboundLib.Utils
                 if (c != null && !activeCards.Contains(c) && !inactiveCards.Contains(c))
                 {
                     activeCards.Add(c);
+                    cards[c.gameObject.name] = new Card("Vanilla", true, c);
                 }
+            }
+        }
+
+        private static void Prune()
+        {
+            for (int i = activeCards.Count - 1; i >= 0; i--)
+            {
+                if (activeCards[i] == null)
+                {
+                    activeCards.RemoveAt(i);
+                }
+            }
+            inactiveCards.RemoveAll(c => c == null);
+            List<string> gone = new List<string>();
+            foreach (KeyValuePair<string, Card> entry in cards)
+            {
+                if (entry.Value.cardInfo == null)
+                {
+                    gone.Add(entry.Key);
+                }
+            }
+            foreach (string key in gone)
+            {
+                cards.Remove(key);
             }
         }
     }
