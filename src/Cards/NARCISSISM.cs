@@ -18,7 +18,7 @@ namespace DalbeVel.Cards
         }
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-
+            player.gameObject.GetOrAddComponent<FriendlyBulletsDealtDamageEffect>().multiplier *= 5f;
         }
         protected override string GetTitle()
         {

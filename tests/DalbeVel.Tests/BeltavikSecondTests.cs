@@ -4,62 +4,302 @@ using DalbeVel.Effects;
 using UnboundLib.GameModes;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DalbeVel.Tests
 {
+    // The BELTAVIK cards of the second group (issue 16), each picked by title and played.
     public class BeltavikSecondTests : GameTest
     {
-        private readonly ITestOutputHelper output;
-
-        public BeltavikSecondTests(ITestOutputHelper output)
+        // Picks the titles for Me, then the battle, a point start and a frame (the new components start).
+        private void Battle(params string[] titles)
         {
-            this.output = output;
+            Pick(Me, titles);
+            Trigger(GameModeHooks.HookBattleStart);
+            Trigger(GameModeHooks.HookPointStart);
+            Host.Advance(0.02f);
         }
 
-        private static void Shoot(Player from, Player at)
+        // One bullet from one player at a point (the target stands still, no block), and the frames it flies.
+        private static void Shoot(Player from, Vector3 at, float seconds = 0.4f)
         {
-            Vector3 aim = (at.transform.position - from.transform.position).normalized;
+            Vector3 aim = (at - from.transform.position).normalized;
             from.data.aimDirection = aim;
             from.data.input.aimDirection = aim;
             Assert.True(from.data.weaponHandler.gun.Attack(0f, true, 1f, 1f, false));
+            Host.Advance(seconds);
         }
 
-        private void Log(string what) => output.WriteLine($"{Time.time:0.00} {what}: me {Me.data.health:0.#}/{Me.data.maxHealth:0.#} enemy {Enemy.data.health:0.#}/{Enemy.data.maxHealth:0.#}");
-
-        [Fact]
-        public void ExploreBomber()
+        private static void Shoot(Player from, Player at, float seconds = 0.4f)
         {
-            Pick(Me, "Bomberman");
-            Trigger(GameModeHooks.HookBattleStart);
-            Trigger(GameModeHooks.HookPointStart);
-            Me.data.block.TryBlock();
-            for (int i = 0; i < 30; i++)
-            {
-                Host.Advance(0.1f);
-                var m = Object.FindObjectsOfType<BombermanMine>().FirstOrDefault();
-                output.WriteLine($"{Time.time:0.00} mine {(m != null ? m.transform.position.ToString() : "-")}  me {Me.transform.position} {Me.data.health}");
-                if (i == 22) Enemy.transform.position = Me.transform.position + Vector3.right;
-            }
-            Log("end");
+            Shoot(from, at.transform.position, seconds);
         }
 
         [Fact]
-        public void ExploreScorpionAegisBomber()
+        public void BerserkerTradesThirtyPercentHealthForHalfAgainTheDamage()
         {
-            Pick(Me, "Scorpion", "Aegis", "Bomberman");
-            Trigger(GameModeHooks.HookBattleStart);
-            Trigger(GameModeHooks.HookPointStart);
-            Log("start");
-            Me.data.block.TryBlock();
-            for (int i = 0; i < 15; i++)
+            Battle("Berserker");
+            Assert.Equal(70f, Me.data.maxHealth, 3);
+
+            Shoot(Me, Enemy);
+            Assert.Equal(100f - 82.5f, Enemy.data.health, 3);
+        }
+
+        [Fact]
+        public void FalloffForceAddsABulletAndSlowsFallingBullets()
+        {
+            Battle("Falloff Force");
+            Gun gun = Me.data.weaponHandler.gun;
+            Assert.Equal(2, gun.numberOfProjectiles);
+            Assert.Equal(8, gun.GetComponentInChildren<GunAmmo>().maxAmmo);
+
+            Shoot(Me, Me.transform.position + new Vector3(1f, 20f, 0f), 0.12f); // up high, then falling
+            MoveTransform[] bullets = Object.FindObjectsOfType<FalloffForceMono>()
+                .Select(f => f.GetComponentInParent<MoveTransform>()).Where(m => m != null).ToArray();
+            Assert.Equal(2, bullets.Length);
+            foreach (MoveTransform bullet in bullets)
             {
-                Host.Advance(0.1f);
-                output.WriteLine($"{Time.time:0.00} enemy at {Enemy.transform.position} stunned {Enemy.data.isStunned} mines {Object.FindObjectsOfType<BombermanMine>().Length}");
+                bullet.velocity = new Vector3(0f, -60f, 0f);
             }
+            Host.Advance(0.3f);
+            Assert.All(bullets, b => Assert.True(b.velocity.magnitude < 30f, b.velocity.ToString()));
+        }
+
+        [Fact]
+        public void OrionStarsBulletsStopInTheAirAndDashAtAnEnemyThatComesNear()
+        {
+            Battle("Orion Stars");
+            Enemy.transform.position = new Vector3(30f, -8.5f, 0f);
+
+            Shoot(Me, Me.transform.position + new Vector3(10f, 3f, 0f), 0.6f);
+            OrionStarsBulletMono star = Object.FindObjectsOfType<OrionStarsBulletMono>().Single();
+            Assert.NotNull(star.GetComponent<OrionStarsNoPlayerBounce>());
+            Assert.True(star.GetComponent<MoveTransform>().velocity.magnitude < 1f);
+            Assert.Equal(100f, Enemy.data.health);
+
+            Enemy.transform.position = star.transform.position + new Vector3(4f, 0f, 0f);
+            Host.Advance(0.8f);
+            Assert.Equal(45f, Enemy.data.health, 3);
+        }
+
+        [Fact]
+        public void LootRunnerSpawnsLootThatBuffsWhoeverPicksItUp()
+        {
+            Battle("Loot Runner");
+            LootRunnerPickup pickup = null;
+            for (int i = 0; i < 60 && pickup == null; i++)
+            {
+                Host.Advance(0.2f);
+                pickup = Object.FindObjectsOfType<LootRunnerPickup>().FirstOrDefault();
+            }
+            Assert.NotNull(pickup);
+            Assert.Equal(Me.playerID, pickup.OwnerPlayerId);
+
+            Me.transform.position = pickup.transform.position;
+            Host.Advance(0.1f);
+            Assert.NotNull(Me.GetComponent<LootRunnerBuffEffect>());
+            Assert.True(pickup == null);
+        }
+
+        [Fact]
+        public void RicochetPowerBulletsBounceAndHitHarderAfterABounce()
+        {
+            Battle("Ricochet Power");
+            Gun gun = Me.data.weaponHandler.gun;
+            Assert.Equal(2, gun.reflects);
+            Assert.Equal(1.5f, gun.projectileSpeed, 3);
+
+            // Off the floor half way, up into the enemy.
+            Shoot(Me, new Vector3(0f, -9f, 0f), 0.6f);
+            Assert.Equal(100f - 55f * 1.4f, Enemy.data.health, 3);
+        }
+
+        [Fact]
+        public void ExecutionerBulletsSometimesKillOutright()
+        {
+            Battle("Executioner");
+            Assert.Equal(2, Me.data.weaponHandler.gun.numberOfProjectiles);
+            Me.GetComponent<ExecutionerMono>().stackCount = 25; // the 50% cap: 2% a card, +2% a copy
+
+            for (int shot = 0; shot < 10 && !Enemy.data.dead; shot++)
+            {
+                Enemy.data.healthHandler.Revive(true);
+                Shoot(Me, Enemy);
+            }
+            Assert.True(Enemy.data.dead);
+        }
+
+        [Fact]
+        public void ReaperStealsFifteenPercentOfTheEnemysHealthAsMaxHealthUntilThePointEnds()
+        {
+            Battle("Reaper");
+
+            Shoot(Me, Enemy);
+            Assert.Equal(115f, Me.data.maxHealth, 3);
+            Assert.Equal(100f - 15f - 55f, Enemy.data.health, 3);
+
+            Trigger(GameModeHooks.HookPointEnd);
+            Assert.Equal(100f, Me.data.maxHealth, 3);
+        }
+
+        [Fact]
+        public void HydraBreathPoisonsAnEnemyOnceInTwoSecondsAndAgainAfterThePoint()
+        {
+            Battle("Hydra Breath");
+
+            Shoot(Me, Enemy);
+            Assert.Equal(100f - 55f - 27.5f, Enemy.data.health, 3);
+
+            Enemy.data.healthHandler.Revive(true);
+            Shoot(Me, Enemy);
+            Assert.Equal(45f, Enemy.data.health, 3);
+
+            Trigger(GameModeHooks.HookPointEnd);
+            Enemy.data.healthHandler.Revive(true);
+            Shoot(Me, Enemy);
+            Assert.Equal(100f - 55f - 27.5f, Enemy.data.health, 3);
+        }
+
+        [Fact]
+        public void ScorpionBlockHooksTheEnemyToItsSideAndStunsIt()
+        {
+            Battle("Scorpion");
+            Assert.Equal(130f, Me.data.maxHealth, 3);
+
+            Me.data.block.TryBlock();
+            Host.Advance(0.4f);
+            Assert.True(Vector3.Distance(Me.transform.position, Enemy.transform.position) < 2f);
+            Assert.True(Enemy.data.isStunned);
+        }
+
+        [Fact]
+        public void BounceSplitBouncesSpawnSplitsThatDoNotBounceUpToSixAtOnce()
+        {
+            Battle("Bounce Split");
+            Assert.Equal(5, Me.data.weaponHandler.gun.reflects);
+
+            // Up to the ceiling and down again: each bounce off the map's edge spawns a split.
+            for (int shot = 0; shot < 3; shot++)
+            {
+                Shoot(Me, Me.transform.position + Vector3.up, 0.4f);
+            }
+            BounceSplitNoBounceCopy[] copies = Object.FindObjectsOfType<BounceSplitNoBounceCopy>();
+            Assert.InRange(copies.Length, 1, BounceSplitCard.MAX_ACTIVE_SPLIT_COPIES);
+            Assert.All(copies, c => Assert.Equal(0, c.GetComponent<RayHitReflect>().reflects));
+
+            Host.Advance(2.2f);
+            Assert.Empty(Object.FindObjectsOfType<BounceSplitNoBounceCopy>());
+        }
+
+        [Fact]
+        public void VengefulSparkFiresAThirtyPercentCopyBackAtTheAttacker()
+        {
+            Battle("Vengeful Spark");
+
+            Shoot(Enemy, Me, 0.8f);
+            Assert.Equal(100f - 55f * 0.3f, Enemy.data.health, 3);
+        }
+
+        [Fact]
+        public void FinisherBuffsWhileAnEnemyIsBelowHalfHealth()
+        {
+            Battle("Finisher");
+            Gun gun = Me.data.weaponHandler.gun;
+
+            Enemy.data.health = 40f;
+            Host.Advance(0.3f);
+            Assert.Equal(2f, gun.damage, 3);
+            Assert.Equal(2f, gun.projectileSpeed, 3);
+
+            Enemy.data.health = 100f;
+            Host.Advance(0.3f);
+            Assert.Equal(1f, gun.damage, 3);
+        }
+
+        [Fact]
+        public void EarthspearsHardLandingsSpikeNearEnemiesInEveryPoint()
+        {
+            Battle("Earthspears");
+            Assert.Equal(130f, Me.data.maxHealth, 3);
+
+            for (int point = 0; point < 2; point++)
+            {
+                Trigger(GameModeHooks.HookBattleStart);
+                Enemy.data.healthHandler.Revive(true);
+                Enemy.transform.position = new Vector3(1f, -8.5f, 0f);
+                Me.transform.position = new Vector3(0f, 8f, 0f);
+                Host.Advance(1.6f);
+                Assert.True(Me.data.isGrounded);
+                Assert.True(Enemy.data.health < 90f, $"point {point + 1}: {Enemy.data.health}");
+                Trigger(GameModeHooks.HookPointEnd);
+                Trigger(GameModeHooks.HookPointStart);
+            }
+        }
+
+        [Fact]
+        public void DancerDodgesSomeBulletsWhichThenFlyThrough()
+        {
+            Battle("Dancer", "Dancer", "Dancer", "Dancer");
+            Assert.Equal(0.6f, Me.GetComponent<DancerMono>().GetDodgeChance(), 3);
+            Random.InitState(5);
+
+            int hits = 0;
+            for (int shot = 0; shot < 10; shot++)
+            {
+                Me.data.healthHandler.Revive(true);
+                Shoot(Enemy, Me);
+                if (Me.data.health < 100f)
+                {
+                    hits++;
+                }
+            }
+            Assert.InRange(hits, 1, 7);
+        }
+
+        [Fact]
+        public void AegisBlockShieldsForTwoSecondsOnceInFifteen()
+        {
+            Battle("Aegis");
+            Assert.Equal(90f, Me.data.maxHealth, 3);
+
+            Me.data.block.TryBlock();
+            Host.Advance(1.2f);
             Shoot(Enemy, Me);
-            Host.Advance(0.5f);
-            Log("after enemy shot");
+            Assert.Equal(90f, Me.data.health, 3);
+
+            Host.Advance(3f);
+            Me.data.block.TryBlock(); // the block is ready again, the shield is not
+            Host.Advance(1.2f);
+            Shoot(Enemy, Me);
+            Assert.Equal(35f, Me.data.health, 3);
+        }
+
+        [Fact]
+        public void BombermanBlockDropsAMineThatArmsAndBlowsUpAnEnemyNearIt()
+        {
+            Battle("Bomberman");
+
+            Me.data.block.TryBlock();
+            BombermanMine mine = Object.FindObjectsOfType<BombermanMine>().Single();
+            Host.Advance(2.1f);
+            Enemy.transform.position = mine.transform.position + Vector3.right;
+            Host.Advance(0.1f);
+            Assert.Equal(100f - 82.5f, Enemy.data.health, 3);
+            Assert.True(mine == null);
+        }
+
+        [Fact]
+        public void KineticArmorStoresAQuarterOfTheDamageTakenForTheNextHit()
+        {
+            Battle("Kinetic Armor");
+
+            Shoot(Enemy, Me);
+            Assert.Equal(45f, Me.data.health, 3);
+            Shoot(Me, Enemy);
+            Assert.Equal(100f - 55f - 55f * 0.25f, Enemy.data.health, 3);
+
+            Enemy.data.healthHandler.Revive(true);
+            Shoot(Me, Enemy);
+            Assert.Equal(45f, Enemy.data.health, 3);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using DalbeVel.Cards;
+using DalbeVel.Effects;
 using UnboundLib.GameModes;
 using UnityEngine;
 using Xunit;
@@ -39,6 +40,7 @@ namespace DalbeVel.Tests
                 case "reload": return gun.GetComponentInChildren<GunAmmo>().ReloadTime();
                 case "block": return player.data.block.Cooldown();
                 case "lifeSteal": return player.data.stats.lifeSteal;
+                case "health": return player.data.maxHealth;
                 default: return player.data.healthHandler.regeneration;
             }
         }
@@ -109,16 +111,20 @@ namespace DalbeVel.Tests
             Assert.Equal(99f * 1.3f, lost[2], 2);
         }
 
-        [Fact]
-        public void OfferingGivesAnExtraPickAmongBloodPactCardsOnly()
+        // The extra pick (no title queued for it: a random card the blacklist allows) is one of the class's cards,
+        // and the blacklist is back as it was after.
+        [Theory]
+        [InlineData("Blood Pact", "Blood Pact: Offering", "BloodPact")]
+        [InlineData("Elastic", "Elastic: Charge", "Elastic")]
+        public void OfferingAndChargeGiveAnExtraPickAmongTheClassCardsOnly(string entry, string title, string family)
         {
-            Pick(Me, "Blood Pact", "Blood Pact: Offering");
+            Pick(Me, entry, title);
 
             Assert.Equal(3, Me.data.currentCards.Count);
-            Assert.Contains(Me.data.currentCards[2].categories, c => c.name == "BloodPactSubCards");
+            Assert.Contains(Me.data.currentCards[2].categories, c => c.name == family + "SubCards");
             var blacklist = ModdingUtils.Extensions.CharacterStatModifiersExtension.GetAdditionalData(Me.data.stats).blacklistedCategories;
-            Assert.Contains(blacklist, c => c.name == "BloodPactSubCards");
-            Assert.DoesNotContain(blacklist, c => c.name == "NonBloodPactCards");
+            Assert.Contains(blacklist, c => c.name == family + "SubCards");
+            Assert.DoesNotContain(blacklist, c => c.name == "Non" + family + "Cards");
         }
 
         [Theory]
@@ -148,14 +154,12 @@ namespace DalbeVel.Tests
             Me.data.healthHandler.CallTakeDamage(Vector2.up * 50f, Me.transform.position, null, Enemy);
             GunAmmo ammo = Me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
             ammo.TryUse();
-            Enemy.data.health = 10f;
+            Enemy.data.health = myKill ? 10f : 60f;
 
-            if (myKill)
+            Shoot(Me, Enemy);
+            if (!myKill)
             {
-                Shoot(Me, Enemy);
-            }
-            else
-            {
+                // The last damage comes from no player (a fall, a fuse): not your kill, though you hit it before.
                 Enemy.data.healthHandler.CallTakeDamage(Vector2.up * 50f, Enemy.transform.position);
             }
             Assert.True(Enemy.data.dead);
@@ -197,6 +201,118 @@ namespace DalbeVel.Tests
             block.ResetCD(false);
             block.TryBlock();
             Assert.True(block.IsBlocking());
+        }
+
+        [Fact]
+        public void ElasticBoostsDamageAndMoveSpeedForFiveSecondsWhenHit()
+        {
+            Battle("Elastic");
+            Assert.Equal(150f, Me.data.maxHealth, 3);
+            Assert.NotNull(Me.GetComponent<PainFuelMono>());
+
+            Shoot(Enemy, Me);
+            Assert.Equal(95f, Me.data.health, 3);
+            Assert.Equal(1.5f, Stat(Me, "damage"), 3);
+            Assert.Equal(1.25f, Stat(Me, "movementSpeed"), 3);
+            Host.Advance(5f);
+            Assert.Equal(1f, Stat(Me, "damage"), 3);
+            Assert.Equal(1f, Stat(Me, "movementSpeed"), 3);
+        }
+
+        // Each sub-card's own stat, then its effect once its holder is hit (boosted, one pressure hit).
+        [Theory]
+        [InlineData("Elastic: Reflex", "damage", 0.7f, "damage", 1.05f)]
+        [InlineData("Elastic: Fury", "damage", 1.1f, "damage", 1.925f)]
+        [InlineData("Elastic: Haste", "attackSpeed", 0.24f, "attackSpeed", 0.192f)]
+        [InlineData("Elastic: Surge", "projectileSpeed", 1.2f, "projectileSpeed", 1.8f)]
+        [InlineData("Elastic: Pressure", "damage", 0.75f, "damage", 1.35f)]
+        [InlineData("Elastic: Cadence", "damage", 0.7f, "reload", 1.35f)]
+        [InlineData("Elastic: Zen", "health", 180f, "regen", 10f)]
+        [InlineData("Elastic: Frenzy", "damage", 0.5f, "damage", 0.75f)]
+        [InlineData("Elastic: Bloodrush", "lifeSteal", 0.2f, "lifeSteal", 0.45f)]
+        [InlineData("Elastic: Accelerate", "movementSpeed", 1.2f, "movementSpeed", 1.65f)]
+        [InlineData("Elastic: Quicken", "projectileSpeed", 1.15f, "attackSpeed", 0.27f)]
+        [InlineData("Elastic: Rapid", "damage", 4f, "projectileSpeed", 1.1f)]
+        [InlineData("Elastic: Devour", "attackSpeed", 0.15f, "lifeSteal", 0.1f)]
+        [InlineData("Elastic: Tempo", "reload", 1.2f, "reload", 0.9f)]
+        [InlineData("Elastic: Aegis", "block", 3.2f, "block", 2.4f)]
+        [InlineData("Elastic: Rush", "movementSpeed", 1.2f, "movementSpeed", 1.8f)]
+        [InlineData("Elastic: Parry", "block", 4f, "block", 3.6f)]
+        public void ElasticCardsSetTheirStatAndAddTheirEffectWhenTheHolderIsHit(string title, string stat, float picked, string hitStat, float hit)
+        {
+            Battle("Elastic", title);
+            Assert.Equal(picked, Stat(Me, stat), 3);
+
+            Shoot(Enemy, Me);
+            Assert.Equal(hit, Stat(Me, hitStat), 3);
+        }
+
+        [Theory]
+        [InlineData("Elastic: Tempo", "reload", 1.5f)]
+        [InlineData("Elastic: Aegis", "block", 4f)]
+        public void TempoAndAegisBoostsStopAtAFifthWhenStacked(string title, string stat, float basis)
+        {
+            Battle("Elastic", title, title, title, title, title);
+            Shoot(Enemy, Me);
+            Assert.Equal(basis * Mathf.Pow(0.8f, 5) * 0.2f, Stat(Me, stat), 3);
+        }
+
+        [Theory]
+        [InlineData(null, 5f)]
+        [InlineData("Elastic: Pain Fuel", 8f)]
+        [InlineData("Elastic: Frenzy", 6f)]
+        public void TheBoostLastsFiveSecondsThreeMoreForPainFuelAndOneMoreAHitForFrenzy(string title, float seconds)
+        {
+            Battle(title == null ? new[] { "Elastic" } : new[] { "Elastic", title });
+            PainFuelMono mono = Me.GetComponent<PainFuelMono>();
+            Shoot(Enemy, Me, 0f);
+            Host.Advance(seconds - 0.2f);
+            Assert.True(mono.speedBoostActive);
+            Host.Advance(0.5f);
+            Assert.False(mono.speedBoostActive);
+        }
+
+        [Fact]
+        public void RecoupHealsAQuarterOfAHitHalfASecondLater()
+        {
+            Battle("Elastic", "Elastic: Recoup");
+            Shoot(Enemy, Me);
+            Assert.Equal(95f, Me.data.health, 3);
+            Host.Advance(0.5f);
+            Assert.Equal(95f + 55f * 0.25f, Me.data.health, 3);
+        }
+
+        [Fact]
+        public void ElasticReflexEmpowersTheFirstShotAfterBeingHit()
+        {
+            Battle("Elastic", "Elastic: Reflex");
+            Enemy.data.maxHealth = Enemy.data.health = 1000f;
+            Shoot(Enemy, Me);
+            float[] lost = new float[2];
+            for (int i = 0; i < 2; i++)
+            {
+                float before = Enemy.data.health;
+                Shoot(Me, Enemy);
+                lost[i] = before - Enemy.data.health;
+            }
+            // 55 x0.7 x1.5 while boosted, x1.5 again for the first shot only.
+            Assert.Equal(55f * 1.05f * 1.5f, lost[0], 2);
+            Assert.Equal(55f * 1.05f, lost[1], 2);
+        }
+
+        [Fact]
+        public void ZZScratch()
+        {
+            Pick(Me, "Blood Pact", "Blood Pact: Chain", "Blood Pact: Blood Hunger", "Blood Pact: Blood Edge");
+            Pick(Enemy, "Elastic", "Elastic: Recoup", "Elastic: Parry", "Elastic: Pain Fuel", "Elastic: Tempo");
+            Trigger(GameModeHooks.HookBattleStart);
+            BloodPactMono mono = Me.GetComponent<BloodPactMono>();
+            System.Console.WriteLine($"prefab {ProjectilesToSpawn.BulletPrefab().GetComponent<ProjectileHit>().damage}");
+            for (int k = 0; k < 10; k++) { match.PlayPoint(0.5f); System.Console.WriteLine($"prefab {ProjectilesToSpawn.BulletPrefab().GetComponent<ProjectileHit>().damage}"); }
+            System.Console.WriteLine($"after point1 buff={mono.BloodBuffActive} dmg={Me.data.weaponHandler.gun.damage}");
+            Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookPointStart));
+            var act = typeof(Match).GetMethod("Act", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            for (int i = 0; i < 30; i++) { act.Invoke(match, new object[] { Me }); act.Invoke(match, new object[] { Enemy }); foreach (var b in Object.FindObjectsOfType<ProjectileHit>()) System.Console.WriteLine($"  bullet {b.ownPlayer?.playerID} {b.transform.position} dmg {b.damage}"); Host.Advance(0.02f); System.Console.WriteLine($"{Time.time} buff={mono.BloodBuffActive} dmg={Me.data.weaponHandler.gun.damage} p1 {Enemy.transform.position} {Enemy.data.health}"); }
         }
     }
 }

@@ -142,7 +142,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Weakened";
         protected override string GetTitle() => "Aura: Weakening";
-        protected override string GetDescription() => "Enemies are <color=#B266FF>Weakened</color>: they receive 30% less healing, 50% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies are <color=#B266FF>Weakened</color>: they receive 30% less healing, 50% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraWeakening_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -158,7 +158,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Soft Ricochet";
         protected override string GetTitle() => "Aura: Soft Ricochet";
-        protected override string GetDescription() => "Enemies' bullets lose 30% damage on each bounce, 50% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies' bullets lose 30% damage on each bounce, 50% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraSoftRicochet_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -174,7 +174,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Cold Water";
         protected override string GetTitle() => "Aura: Cold Water";
-        protected override string GetDescription() => "Enemies' bullets fly 20% slower, 35% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies' bullets fly 20% slower, 35% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraColdWater_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -190,7 +190,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Heavy Hands";
         protected override string GetTitle() => "Aura: Heavy Hands";
-        protected override string GetDescription() => "Enemies shoot 25% slower, 50% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies shoot 25% slower, 50% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraHeavyHands_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -206,7 +206,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Overheated";
         protected override string GetTitle() => "Aura: Overheated";
-        protected override string GetDescription() => "Enemies reload 30% slower, 60% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies reload 30% slower, 60% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraOverheated_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -222,7 +222,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Death Sentence";
         protected override string GetTitle() => "Aura: Death Sentence";
-        protected override string GetDescription() => "Enemies have 15% less health, 30% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies have 15% less health, 30% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraDeathSentence_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -238,7 +238,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Broken Burst";
         protected override string GetTitle() => "Aura: Broken Burst";
-        protected override string GetDescription() => "Enemies' guns hold 1 bullet less, 2 while you hold another Aura.";
+        protected override string GetDescription() => "Enemies' guns hold 1 bullet less, 2 if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraBrokenBurstRot_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -254,7 +254,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Blood Rot";
         protected override string GetTitle() => "Aura: Blood Rot";
-        protected override string GetDescription() => "Damage enemies deal drains 15% of it from their own health, 30% while you hold another Aura.";
+        protected override string GetDescription() => "Damage enemies deal drains 15% of it from their own health, 30% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraBloodRot_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -270,7 +270,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Slow Step";
         protected override string GetTitle() => "Aura: Slow Step";
-        protected override string GetDescription() => "Enemies move 15% slower, 30% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies move 15% slower, 30% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraSlowSleep_Art;
         protected override CardInfoStat[] GetStats()
         {
@@ -286,7 +286,7 @@ namespace DalbeVel.Cards
     {
         protected override string DebuffTitle => "Suppression";
         protected override string GetTitle() => "Aura: Suppression";
-        protected override string GetDescription() => "Enemies' blocks recharge 25% slower, 50% while you hold another Aura.";
+        protected override string GetDescription() => "Enemies' blocks recharge 25% slower, 50% if you already hold another Aura.";
         protected override GameObject GetCardArt() => Assets.AuraSuppressionArt;
         protected override CardInfoStat[] GetStats()
         {

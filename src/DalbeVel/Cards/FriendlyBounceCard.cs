@@ -35,6 +35,7 @@ namespace DalbeVel.Cards
             ScreenEdgeBounceHelper.Remove(gun);
 
             gun.reflects = Mathf.Max(0, gun.reflects - 1);
+            player.gameObject.GetOrAddComponent<FriendlyBulletsDealtDamageEffect>().multiplier /= 0.6f;
         }
 
         protected override string GetTitle()

@@ -97,8 +97,8 @@ namespace DalbeVel.Effects
                 gunStatModifier.attackSpeed_mult = mono.hasteStacks > 0 ? 1f / (1f + 0.25f * mono.hasteStacks) : 1f;
                 gunStatModifier.projectileSpeed_mult = mono.surgeStacks > 0 ? 1f + 0.5f * mono.surgeStacks : 1f;
                 characterStatModifiersModifier.lifeSteal_add = mono.bloodrushStacks > 0 ? 0.25f * mono.bloodrushStacks : 0f;
-                gunAmmoStatModifier.reloadTimeMultiplier_mult = mono.tempoStacks > 0 ? 1f - 0.25f * mono.tempoStacks : 1f;
-                blockModifier.cdMultiplier_mult = mono.aegisStacks > 0 ? 1f - 0.25f * mono.aegisStacks : 1f;
+                gunAmmoStatModifier.reloadTimeMultiplier_mult = mono.tempoStacks > 0 ? Mathf.Max(1f - 0.25f * mono.tempoStacks, 0.2f) : 1f;
+                blockModifier.cdMultiplier_mult = mono.aegisStacks > 0 ? Mathf.Max(1f - 0.25f * mono.aegisStacks, 0.2f) : 1f;
 
                 ApplyModifiers();
 

@@ -38,6 +38,6 @@ namespace DalbeVel.Cards
             return new CardInfoStat[] { };
         }
         protected override CardThemeColor.CardThemeColorType GetTheme() => CardThemeColor.CardThemeColorType.DefensiveBlue;
-        public override string GetModName() => "GARRALOR";
+        public override string GetModName() => "BELTAVIK";
     }
 }

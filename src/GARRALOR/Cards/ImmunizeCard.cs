@@ -72,7 +72,7 @@ namespace DalbeVel.Cards
         }
         public override string GetModName()
         {
-            return "GARRALOR";
+            return "BELTAVIK";
         }
         public static IEnumerator ImmunizePick(Player player)
         {
