@@ -1,11 +1,8 @@
 using DalbeVel.Effects;
 using ModdingUtils.Extensions;
 using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using UnboundLib;
 using UnboundLib.Cards;
-using UnboundLib.GameModes;
 using UnityEngine;
 
 namespace DalbeVel.Cards
@@ -21,8 +18,7 @@ namespace DalbeVel.Cards
         }
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            global::DalbeVel.Extensions.CharacterStatModifiersExtension.GetAdditionalData(characterStats).dominionPickStacks += 1;
-            GameModeManager.AddOnceHook(GameModeHooks.HookPlayerPickStart, (gm) => { DalbeVel.instance.StartCoroutine(DominionPick(player)); return new List<object>().GetEnumerator(); });
+            SubCardPick.Add(player, d => ref d.dominionPickStacks, DalbeVel.AuraCards, DalbeVel.NonAuraCards);
             if (player.gameObject.GetComponent<DominionMono>() == null)
             {
                 player.gameObject.AddComponent<DominionMono>();
@@ -86,56 +82,9 @@ namespace DalbeVel.Cards
         {
             return "GARRALOR";
         }
-        public static IEnumerator DominionPick(Player player)
-        {
-            while (!CardChoice.instance.IsPicking)
-            {
-                yield return null;
-            }
-            if (CardChoice.instance.pickrID == player.playerID)
-            {
-                List<CardCategory> blacklist = player.data.stats.GetAdditionalData().blacklistedCategories;
-                if (blacklist.Contains(DalbeVel.AuraCards))
-                {
-                    blacklist.Add(DalbeVel.NonAuraCards);
-                    blacklist.Remove(DalbeVel.AuraCards);
-                }
-                GameModeManager.AddOnceHook(GameModeHooks.HookPlayerPickEnd, (gm) => EndDominionPick(player));
-            }
-            else
-            {
-                GameModeManager.AddOnceHook(GameModeHooks.HookPlayerPickStart, (gm) => { DalbeVel.instance.StartCoroutine(DominionPick(player)); return new List<object>().GetEnumerator(); });
-            }
-        }
-        public static IEnumerator EndDominionPick(Player player)
-        {
-            List<CardCategory> blacklist = player.data.stats.GetAdditionalData().blacklistedCategories;
-            if (!blacklist.Contains(DalbeVel.AuraCards))
-            {
-                blacklist.Add(DalbeVel.AuraCards);
-                blacklist.Remove(DalbeVel.NonAuraCards);
-            }
-            yield break;
-        }
         internal static IEnumerator ExtraPicks()
         {
-            Player[] players = PlayerManager.instance.players.ToArray();
-            for (int index = 0; index < players.Length; index++)
-            {
-                Player player = players[index];
-                while (global::DalbeVel.Extensions.CharacterStatModifiersExtension.GetAdditionalData(player.data.stats).dominionPickStacks > 0)
-                {
-                    global::DalbeVel.Extensions.CharacterStatModifiersExtension.GetAdditionalData(player.data.stats).dominionPickStacks -= 1;
-                    yield return GameModeManager.TriggerHook(GameModeHooks.HookPlayerPickStart);
-                    int playerIndex = Enumerable.Range(0, PlayerManager.instance.players.Count).Where(i => PlayerManager.instance.players[i].playerID == player.playerID).First();
-                    CardChoiceVisuals.instance.Show(playerIndex, true);
-                    yield return CardChoice.instance.DoPick(1, player.playerID, PickerType.Player);
-                    yield return new WaitForSecondsRealtime(0.1f);
-                    yield return GameModeManager.TriggerHook(GameModeHooks.HookPlayerPickEnd);
-                    yield return new WaitForSecondsRealtime(0.1f);
-                }
-            }
-            yield break;
+            return SubCardPick.ExtraPicks(d => ref d.dominionPickStacks);
         }
     }
 }

@@ -273,35 +273,66 @@ namespace DalbeVel.Tests
             Pick(Me, "Life Bet");
             Begin();
             Tough(Enemy);
+            UnityEngine.Random.InitState(1);
             Me.data.health = 5f;
-            float highest = 5f;
-            float lowest = 5f;
+            float last = 5f;
+            bool healed = false;
+            bool hurt = false;
             Shoot(Me, Enemy, () =>
             {
-                highest = Mathf.Max(highest, Me.data.health);
-                lowest = Mathf.Min(lowest, Me.data.health);
-                return false;
-            }, 4f);
-            Assert.False(Me.data.dead);
-            Assert.True(highest > 5f, "never healed");
-            Assert.Equal(1f, lowest, 2);
+                healed |= Me.data.health > last;
+                hurt |= Me.data.health < last;
+                last = Me.data.health;
+                Assert.True(Me.data.health >= 1f && !Me.data.dead);
+                return healed && hurt;
+            }, 6f);
+            Assert.True(healed && hurt, $"healed {healed}, hurt {hurt}");
+            Assert.Equal(1.5f, Me.data.weaponHandler.gun.damage, 3);
         }
 
-        [Fact]
-        public void HexReboundSendsAnEnemysSlowBack()
+        // Soul Piercer slows in a prefix of its own, Skadi in a late postfix: the source is known around both.
+        [Theory]
+        [InlineData("", 0.5f)]
+        [InlineData("Soul Piercer", 0.5f)]
+        [InlineData("Skadi", 0f)]
+        public void HexReboundSendsAnEnemysBulletSlowBack(string enemyCard, float gunSlow)
         {
             Pick(Me, "Hex Rebound");
+            Pick(Enemy, enemyCard.Split(',', StringSplitOptions.RemoveEmptyEntries));
             Begin();
             Tough(Me);
-            Enemy.data.weaponHandler.gun.slow = 0.5f;
+            UnityEngine.Random.InitState(2);
+            Enemy.data.weaponHandler.gun.slow = gunSlow;
             float enemySlow = 0f;
+            float mySlow = 0f;
             Shoot(Enemy, Me, () =>
             {
                 enemySlow = Mathf.Max(enemySlow, Enemy.data.stats.slowSlow);
-                return Me.data.health < Me.data.maxHealth && enemySlow > 0f;
+                mySlow = Mathf.Max(mySlow, Me.data.stats.slowSlow);
+                return enemySlow > 0f;
             });
             Assert.True(enemySlow > 0.4f, "enemy slow " + enemySlow);
-            Assert.Equal(0f, Me.data.stats.slowSlow);
+            Assert.Equal(0f, mySlow);
+        }
+
+        [Fact]
+        public void HexReboundSendsStunAndSilenceBackOnlyToAnEnemySource()
+        {
+            Pick(Me, "Hex Rebound");
+            Begin();
+            global::DalbeVel.Patches.HexReboundSourceContext.Begin(Enemy);
+            Me.data.stunHandler.AddStun(1f);
+            Me.data.silenceHandler.RPCA_AddSilence(1f);
+            global::DalbeVel.Patches.HexReboundSourceContext.End();
+            Assert.False(Me.data.isStunned || Me.data.isSilenced);
+            Assert.True(Enemy.data.isStunned && Enemy.data.isSilenced);
+
+            // With no source open, or the holder's own, it stays.
+            Me.data.stunHandler.AddStun(1f);
+            global::DalbeVel.Patches.HexReboundSourceContext.Begin(Me);
+            Me.data.silenceHandler.RPCA_AddSilence(1f);
+            global::DalbeVel.Patches.HexReboundSourceContext.End();
+            Assert.True(Me.data.isStunned && Me.data.isSilenced);
         }
 
         [Fact]

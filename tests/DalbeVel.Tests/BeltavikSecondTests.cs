@@ -11,8 +11,10 @@ namespace DalbeVel.Tests
     public class BeltavikSecondTests : GameTest
     {
         // Picks the titles for Me, then the battle, a point start and a frame (the new components start).
+        // Finisher counts its stacks by player id until GameEnd, which the tests' games never reach.
         private void Battle(params string[] titles)
         {
+            FinisherEffect.ClearAllStacks();
             Pick(Me, titles);
             Trigger(GameModeHooks.HookBattleStart);
             Trigger(GameModeHooks.HookPointStart);
@@ -300,6 +302,30 @@ namespace DalbeVel.Tests
             Enemy.data.healthHandler.Revive(true);
             Shoot(Me, Enemy);
             Assert.Equal(45f, Enemy.data.health, 3);
+        }
+
+        // A card taken away: every card is taken off and given back (reassigned). Bounce Split keeps its bullet speed,
+        // Earthspears its other stack, and Finisher's buff goes with the last Finisher.
+        [Fact]
+        public void CardsGivenBackAfterARemovalKeepTheirEffectsAndARemovedFinisherTakesItsBuff()
+        {
+            Battle("Bounce Split", "Finisher", "Earthspears", "Earthspears");
+            Gun gun = Me.data.weaponHandler.gun;
+            Enemy.data.health = 40f;
+            Host.Advance(0.3f);
+            Assert.Equal(3f, gun.projectileSpeed, 3);
+
+            ModdingUtils.Utils.Cards.instance.RemoveCardFromPlayer(Me, Me.data.currentCards.Last());
+            Host.Advance(0.3f);
+            Assert.Equal(1, Me.GetComponent<EarthspearsEffect>().stackCount);
+            Assert.Equal(3f, gun.projectileSpeed, 3);
+            Assert.Equal(0.5f, gun.projectielSimulatonSpeed, 3);
+            Assert.Equal(2f, gun.damage, 3);
+
+            ModdingUtils.Utils.Cards.instance.RemoveCardFromPlayer(Me, Me.data.currentCards.Single(c => c.cardName == "Finisher"));
+            Host.Advance(0.3f);
+            Assert.Equal(1f, gun.damage, 3);
+            Assert.Equal(1.5f, gun.projectileSpeed, 3);
         }
     }
 }

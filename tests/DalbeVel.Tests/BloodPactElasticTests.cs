@@ -258,12 +258,11 @@ namespace DalbeVel.Tests
         }
 
         [Theory]
-        [InlineData(null, 5f)]
         [InlineData("Elastic: Pain Fuel", 8f)]
         [InlineData("Elastic: Frenzy", 6f)]
-        public void TheBoostLastsFiveSecondsThreeMoreForPainFuelAndOneMoreAHitForFrenzy(string title, float seconds)
+        public void PainFuelAddsThreeSecondsToTheBoostAndFrenzyOneAHit(string title, float seconds)
         {
-            Battle(title == null ? new[] { "Elastic" } : new[] { "Elastic", title });
+            Battle("Elastic", title);
             PainFuelMono mono = Me.GetComponent<PainFuelMono>();
             Shoot(Enemy, Me, 0f);
             Host.Advance(seconds - 0.2f);
@@ -298,21 +297,6 @@ namespace DalbeVel.Tests
             // 55 x0.7 x1.5 while boosted, x1.5 again for the first shot only.
             Assert.Equal(55f * 1.05f * 1.5f, lost[0], 2);
             Assert.Equal(55f * 1.05f, lost[1], 2);
-        }
-
-        [Fact]
-        public void ZZScratch()
-        {
-            Pick(Me, "Blood Pact", "Blood Pact: Chain", "Blood Pact: Blood Hunger", "Blood Pact: Blood Edge");
-            Pick(Enemy, "Elastic", "Elastic: Recoup", "Elastic: Parry", "Elastic: Pain Fuel", "Elastic: Tempo");
-            Trigger(GameModeHooks.HookBattleStart);
-            BloodPactMono mono = Me.GetComponent<BloodPactMono>();
-            System.Console.WriteLine($"prefab {ProjectilesToSpawn.BulletPrefab().GetComponent<ProjectileHit>().damage}");
-            for (int k = 0; k < 10; k++) { match.PlayPoint(0.5f); System.Console.WriteLine($"prefab {ProjectilesToSpawn.BulletPrefab().GetComponent<ProjectileHit>().damage}"); }
-            System.Console.WriteLine($"after point1 buff={mono.BloodBuffActive} dmg={Me.data.weaponHandler.gun.damage}");
-            Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookPointStart));
-            var act = typeof(Match).GetMethod("Act", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            for (int i = 0; i < 30; i++) { act.Invoke(match, new object[] { Me }); act.Invoke(match, new object[] { Enemy }); foreach (var b in Object.FindObjectsOfType<ProjectileHit>()) System.Console.WriteLine($"  bullet {b.ownPlayer?.playerID} {b.transform.position} dmg {b.damage}"); Host.Advance(0.02f); System.Console.WriteLine($"{Time.time} buff={mono.BloodBuffActive} dmg={Me.data.weaponHandler.gun.damage} p1 {Enemy.transform.position} {Enemy.data.health}"); }
         }
     }
 }

@@ -106,6 +106,7 @@ namespace DalbeVel.Tests
 
             Assert.Equal(0, Held(Me, NothingCard.CardName));
             Assert.Equal(2, Held(Me, AllCard.CardName));
+            Assert.Equal(1, Held(Me, ItBecomesAllCard.CardName));
         }
 
         // A block charges the next shot (twice as fast); where it hits, its shooter appears.

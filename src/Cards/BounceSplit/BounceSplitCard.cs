@@ -49,6 +49,8 @@ namespace DalbeVel.Cards
         public override void OnReassignCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             int stackCount = Mathf.Max(1, CountBounceSplitCards(player));
+            gun.projectileSpeed *= 1.5f;
+            gun.projectielSimulatonSpeed *= 0.5f;
             ApplyRuntimeState(player, gun, stackCount);
         }
 

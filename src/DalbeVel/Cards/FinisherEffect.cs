@@ -279,7 +279,11 @@ namespace DalbeVel.Cards
             if (data == null) return;
 
             int stackCount = CurrentStacks;
-            if (stackCount <= 0) return;
+            if (stackCount <= 0)
+            {
+                if (modifiersActive) ClearModifiers(true);
+                return;
+            }
 
             checkTimer += TimeHandler.deltaTime;
             if (checkTimer >= CHECK_INTERVAL)

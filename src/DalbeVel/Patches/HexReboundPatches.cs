@@ -9,13 +9,14 @@ namespace DalbeVel.Patches
     internal class HexReboundProjectileHitPatch
     {
         [HarmonyPrefix]
+        [HarmonyPriority(Priority.First + 1)]
         private static void Prefix(ProjectileHit __instance)
         {
             HexReboundSourceContext.Begin(__instance?.ownPlayer);
         }
 
-        [HarmonyPostfix]
-        private static void Postfix()
+        [HarmonyFinalizer]
+        private static void Finalizer()
         {
             HexReboundSourceContext.End();
         }

@@ -1,11 +1,8 @@
 using DalbeVel.Effects;
 using ModdingUtils.Extensions;
 using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using UnboundLib;
 using UnboundLib.Cards;
-using UnboundLib.GameModes;
 using UnityEngine;
 
 namespace DalbeVel.Cards
@@ -22,8 +19,7 @@ namespace DalbeVel.Cards
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             player.gameObject.GetOrAddComponent<ImmunizeMono>();
-            global::DalbeVel.Extensions.CharacterStatModifiersExtension.GetAdditionalData(characterStats).immunizePickStacks += 1;
-            GameModeManager.AddOnceHook(GameModeHooks.HookPlayerPickStart, (gm) => { DalbeVel.instance.StartCoroutine(ImmunizePick(player)); return new List<object>().GetEnumerator(); });
+            SubCardPick.Add(player, d => ref d.immunizePickStacks, DalbeVel.ImmunityCards, DalbeVel.NonImmunityCards);
         }
         public override void OnReassignCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
@@ -74,56 +70,9 @@ namespace DalbeVel.Cards
         {
             return "BELTAVIK";
         }
-        public static IEnumerator ImmunizePick(Player player)
-        {
-            while (!CardChoice.instance.IsPicking)
-            {
-                yield return null;
-            }
-            if (CardChoice.instance.pickrID == player.playerID)
-            {
-                List<CardCategory> blacklist = player.data.stats.GetAdditionalData().blacklistedCategories;
-                if (blacklist.Contains(DalbeVel.ImmunityCards))
-                {
-                    blacklist.Add(DalbeVel.NonImmunityCards);
-                    blacklist.Remove(DalbeVel.ImmunityCards);
-                }
-                GameModeManager.AddOnceHook(GameModeHooks.HookPlayerPickEnd, (gm) => EndImmunizePick(player));
-            }
-            else
-            {
-                GameModeManager.AddOnceHook(GameModeHooks.HookPlayerPickStart, (gm) => { DalbeVel.instance.StartCoroutine(ImmunizePick(player)); return new List<object>().GetEnumerator(); });
-            }
-        }
-        public static IEnumerator EndImmunizePick(Player player)
-        {
-            List<CardCategory> blacklist = player.data.stats.GetAdditionalData().blacklistedCategories;
-            if (!blacklist.Contains(DalbeVel.ImmunityCards))
-            {
-                blacklist.Add(DalbeVel.ImmunityCards);
-                blacklist.Remove(DalbeVel.NonImmunityCards);
-            }
-            yield break;
-        }
         internal static IEnumerator ExtraPicks()
         {
-            Player[] players = PlayerManager.instance.players.ToArray();
-            for (int index = 0; index < players.Length; index++)
-            {
-                Player player = players[index];
-                while (global::DalbeVel.Extensions.CharacterStatModifiersExtension.GetAdditionalData(player.data.stats).immunizePickStacks > 0)
-                {
-                    global::DalbeVel.Extensions.CharacterStatModifiersExtension.GetAdditionalData(player.data.stats).immunizePickStacks -= 1;
-                    yield return GameModeManager.TriggerHook(GameModeHooks.HookPlayerPickStart);
-                    int playerIndex = Enumerable.Range(0, PlayerManager.instance.players.Count).Where(i => PlayerManager.instance.players[i].playerID == player.playerID).First();
-                    CardChoiceVisuals.instance.Show(playerIndex, true);
-                    yield return CardChoice.instance.DoPick(1, player.playerID, PickerType.Player);
-                    yield return new WaitForSecondsRealtime(0.1f);
-                    yield return GameModeManager.TriggerHook(GameModeHooks.HookPlayerPickEnd);
-                    yield return new WaitForSecondsRealtime(0.1f);
-                }
-            }
-            yield break;
+            return SubCardPick.ExtraPicks(d => ref d.immunizePickStacks);
         }
     }
 }

@@ -68,6 +68,7 @@ namespace DalbeVel.Effects
         {
             followTarget = null;
             base.Deactivate();
+            TextEffectPool<BloodPactTargetTextEffect>.Return(this);
         }
 
         protected override void UpdateScale(float progress)

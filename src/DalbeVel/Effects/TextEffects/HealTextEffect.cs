@@ -31,6 +31,12 @@ namespace DalbeVel.Effects
             base.Activate(position);
         }
 
+        protected override void Deactivate()
+        {
+            base.Deactivate();
+            TextEffectPool<HealTextEffect>.Return(this);
+        }
+
         public static void Show(Vector3 position, float amount)
         {
             HealTextEffect effect = TextEffectPool<HealTextEffect>.Get();

@@ -159,6 +159,13 @@ namespace ModdingUtils.Utils
                     parts.Call(custom.OnAddCard);
                 }
                 player.data.currentCards.Add(card);
+                // A replace or removal that OnAddCard started re-applies the cards it saw: this card joins them.
+                Reassignment started = reassign ? null : PendingFor(player);
+                if (started != null)
+                {
+                    started.cards.Add(card);
+                    started.isNew.Add(false);
+                }
             }
             if (addToCardBar)
             {
