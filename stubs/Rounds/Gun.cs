@@ -347,6 +347,12 @@ public class Gun : MonoBehaviour
             reflect.dmgM = dmgMOnBounce;
             reflect.speedM = speedMOnBounce;
         }
+        RayCastTrail trail = bullet.GetComponent<RayCastTrail>();
+        if (trail != null && ignoreWalls)
+        {
+            // Through walls: the trail no longer sees the map's solid layer.
+            trail.mask = trail.mask & ~LayerMask.GetMask("Default");
+        }
         MoveTransform move = bullet.GetComponent<MoveTransform>();
         if (move != null)
         {
