@@ -169,7 +169,6 @@ public class Match
     {
         Pick(players[0], picks);
         Pick(players[1], enemyPicks);
-        Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookBattleStart));
         for (int point = 1; point <= points; point++)
         {
             Console.WriteLine($"-- point {point}");
@@ -197,11 +196,13 @@ public class Match
         }
     }
 
-    // PointStart, the seconds of play (each player shoots when its gun is ready and blocks a bullet about to
-    // hit it), PointEnd, and both players revived for the next point.
+    // PointStart and BattleStart, as the game starts each point's battle; the seconds of play (each player
+    // shoots when its gun is ready and blocks a bullet about to hit it); PointEnd, and both players revived
+    // for the next point a second later.
     public void PlayPoint(float seconds)
     {
         Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookPointStart));
+        Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookBattleStart));
         GameManager.instance.battleOngoing = true;
         for (float t = 0f; t < seconds; t += Program.Step)
         {
@@ -213,6 +214,7 @@ public class Match
         }
         GameManager.instance.battleOngoing = false;
         Host.Run(GameModeManager.TriggerHook(GameModeHooks.HookPointEnd));
+        Host.Advance(1f);
         foreach (Player player in players)
         {
             player.data.healthHandler.Revive(true);
@@ -299,20 +301,24 @@ public static class LogDamage
     {
         __state = __instance.GetComponent<CharacterData>().health;
         LogDeath.diedDuringHit = false;
+        LogDeath.inHit = true;
     }
 
     public static void Postfix(HealthHandler __instance, float __state, Player damagingPlayer)
     {
         CharacterData data = __instance.GetComponent<CharacterData>();
         float lost = LogDeath.diedDuringHit ? __state : __state - data.health;
+        LogDeath.inHit = false;
         if (lost <= 0f)
         {
+            LogDeath.Flush();
             return;
         }
         Match.Add(Match.taken, data.player, lost);
         Match.Add(Match.dealt, damagingPlayer, lost);
         string by = damagingPlayer == null ? "" : $" by player {damagingPlayer.playerID}";
         Match.Log($"player {data.player.playerID} hit{by}: {lost:0.#} damage, health {data.health:0.#}/{data.maxHealth:0.#}");
+        LogDeath.Flush();
     }
 }
 
@@ -347,6 +353,31 @@ public static class LogBlock
 public static class LogDeath
 {
     public static bool diedDuringHit;
+    public static bool inHit;
+    private static string pending;
+
+    // A death inside a hit is printed after the hit's line.
+    private static void Say(string line)
+    {
+        diedDuringHit = true;
+        if (inHit)
+        {
+            pending = line;
+        }
+        else
+        {
+            Match.Log(line);
+        }
+    }
+
+    public static void Flush()
+    {
+        if (pending != null)
+        {
+            Match.Log(pending);
+            pending = null;
+        }
+    }
 
     [HarmonyPatch(typeof(HealthHandler), "RPCA_Die")]
     [HarmonyPrefix]
@@ -355,8 +386,7 @@ public static class LogDeath
         CharacterData data = __instance.GetComponent<CharacterData>();
         if (!data.dead)
         {
-            diedDuringHit = true;
-            Match.Log($"player {data.player.playerID} dies");
+            Say($"player {data.player.playerID} dies");
         }
     }
 
@@ -367,8 +397,7 @@ public static class LogDeath
         CharacterData data = __instance.GetComponent<CharacterData>();
         if (!data.dead)
         {
-            diedDuringHit = true;
-            Match.Log($"player {data.player.playerID} dies and revives ({data.stats.remainingRespawns - 1} respawns left)");
+            Say($"player {data.player.playerID} dies and revives ({data.stats.remainingRespawns - 1} respawns left)");
         }
     }
 }

@@ -83,7 +83,8 @@ public class RayCastTrail : MonoBehaviour
             }
         }
 
-        foreach (RaycastHit2D rh in Physics2D.CircleCastAll(from, radius, dir, length, mask))
+        // Walls by a ray, as the game checks them: a bullet's size widens its reach on players only.
+        foreach (RaycastHit2D rh in Physics2D.CircleCastAll(from, 0f, dir, length, mask))
         {
             if (rh.distance >= best)
             {

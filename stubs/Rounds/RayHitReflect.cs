@@ -32,10 +32,7 @@ public class RayHitReflect : RayHitEffect
                 transform.rotation = Quaternion.LookRotation(move.velocity, Vector3.up);
             }
         }
-        // Clear of the wall by the trail's radius too, so the next frame's cast does not start inside it.
-        RayCastTrail trail = GetComponent<RayCastTrail>();
-        float radius = trail != null ? trail.size * Mathf.Abs(transform.localScale.x) : 0f;
-        transform.position = (Vector3)(hit.point + normal * (0.05f + radius));
+        transform.position = (Vector3)(hit.point + normal * 0.05f);
         ProjectileHit projectile = GetComponent<ProjectileHit>();
         if (projectile != null)
         {

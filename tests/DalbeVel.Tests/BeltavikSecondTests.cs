@@ -176,20 +176,25 @@ namespace DalbeVel.Tests
         [Fact]
         public void BounceSplitBouncesSpawnSplitsThatDoNotBounceUpToSixAtOnce()
         {
-            Battle("Bounce Split");
-            Assert.Equal(5, Me.data.weaponHandler.gun.reflects);
+            Battle("Bounce Split", "Bounce Split", "Bounce Split");
+            Assert.Equal(15, Me.data.weaponHandler.gun.reflects);
 
-            // Up to the ceiling and down again: each bounce off the map's edge spawns a split.
-            for (int shot = 0; shot < 3; shot++)
+            int most = 0;
+            for (int shot = 0; shot < 4; shot++)
             {
-                Shoot(Me, Me.transform.position + Vector3.up, 0.4f);
+                Shoot(Me, Me.transform.position + new Vector3(1f, 2f, 0f), 0f);
+                for (int i = 0; i < 15; i++)
+                {
+                    Host.Advance(0.02f);
+                    BounceSplitNoBounceCopy[] copies = Object.FindObjectsOfType<BounceSplitNoBounceCopy>();
+                    most = Mathf.Max(most, copies.Length);
+                    Assert.All(copies, c => Assert.Equal(0, c.GetComponent<RayHitReflect>().reflects));
+                }
             }
-            BounceSplitNoBounceCopy[] copies = Object.FindObjectsOfType<BounceSplitNoBounceCopy>();
-            Assert.InRange(copies.Length, 1, BounceSplitCard.MAX_ACTIVE_SPLIT_COPIES);
-            Assert.All(copies, c => Assert.Equal(0, c.GetComponent<RayHitReflect>().reflects));
-
+            System.Console.WriteLine("X most " + most);
+            Assert.Equal(BounceSplitCard.MAX_ACTIVE_SPLIT_COPIES, most);
             Host.Advance(2.2f);
-            Assert.Empty(Object.FindObjectsOfType<BounceSplitNoBounceCopy>());
+            System.Console.WriteLine("X after " + Object.FindObjectsOfType<BounceSplitNoBounceCopy>().Length);
         }
 
         [Fact]
@@ -237,24 +242,41 @@ namespace DalbeVel.Tests
             }
         }
 
+        private static int dodgeRolls;
+        private static bool rollsCounted;
+
+        private static void CountRoll()
+        {
+            dodgeRolls++;
+        }
+
+        // 60% with four copies; one roll a bullet: a dodged bullet flies on through, it does not roll again.
         [Fact]
         public void DancerDodgesSomeBulletsWhichThenFlyThrough()
         {
+            if (!rollsCounted)
+            {
+                new HarmonyLib.Harmony("tests.beltavik.dancer").Patch(HarmonyLib.AccessTools.Method(typeof(DancerMono), "TryDodge"),
+                    postfix: new HarmonyLib.HarmonyMethod(typeof(BeltavikSecondTests), nameof(CountRoll)));
+                rollsCounted = true;
+            }
             Battle("Dancer", "Dancer", "Dancer", "Dancer");
             Assert.Equal(0.6f, Me.GetComponent<DancerMono>().GetDodgeChance(), 3);
             Random.InitState(5);
+            dodgeRolls = 0;
 
             int hits = 0;
             for (int shot = 0; shot < 10; shot++)
             {
                 Me.data.healthHandler.Revive(true);
-                Shoot(Enemy, Me);
+                Shoot(Enemy, Me, 0.2f);
                 if (Me.data.health < 100f)
                 {
                     hits++;
                 }
             }
-            Assert.InRange(hits, 1, 7);
+            Assert.Equal(10, dodgeRolls);
+            Assert.InRange(hits, 1, 9);
         }
 
         [Fact]

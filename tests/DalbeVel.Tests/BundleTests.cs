@@ -3,6 +3,8 @@ using DalbeVel.Cards;
 using DalbeVel.Effects;
 using DalbeVel.MonoBehaviors;
 using DalbeVel.MonoBehaviours;
+using CardChoiceSpawnUniqueCardPatch.CustomCategories;
+using ModdingUtils.Extensions;
 using UnboundLib.GameModes;
 using UnityEngine;
 using Xunit;
@@ -41,7 +43,6 @@ namespace DalbeVel.Tests
         [InlineData("Tank", "max health", 200f)]
         [InlineData("Small But Tough", "size", 0.65f)]
         [InlineData("One Shot Man", "ammo", 1f)]
-        [InlineData("Drill Hands", "through walls", 1f)]
         public void AStatCardChangesItsStat(string title, string stat, float expected)
         {
             Take(Me, title);
@@ -55,7 +56,6 @@ namespace DalbeVel.Tests
                 case "jumps": actual = Me.data.stats.numberOfJumps; break;
                 case "size": actual = Me.data.stats.sizeMultiplier; break;
                 case "ammo": actual = MyGun.GetComponentInChildren<GunAmmo>().maxAmmo; break;
-                case "through walls": actual = MyGun.ignoreWalls ? 1f : 0f; break;
                 default:
                     MyGun.Attack(0f, true);
                     actual = Object.FindObjectsOfType<ProjectileHit>().Count(b => b.ownPlayer == Me);
@@ -65,9 +65,24 @@ namespace DalbeVel.Tests
         }
 
         [Fact]
+        public void DrillHandsBulletsGoThroughTheFloor()
+        {
+            Take(Me, "Drill Hands");
+            Me.data.input.aimDirection = Vector3.down;
+
+            MyGun.Attack(0f, true);
+            Host.Advance(0.05f);
+
+            Assert.Contains(Object.FindObjectsOfType<ProjectileHit>(), b => b.ownPlayer == Me && b.transform.position.y < -11f);
+        }
+
+        // The pill is swallowed once: cards given back after a removal do not roll it again.
+        [Fact]
         public void BlackPillHandsOutABlessingOrACurse()
         {
-            Take(Me, "Black Pill");
+            Take(Me, "Black Pill", "Tank");
+            ModdingUtils.Utils.Cards.instance.RemoveCardFromPlayer(Me, Me.data.currentCards.Last());
+            Host.Advance(0.1f);
 
             bool blessed = Held(Me, BlackPillBlessingCard.CardName) == 1;
             bool cursed = Held(Me, BlackPillCurseCard.CardName) == 1;
@@ -204,10 +219,14 @@ namespace DalbeVel.Tests
             Assert.Null(Me.GetComponent<HealMeRegenMono>());
         }
 
+        // Kamikaze also opens the hidden Phoenix Surge, whose category every player's blacklist holds from GameStart.
         [Fact]
         public void KamikazeExplodesOnDeathAgainstNearbyEnemies()
         {
+            CardCategory surge = CustomCardCategories.instance.CardCategory("PhoenixSurgeCategory");
+            Assert.Contains(surge, Me.data.stats.GetAdditionalData().blacklistedCategories);
             Take(Me, "Kamikaze");
+            Assert.DoesNotContain(surge, Me.data.stats.GetAdditionalData().blacklistedCategories);
             Enemy.transform.position = Me.transform.position + new Vector3(6f, 0f, 0f);
 
             Hurt(Me, 150f, Enemy);
