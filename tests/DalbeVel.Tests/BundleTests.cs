@@ -299,7 +299,7 @@ namespace DalbeVel.Tests
             Assert.Equal(0.7f, Me.data.stats.movementSpeed, 3);
         }
 
-        // No bounces: five of them. Some bounces: each becomes +10% health, damage and bullet speed.
+        // No bounces: five of them. Some bounces: they go, each for +10% damage and bullet speed.
         [Fact]
         public void BounceConverterGivesBouncesOrTradesThem()
         {
