@@ -83,23 +83,34 @@ namespace DalbeVel.Tests
             Assert.Equal(45f, Enemy.data.health, 3);
         }
 
+        // The stats loot changes: move speed, damage, attack speed, bullet speed, ammo.
+        private static string LootStats(Player player)
+        {
+            Gun gun = player.data.weaponHandler.gun;
+            return $"{player.data.stats.movementSpeed} {gun.damage} {gun.attackSpeed} {gun.projectileSpeed} {gun.GetComponentInChildren<GunAmmo>().maxAmmo}";
+        }
+
+        // Each battle start drops a loot at once: its owner gets a 10s boost, an enemy who takes it a 3s debuff.
         [Fact]
-        public void LootRunnerSpawnsLootThatBuffsWhoeverPicksItUp()
+        public void LootRunnerLootBoostsItsOwnerAndDebuffsAnEnemyWhoTakesIt()
         {
             Battle("Loot Runner");
-            LootRunnerPickup pickup = null;
-            for (int i = 0; i < 60 && pickup == null; i++)
-            {
-                Host.Advance(0.2f);
-                pickup = Object.FindObjectsOfType<LootRunnerPickup>().FirstOrDefault();
-            }
-            Assert.NotNull(pickup);
+            string plain = LootStats(Me);
+            LootRunnerPickup pickup = Object.FindObjectsOfType<LootRunnerPickup>().Single();
             Assert.Equal(Me.playerID, pickup.OwnerPlayerId);
-
             Me.transform.position = pickup.transform.position;
             Host.Advance(0.1f);
-            Assert.NotNull(Me.GetComponent<LootRunnerBuffEffect>());
             Assert.True(pickup == null);
+            Assert.NotEqual(plain, LootStats(Me));
+
+            Trigger(GameModeHooks.HookBattleStart);
+            pickup = Object.FindObjectsOfType<LootRunnerPickup>().Single();
+            Enemy.transform.position = pickup.transform.position;
+            Host.Advance(0.1f);
+            Assert.NotEqual(plain, LootStats(Enemy));
+            Host.Advance(3f);
+            Assert.Equal(plain, LootStats(Enemy));
+            Assert.NotEqual(plain, LootStats(Me));
         }
 
         [Fact]
@@ -121,6 +132,7 @@ namespace DalbeVel.Tests
             Battle("Executioner");
             Assert.Equal(2, Me.data.weaponHandler.gun.numberOfProjectiles);
             Me.GetComponent<ExecutionerMono>().stackCount = 25; // the 50% cap: 2% a card, +2% a copy
+            Enemy.data.maxHealth = 1000f; // out of reach of two plain bullets
 
             for (int shot = 0; shot < 10 && !Enemy.data.dead; shot++)
             {
@@ -173,6 +185,7 @@ namespace DalbeVel.Tests
             Assert.True(Enemy.data.isStunned);
         }
 
+        // Three copies: three splits a bounce; splits live two seconds and never bounce, six at most at once.
         [Fact]
         public void BounceSplitBouncesSpawnSplitsThatDoNotBounceUpToSixAtOnce()
         {
@@ -180,6 +193,7 @@ namespace DalbeVel.Tests
             Assert.Equal(15, Me.data.weaponHandler.gun.reflects);
 
             int most = 0;
+            BounceSplitNoBounceCopy first = null;
             for (int shot = 0; shot < 4; shot++)
             {
                 Shoot(Me, Me.transform.position + new Vector3(1f, 2f, 0f), 0f);
@@ -188,13 +202,13 @@ namespace DalbeVel.Tests
                     Host.Advance(0.02f);
                     BounceSplitNoBounceCopy[] copies = Object.FindObjectsOfType<BounceSplitNoBounceCopy>();
                     most = Mathf.Max(most, copies.Length);
+                    first = first ?? copies.FirstOrDefault();
                     Assert.All(copies, c => Assert.Equal(0, c.GetComponent<RayHitReflect>().reflects));
                 }
             }
-            System.Console.WriteLine("X most " + most);
             Assert.Equal(BounceSplitCard.MAX_ACTIVE_SPLIT_COPIES, most);
-            Host.Advance(2.2f);
-            System.Console.WriteLine("X after " + Object.FindObjectsOfType<BounceSplitNoBounceCopy>().Length);
+            Host.Advance(1f);
+            Assert.True(first == null);
         }
 
         [Fact]
@@ -312,7 +326,7 @@ namespace DalbeVel.Tests
         }
 
         [Fact]
-        public void KineticArmorStoresAQuarterOfTheDamageTakenForTheNextHit()
+        public void KineticArmorStoresAQuarterOfTheDamageTakenForTheNextHitUntilThePointEnds()
         {
             Battle("Kinetic Armor");
 
@@ -321,6 +335,13 @@ namespace DalbeVel.Tests
             Shoot(Me, Enemy);
             Assert.Equal(100f - 55f - 55f * 0.25f, Enemy.data.health, 3);
 
+            Enemy.data.healthHandler.Revive(true);
+            Shoot(Me, Enemy);
+            Assert.Equal(45f, Enemy.data.health, 3);
+
+            Me.data.healthHandler.Revive(true); // a revive clears the charge too
+            Shoot(Enemy, Me); // charged again, and the point ends
+            Trigger(GameModeHooks.HookPointEnd);
             Enemy.data.healthHandler.Revive(true);
             Shoot(Me, Enemy);
             Assert.Equal(45f, Enemy.data.health, 3);
