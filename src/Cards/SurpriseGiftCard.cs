@@ -6,7 +6,6 @@ using ModdingUtils.Extensions;
 using Photon.Pun;
 using UnboundLib;
 using UnboundLib.Cards;
-using UnboundLib.Networking;
 using UnboundLib.Utils;
 using UnityEngine;
 
@@ -58,32 +57,10 @@ namespace DalbeVel.Cards
             CardInfo picked = candidates[UnityEngine.Random.Range(0, candidates.Count)];
 
             if (PhotonNetwork.OfflineMode)
-                GiveCard(player.playerID, picked.name);
+                DuplicateCard.RPCA_GiveCard(player.playerID, picked.name);
             else
-                NetworkingManager.RPC(typeof(SurpriseGiftCard), nameof(RPCA_GiveCard),
+                NetworkingManager.RPC(typeof(DuplicateCard), nameof(DuplicateCard.RPCA_GiveCard),
                     player.playerID, picked.name);
-        }
-
-        [UnboundRPC]
-        public static void RPCA_GiveCard(int playerID, string cardObjectName)
-        {
-            GiveCard(playerID, cardObjectName);
-        }
-
-        private static void GiveCard(int playerID, string cardObjectName)
-        {
-            Player target = PlayerManager.instance.players.Find(p => p.playerID == playerID);
-            if (target == null) return;
-
-            CardInfo cardToGive = ModdingUtils.Utils.Cards.instance.GetCardWithObjectName(cardObjectName);
-            if (cardToGive == null)
-            {
-                DalbeVel.LogWarning($"[Surprise Gift] Card not found by object name: '{cardObjectName}'");
-                return;
-            }
-
-            ModdingUtils.Utils.Cards.instance.AddCardToPlayer(target, cardToGive, false, "", 0, 0, true);
-            ModdingUtils.Utils.CardBarUtils.instance.ShowAtEndOfPhase(target, cardToGive);
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
