@@ -169,6 +169,8 @@ public class Match
     {
         Pick(players[0], picks);
         Pick(players[1], enemyPicks);
+        // The game shows the picked cards before the first point: a second in which the cards' components start.
+        Host.Advance(1f);
         for (int point = 1; point <= points; point++)
         {
             Console.WriteLine($"-- point {point}");
@@ -261,7 +263,7 @@ public class Match
         Gun gun = data.weaponHandler.gun;
         Block block = data.block;
         Console.WriteLine($"Player {player.playerID}: cards: " + string.Join(", ", data.currentCards.Select(c => c.cardName)));
-        Console.WriteLine($"  health {data.health:0.#}/{data.maxHealth:0.#}, damage dealt {Get(dealt, player):0.#}, taken {Get(taken, player):0.#}, respawns left {data.stats.remainingRespawns}/{data.stats.respawns}");
+        Console.WriteLine($"  health {data.health:0.#}/{data.maxHealth:0.#}, damage dealt {Get(dealt, player):0.#}, taken {Get(taken, player):0.#}, respawns left {data.stats.remainingRespawns}/{data.stats.respawns}, size {player.transform.localScale.x:0.##}");
         GunAmmo ammo = gun.GetComponentInChildren<GunAmmo>();
         Console.WriteLine($"  gun: damage {gun.damage:0.##} x{gun.bulletDamageMultiplier:0.##}, attack speed {gun.attackSpeed:0.###}, projectiles {gun.numberOfProjectiles}, bursts {gun.bursts}, bullet speed {gun.projectileSpeed:0.##}, bounces {gun.reflects}, ammo {ammo.maxAmmo}, reload {ammo.ReloadTime():0.##}");
         Console.WriteLine($"  block: cooldown {block.Cooldown():0.##}, additional blocks {block.additionalBlocks}");

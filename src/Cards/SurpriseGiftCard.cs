@@ -37,18 +37,16 @@ namespace DalbeVel.Cards
             {
                 CustomCardCategories.instance.CardCategory("NoRandom"),
             };
-            List<CardCategory> blacklist = player.data.stats.GetAdditionalData().blacklistedCategories;
             var hidden = ModdingUtils.Utils.Cards.instance.HiddenCards;
 
-            // Any card the player could be offered right now, except another gift.
+            // Any card the player could be offered right now (class rule and blacklist included), except another gift.
             List<CardInfo> candidates = CardManager.cards.Values
                 .Where(c => c != null && c.enabled && c.cardInfo != null)
                 .Select(c => c.cardInfo)
                 .Where(c => c.cardName != CardName
                          && !hidden.Contains(c)
                          && (c.categories == null || !c.categories.Intersect(excluded).Any())
-                         && (c.categories == null || !c.categories.Any(blacklist.Contains))
-                         && (c.allowMultiple || !player.data.currentCards.Any(held => held != null && (held.sourceCard ?? held).cardName == c.cardName)))
+                         && ModdingUtils.Utils.Cards.instance.PlayerIsAllowedCard(player, c))
                 .ToList();
 
             if (candidates.Count == 0)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CardChoiceSpawnUniqueCardPatch.CustomCategories;
 using DalbeVel.Cards;
@@ -96,6 +97,27 @@ namespace DalbeVel.Tests
             Pick(Enemy, "Minigun", "Duplicate");
             Host.Advance(0.1f);
             Assert.Equal(new[] { "Minigun", "Duplicate", "Minigun" }, Enemy.data.currentCards.Select(c => c.cardName));
+        }
+
+        // A class's cards come only after the class card, as every random draw of the game's gives them.
+        [Fact]
+        public void SurpriseGiftHandsOnlyCardsThePlayerMayTake()
+        {
+            UnityEngine.Random.InitState(43);
+            for (int i = 0; i < 20; i++)
+            {
+                Pick(Me, "Surprise Gift");
+                Host.Advance(0.1f);
+            }
+            List<string> held = Me.data.currentCards.Select(c => c.cardName).ToList();
+            for (int i = 0; i < held.Count; i++)
+            {
+                string[] parts = held[i].Split(':');
+                if (parts.Length > 1 && (parts[0] == "Elastic" || parts[0] == "Blood Pact"))
+                {
+                    Assert.Contains(parts[0], held.Take(i));
+                }
+            }
         }
 
         [Fact]
@@ -368,8 +390,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void PhoenixSurgeLifeRevivesWithAnExplosion()
         {
-            Pick(Me, "Kamikaze");
-            ModdingUtils.Utils.Cards.instance.AddCardToPlayer(Me, Hidden("Phoenix Surge"), false, "", 0f, 0f, true);
+            Pick(Me, "Kamikaze", "Phoenix Surge");
             Begin();
             Assert.Equal(1, Me.data.stats.respawns);
             Enemy.transform.position = Me.transform.position + new Vector3(5f, 0f, 0f);

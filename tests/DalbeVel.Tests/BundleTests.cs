@@ -41,7 +41,7 @@ namespace DalbeVel.Tests
         [InlineData("Speed Demon", "max health", 75f)]
         [InlineData("Spray", "bullets fired", 3f)]
         [InlineData("Tank", "max health", 200f)]
-        [InlineData("Small But Tough", "size", 0.65f)]
+        [InlineData("Small But Tough", "size", 0.690f)]
         [InlineData("One Shot Man", "ammo", 1f)]
         public void AStatCardChangesItsStat(string title, string stat, float expected)
         {
@@ -54,7 +54,7 @@ namespace DalbeVel.Tests
                 case "max health": actual = Me.data.maxHealth; break;
                 case "bullet speed": actual = MyGun.projectileSpeed; break;
                 case "jumps": actual = Me.data.stats.numberOfJumps; break;
-                case "size": actual = Me.data.stats.sizeMultiplier; break;
+                case "size": actual = Me.transform.localScale.x; break;
                 case "ammo": actual = MyGun.GetComponentInChildren<GunAmmo>().maxAmmo; break;
                 default:
                     MyGun.Attack(0f, true);
@@ -223,10 +223,11 @@ namespace DalbeVel.Tests
         [Fact]
         public void KamikazeExplodesOnDeathAgainstNearbyEnemies()
         {
-            CardCategory surge = CustomCardCategories.instance.CardCategory("PhoenixSurgeCategory");
-            Assert.Contains(surge, Me.data.stats.GetAdditionalData().blacklistedCategories);
+            CardInfo surge = ModdingUtils.Utils.Cards.instance.HiddenCards.Single(c => c.cardName == "Phoenix Surge");
+            Assert.False(ModdingUtils.Utils.Cards.instance.PlayerIsAllowedCard(Me, surge));
             Take(Me, "Kamikaze");
-            Assert.DoesNotContain(surge, Me.data.stats.GetAdditionalData().blacklistedCategories);
+            Assert.True(ModdingUtils.Utils.Cards.instance.PlayerIsAllowedCard(Me, surge));
+            Assert.Contains(surge, CardChoice.instance.cards);
             Enemy.transform.position = Me.transform.position + new Vector3(6f, 0f, 0f);
 
             Hurt(Me, 150f, Enemy);

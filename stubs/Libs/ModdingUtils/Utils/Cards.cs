@@ -26,7 +26,8 @@ namespace ModdingUtils.Utils
         private readonly List<CardInfo> hiddenCards = new List<CardInfo>();
         private readonly List<Func<Player, CardInfo, bool>> validations = new List<Func<Player, CardInfo, bool>>();
 
-        // Cards that exist (they can be given) but are never offered in a pick.
+        // Cards recorded as hidden, so they can be found and given by name; what keeps a card out of the pool is its
+        // CustomCard.GetEnabled() returning false.
         public ReadOnlyCollection<CardInfo> HiddenCards
         {
             get { return hiddenCards.AsReadOnly(); }
@@ -34,16 +35,9 @@ namespace ModdingUtils.Utils
 
         public void AddHiddenCard(CardInfo card)
         {
-            if (card == null || hiddenCards.Contains(card))
+            if (card != null && !hiddenCards.Contains(card))
             {
-                return;
-            }
-            hiddenCards.Add(card);
-            if (CardChoice.instance != null && CardChoice.instance.cards != null)
-            {
-                List<CardInfo> pool = new List<CardInfo>(CardChoice.instance.cards);
-                pool.Remove(card);
-                CardChoice.instance.cards = pool.ToArray();
+                hiddenCards.Add(card);
             }
         }
 
@@ -73,19 +67,15 @@ namespace ModdingUtils.Utils
             return null;
         }
 
-        // May the player be offered the card: not hidden, none of its categories blacklisted for the player,
-        // not a second copy of a card that does not allow multiples, and every other library's rule.
-        internal bool PlayerIsAllowedCard(Player player, CardInfo card)
+        // May the player be offered the card: none of its categories blacklisted for the player, not a second copy
+        // of a card that does not allow multiples, and every other library's rule.
+        public bool PlayerIsAllowedCard(Player player, CardInfo card)
         {
             if (card == null || player == null)
             {
                 return false;
             }
             CardInfo source = card.sourceCard != null ? card.sourceCard : card;
-            if (hiddenCards.Contains(source) || hiddenCards.Contains(card))
-            {
-                return false;
-            }
             List<CardCategory> blacklist = player.data.stats.GetAdditionalData().blacklistedCategories;
             if (source.categories != null)
             {
@@ -117,8 +107,9 @@ namespace ModdingUtils.Utils
             return true;
         }
 
-        // Gives the card to the player: its stats through the game's ApplyCardStats, then the card's OnAddCard
-        // (the card is not among the player's cards yet), then the card into the player's cards.
+        // Gives the card to the player: the card's OnAddCard (UnboundLib calls it before the game's ApplyStats, so
+        // what it sets on the player's stats is taken in by them), then its stats through the game's ApplyCardStats,
+        // then the card into the player's cards (it is not among them during either step).
         // reassign: the card is given back after the player's cards were reset (a card was removed or replaced);
         // it gets OnReassignCard before OnAddCard, and a card that cannot be reassigned gets its stats, its place
         // among the player's cards and OnReassignCard only. A card given while the player's cards wait to be
@@ -139,9 +130,9 @@ namespace ModdingUtils.Utils
             }
             CustomCard custom = card.GetComponent<CustomCard>();
             PlayerParts parts = new PlayerParts(player);
-            ApplyStats(player, card);
             if (reassign && !card.GetAdditionalData().canBeReassigned)
             {
+                ApplyStats(player, card);
                 player.data.currentCards.Add(card);
                 if (custom != null)
                 {
@@ -158,6 +149,7 @@ namespace ModdingUtils.Utils
                     }
                     parts.Call(custom.OnAddCard);
                 }
+                ApplyStats(player, card);
                 player.data.currentCards.Add(card);
                 // A replace or removal that OnAddCard started re-applies the cards it saw: this card joins them.
                 Reassignment started = reassign ? null : PendingFor(player);
