@@ -132,7 +132,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void ArcFieldStrikesAnEnemyWithinReachEveryTick()
         {
-            Pick(Me, "Arc Field");
+            Pick(Me, "Thunder Core", "Planet", "Arc Field");
             Trigger(GameModeHooks.HookPointStart);
             Enemy.transform.position = Me.transform.position + new Vector3(3f, 0f, 0f);
 

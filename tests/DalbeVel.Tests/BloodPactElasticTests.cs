@@ -71,7 +71,7 @@ namespace DalbeVel.Tests
         [InlineData("Blood Pact: Blood Mend", "regen", 10f, 20f)]
         public void BloodBuffCardsSetTheirStatAndRaiseItWhenTheyHitAnEnemy(string title, string stat, float picked, float buffed)
         {
-            Battle("Blood Pact", title);
+            Battle("Blood Pact", "Blood Pact: Offering", title);
             Assert.Equal(picked, Stat(Me, stat), 3);
 
             Shoot(Me, Enemy);
@@ -84,7 +84,7 @@ namespace DalbeVel.Tests
         [InlineData(1)]
         public void TheBloodBuffLastsTenSecondsAndTenMoreForEachBloodHunger(int hungers)
         {
-            Battle(new[] { "Blood Pact", "Blood Pact: Blood Edge" }.Concat(Enumerable.Repeat("Blood Pact: Blood Hunger", hungers)).ToArray());
+            Battle(new[] { "Blood Pact", "Blood Pact: Offering", "Blood Pact: Blood Edge" }.Concat(Enumerable.Repeat(new[] { "Blood Pact: Offering", "Blood Pact: Blood Hunger" }, hungers).SelectMany(t => t)).ToArray());
             Gun gun = Me.data.weaponHandler.gun;
             Shoot(Me, Enemy);
             Host.Advance(9.5f + 10f * hungers);
@@ -96,7 +96,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void BloodReflexEmpowersTheShotAfterEachHit()
         {
-            Battle("Blood Pact", "Blood Pact: Blood Reflex");
+            Battle("Blood Pact", "Blood Pact: Offering", "Blood Pact: Blood Reflex");
             Enemy.data.maxHealth = Enemy.data.health = 1000f;
             float[] lost = new float[3];
             for (int i = 0; i < 3; i++)
@@ -132,7 +132,7 @@ namespace DalbeVel.Tests
         [InlineData(false)]
         public void OverdrawSurvivesALethalHitAtOneHealthAndDiesUnlessItHitsWithinFiveSeconds(bool hitBack)
         {
-            Battle("Blood Pact", "Blood Pact: Overdraw");
+            Battle("Blood Pact", "Blood Pact: Offering", "Blood Pact: Overdraw");
             Me.data.healthHandler.CallTakeDamage(Vector2.up * 200f, Me.transform.position, null, Enemy);
             Assert.False(Me.data.dead);
             Assert.Equal(1f, Me.data.health, 3);
@@ -150,7 +150,7 @@ namespace DalbeVel.Tests
         [InlineData(false)]
         public void ExecuteHealsAndReloadsWhenYouKillTheMarkedTargetYourself(bool myKill)
         {
-            Battle("Blood Pact", "Blood Pact: Execute");
+            Battle("Blood Pact", "Blood Pact: Offering", "Blood Pact: Execute");
             Me.data.healthHandler.CallTakeDamage(Vector2.up * 50f, Me.transform.position, null, Enemy);
             GunAmmo ammo = Me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
             ammo.TryUse();
@@ -163,7 +163,7 @@ namespace DalbeVel.Tests
                 Enemy.data.healthHandler.CallTakeDamage(Vector2.up * 50f, Enemy.transform.position);
             }
             Assert.True(Enemy.data.dead);
-            Assert.Equal(myKill ? 95f : 45f, Me.data.health, 3);
+            Assert.Equal(myKill ? 90.25f : 40.25f, Me.data.health, 3); // Blood Pact and its Offering: 95% of 95%
             Assert.Equal(myKill ? ammo.maxAmmo : ammo.maxAmmo - 1, ammo.CurrentAmmo());
         }
 
@@ -173,7 +173,7 @@ namespace DalbeVel.Tests
         public void ChainMarksANewTargetWhenTheMarkedOneDies(bool chain)
         {
             Player third = RoundsHost.SpawnPlayer(1);
-            Battle(chain ? new[] { "Blood Pact", "Blood Pact: Chain" } : new[] { "Blood Pact" });
+            Battle(chain ? new[] { "Blood Pact", "Blood Pact: Offering", "Blood Pact: Chain" } : new[] { "Blood Pact" });
             BloodPactMono mono = Me.GetComponent<BloodPactMono>();
             Player marked = mono.MarkedPlayerID == third.playerID ? third : Enemy;
             Assert.Equal(marked.playerID, mono.MarkedPlayerID);
@@ -186,7 +186,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void SealStopsTheMarkedTargetFromBlockingForTwoSeconds()
         {
-            Battle("Blood Pact", "Blood Pact: Seal");
+            Battle("Blood Pact", "Blood Pact: Offering", "Blood Pact: Seal");
             Enemy.data.maxHealth = Enemy.data.health = 1000f;
             for (int i = 0; i < 10 && Enemy.GetComponent<BPSealedMono>() == null; i++)
             {
@@ -240,7 +240,7 @@ namespace DalbeVel.Tests
         [InlineData("Elastic: Parry", "block", 4f, "block", 3.6f)]
         public void ElasticCardsSetTheirStatAndAddTheirEffectWhenTheHolderIsHit(string title, string stat, float picked, string hitStat, float hit)
         {
-            Battle("Elastic", title);
+            Battle("Elastic", "Elastic: Charge", title);
             Assert.Equal(picked, Stat(Me, stat), 3);
 
             Shoot(Enemy, Me);
@@ -252,7 +252,7 @@ namespace DalbeVel.Tests
         [InlineData("Elastic: Aegis", "block", 4f)]
         public void TempoAndAegisBoostsStopAtAFifthWhenStacked(string title, string stat, float basis)
         {
-            Battle("Elastic", title, title, title, title, title);
+            Battle(new[] { "Elastic" }.Concat(Enumerable.Repeat(new[] { "Elastic: Charge", title }, 5).SelectMany(t => t)).ToArray());
             Shoot(Enemy, Me);
             Assert.Equal(basis * Mathf.Pow(0.8f, 5) * 0.2f, Stat(Me, stat), 3);
         }
@@ -262,7 +262,7 @@ namespace DalbeVel.Tests
         [InlineData("Elastic: Frenzy", 6f)]
         public void PainFuelAddsThreeSecondsToTheBoostAndFrenzyOneAHit(string title, float seconds)
         {
-            Battle("Elastic", title);
+            Battle("Elastic", "Elastic: Charge", title);
             PainFuelMono mono = Me.GetComponent<PainFuelMono>();
             Shoot(Enemy, Me, 0f);
             Host.Advance(seconds - 0.2f);
@@ -274,7 +274,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void RecoupHealsAQuarterOfAHitHalfASecondLater()
         {
-            Battle("Elastic", "Elastic: Recoup");
+            Battle("Elastic", "Elastic: Charge", "Elastic: Recoup");
             Shoot(Enemy, Me);
             Assert.Equal(95f, Me.data.health, 3);
             Host.Advance(0.5f);
@@ -284,7 +284,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void ElasticReflexEmpowersTheFirstShotAfterBeingHit()
         {
-            Battle("Elastic", "Elastic: Reflex");
+            Battle("Elastic", "Elastic: Charge", "Elastic: Reflex");
             Enemy.data.maxHealth = Enemy.data.health = 1000f;
             Shoot(Enemy, Me);
             float[] lost = new float[2];

@@ -157,7 +157,12 @@ namespace DalbeVel.Tests
         [InlineData("Immunity: Safety Detonator")]
         public void ImmunityCardsSpareTheirHolderWhatStillHitsTheEnemy(string title)
         {
-            Pick(Me, title);
+            // Each immunity is Immunize's extra pick; Controlled Fire opens once two immunities are held.
+            if (title == "Immunity: Controlled Fire")
+            {
+                Pick(Me, "Immunize", "Immunity: Sonic Riot", "Immunize", "Immunity: Momentum");
+            }
+            Pick(Me, "Immunize", title);
             Host.Advance(0.1f);
 
             Assert.False(Afflicted(Me, title));
@@ -167,7 +172,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void SafetyDetonatorStillTakesTheEnemysExplosions()
         {
-            Pick(Me, "Immunity: Safety Detonator");
+            Pick(Me, "Immunize", "Immunity: Safety Detonator");
             GameObject boom = new GameObject("boom");
             boom.transform.position = Me.transform.position;
             boom.AddComponent<SpawnedAttack>().spawner = Enemy;
@@ -181,12 +186,12 @@ namespace DalbeVel.Tests
         [Fact]
         public void ControlledFireIsOpenedOnlyWhileThePlayerHoldsTwoImmunities()
         {
-            Pick(Me, "Immunity: Rooted");
+            Pick(Me, "Immunize", "Immunity: Rooted");
             Assert.Contains(Blacklist(Me), c => c.name == "ImmunityMasterCategory");
-            Pick(Me, "Immunity: Safety Detonator");
+            Pick(Me, "Immunize", "Immunity: Safety Detonator");
             Assert.DoesNotContain(Blacklist(Me), c => c.name == "ImmunityMasterCategory");
 
-            ModdingUtils.Utils.Cards.instance.RemoveCardFromPlayer(Me, Me.data.currentCards[0]);
+            ModdingUtils.Utils.Cards.instance.RemoveCardFromPlayer(Me, Me.data.currentCards[1]);
             Host.Advance(0.2f);
             Assert.Contains(Blacklist(Me), c => c.name == "ImmunityMasterCategory");
         }
@@ -233,31 +238,32 @@ namespace DalbeVel.Tests
         }
 
         [Theory]
-        [InlineData("Balance: Block", "block 0.75, damage 0.9")]
-        [InlineData("Balance: Bullets", "projectiles 2, spread 0.05, damage 0.75")]
-        [InlineData("Balance: Hitman", "damage 1.4, attackSpeed 0.375")]
-        [InlineData("Balance: Mayhem", "bounces 3, damage 0.85")]
-        [InlineData("Balance: Reload", "reload 0.7, ammo 2")]
-        [InlineData("Balance: Speed", "movementSpeed 1.3, health 85")]
-        [InlineData("Balance: Tank", "health 150, movementSpeed 0.85")]
+        [InlineData("Phenomenal Balance > Balance: Block", "block 0.75, damage 0.9")]
+        [InlineData("Phenomenal Balance > Balance: Bullets", "projectiles 2, spread 0.05, damage 0.75")]
+        [InlineData("Phenomenal Balance > Balance: Hitman", "damage 1.4, attackSpeed 0.375")]
+        [InlineData("Phenomenal Balance > Balance: Mayhem", "bounces 3, damage 0.85")]
+        [InlineData("Phenomenal Balance > Balance: Reload", "reload 0.7, ammo 2")]
+        [InlineData("Phenomenal Balance > Balance: Speed", "movementSpeed 1.3, health 85")]
+        [InlineData("Phenomenal Balance > Balance: Tank", "health 150, movementSpeed 0.85")]
         [InlineData("Chess: Pawn", "health 110, damage 1.1")]
         [InlineData("Chess: Knight", "jumps 1, movementSpeed 1.15")]
         [InlineData("Chess: Rook", "health 140, block 0.85")]
         [InlineData("Chess: Bishop", "bounces 2, damage 1.1")]
         [InlineData("Chess: Queen", "health 130, damage 1.3, movementSpeed 1.15, attackSpeed 0.255")]
-        [InlineData("Necronomicon II: Power", "damage 1.25, respawns 0")]
-        [InlineData("Necronomicon II: Flesh", "health 125")]
-        [InlineData("Necronomicon II: Haste", "attackSpeed 0.225")]
-        [InlineData("Necronomicon II: Shadow", "movementSpeed 1.25")]
-        [InlineData("Necronomicon II: Ward", "block 0.75")]
-        [InlineData("Necronomicon III: Power", "damage 1.4, respawns 1")]
-        [InlineData("Necronomicon III: Flesh", "health 140, respawns 1")]
-        [InlineData("Necronomicon III: Haste", "attackSpeed 0.18, respawns 1")]
-        [InlineData("Necronomicon III: Shadow", "movementSpeed 1.4, respawns 1")]
-        [InlineData("Necronomicon III: Ward", "block 0.6, respawns 1")]
-        public void StatCardsSetTheirStats(string title, string stats)
+        [InlineData("Necronomicon > Necronomicon II: Power", "damage 1.25, respawns 0")]
+        [InlineData("Necronomicon > Necronomicon II: Flesh", "health 106.25")]
+        [InlineData("Necronomicon > Necronomicon II: Haste", "attackSpeed 0.225")]
+        [InlineData("Necronomicon > Necronomicon II: Shadow", "movementSpeed 1.25")]
+        [InlineData("Necronomicon > Necronomicon II: Ward", "block 0.75")]
+        [InlineData("Necronomicon > Necronomicon II: Flesh > Necronomicon III: Power", "damage 1.4, respawns 1")]
+        [InlineData("Necronomicon > Necronomicon II: Power > Necronomicon III: Flesh", "health 119, respawns 1")]
+        [InlineData("Necronomicon > Necronomicon II: Power > Necronomicon III: Haste", "attackSpeed 0.18, respawns 1")]
+        [InlineData("Necronomicon > Necronomicon II: Power > Necronomicon III: Shadow", "movementSpeed 1.4, respawns 1")]
+        [InlineData("Necronomicon > Necronomicon II: Power > Necronomicon III: Ward", "block 0.6, respawns 1")]
+        public void StatCardsSetTheirStats(string titles, string stats)
         {
-            Pick(Me, title);
+            // The titles in the order a player can take them (" > "): the class card or the stages before.
+            Pick(Me, titles.Split(" > "));
 
             foreach (string[] pair in stats.Split(", ").Select(s => s.Split(' ')))
             {
@@ -286,7 +292,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void TheThirdStageWakesTheDemonWhenTheLastRespawnIsSpent()
         {
-            Pick(Me, "Necronomicon III: Power");
+            Pick(Me, "Necronomicon", "Necronomicon II: Flesh", "Necronomicon III: Power");
             Trigger(GameModeHooks.HookBattleStart);
             Trigger(GameModeHooks.HookPointStart);
             Host.Advance(0.2f);

@@ -92,15 +92,17 @@ public class CardChoice : MonoBehaviour
         if (queued.TryGetValue(player.playerID, out titles) && titles.Count > 0)
         {
             string title = titles.Dequeue();
-            foreach (CardInfo card in pool)
+            CardInfo titled = Array.Find(pool, card => card != null && string.Equals(card.cardName, title, StringComparison.OrdinalIgnoreCase));
+            if (titled == null)
             {
-                if (card != null && string.Equals(card.cardName, title, StringComparison.OrdinalIgnoreCase))
-                {
-                    return card;
-                }
+                Debug.LogError("CardChoice: no card titled " + title);
+                return null;
             }
-            Debug.LogError("CardChoice: no card titled " + title);
-            return null;
+            if (canPick(player, titled))
+            {
+                return titled;
+            }
+            Debug.LogError("CardChoice: player " + player.playerID + " may not take " + title);
         }
         List<CardInfo> allowed = new List<CardInfo>();
         foreach (CardInfo card in pool)
