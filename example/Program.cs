@@ -233,6 +233,9 @@ public class Match
             Vector3 aim = (enemy.transform.position - player.transform.position).normalized;
             player.data.aimDirection = aim;
             player.data.input.aimDirection = aim;
+            // A player aims with the mouse too: it rests on the enemy, where the game's camera shows it.
+            Input.mousePresent = true;
+            Input.mousePosition = MainCam.instance.cam.WorldToScreenPoint(enemy.transform.position);
             Gun gun = player.data.weaponHandler.gun;
             if (gun.IsReady())
             {

@@ -55,5 +55,15 @@ namespace UnityEngine
         {
             return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
         }
+
+        // The point's pixel on the screen, and its distance in front of the camera (ScreenToWorldPoint undoes it).
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Transform t = transform;
+            Vector3 local = Quaternion.Inverse(t.rotation) * (position - t.position);
+            float halfH = orthographicSize;
+            float halfW = halfH * aspect;
+            return new Vector3((local.x / halfW + 1f) * 0.5f * Screen.width, (local.y / halfH + 1f) * 0.5f * Screen.height, local.z);
+        }
     }
 }
