@@ -31,9 +31,9 @@ namespace DalbeVel.Effects
             // Add additionalBlocks * 0.2s to MIN_COOLDOWN_TIME
             float minCooldownForBlocks = player.data.block.additionalBlocks * 0.2f + MIN_COOLDOWN_TIME;
 
-            if (player.data.block.cooldown < minCooldownForBlocks)
+            if (player.data.block.Cooldown() < minCooldownForBlocks)
             {
-                player.data.block.cooldown = minCooldownForBlocks;
+                player.data.block.cooldown = minCooldownForBlocks / player.data.block.cdMultiplier - player.data.block.cdAdd;
             }
         }
     }

@@ -247,14 +247,15 @@ namespace DalbeVel.Tests
             Assert.Equal(hit, Stat(Me, hitStat), 3);
         }
 
+        // The block cooldown in force is already held at its 1.5 s floor (GARRALORBalanceMono) before the boost.
         [Theory]
-        [InlineData("Elastic: Tempo", "reload", 1.5f)]
-        [InlineData("Elastic: Aegis", "block", 4f)]
-        public void TempoAndAegisBoostsStopAtAFifthWhenStacked(string title, string stat, float basis)
+        [InlineData("Elastic: Tempo", "reload", 1.5f, 0f)]
+        [InlineData("Elastic: Aegis", "block", 4f, 1.5f)]
+        public void TempoAndAegisBoostsStopAtAFifthWhenStacked(string title, string stat, float basis, float floor)
         {
             Battle("Elastic", title, title, title, title, title);
             Shoot(Enemy, Me);
-            Assert.Equal(basis * Mathf.Pow(0.8f, 5) * 0.2f, Stat(Me, stat), 3);
+            Assert.Equal(Mathf.Max(basis * Mathf.Pow(0.8f, 5), floor) * 0.2f, Stat(Me, stat), 3);
         }
 
         [Theory]

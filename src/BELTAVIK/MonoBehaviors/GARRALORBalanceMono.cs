@@ -25,9 +25,9 @@ namespace DalbeVel.Cards
                 return;
             }
             float target = (float)(player.data.block.additionalBlocks * 0.2f + 1.5f);
-            if (player.data.block.cooldown <= target)
+            if (player.data.block.Cooldown() <= target)
             {
-                player.data.block.cooldown = target;
+                player.data.block.cooldown = target / player.data.block.cdMultiplier - player.data.block.cdAdd;
             }
             updateDelay = 0;
         }
