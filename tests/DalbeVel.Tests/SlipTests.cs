@@ -22,5 +22,34 @@ namespace DalbeVel.Tests
             Assert.Equal(1.5f, Me.data.block.Cooldown(), 3);
             Assert.Equal(1.5f, Enemy.data.block.Cooldown(), 3);
         }
+
+        // A bullet (with knockback enough to show) pushes the enemy but not the Rooted holder; dropped below
+        // the map, both are pushed back up by the edge as often, so both take the same edge hits.
+        [Fact]
+        public void RootedBlocksBulletKnockbackButNotTheEdgePush()
+        {
+            Pick(Me, "Immunity: Rooted");
+            Host.Advance(0.5f);
+            foreach (Player shooter in new[] { Enemy, Me })
+            {
+                Player target = shooter == Me ? Enemy : Me;
+                Vector2 before = target.data.playerVel.position;
+                Vector3 aim = (target.transform.position - shooter.transform.position).normalized;
+                shooter.data.aimDirection = aim;
+                shooter.data.input.aimDirection = aim;
+                shooter.data.weaponHandler.gun.knockback = 100f;
+                Assert.True(shooter.data.weaponHandler.gun.Attack(0f, true, 1f, 1f, false));
+                Host.Advance(0.4f);
+                Assert.True(target.data.health < 100f);
+                Assert.Equal(target == Me, Mathf.Abs(target.data.playerVel.position.x - before.x) < 0.01f);
+                target.data.health = 100f;
+            }
+
+            Me.data.playerVel.position = new Vector2(-10f, -25f);
+            Enemy.data.playerVel.position = new Vector2(10f, -25f);
+            Host.Advance(0.8f);
+            Assert.True(Enemy.data.health < 100f);
+            Assert.Equal(Enemy.data.health, Me.data.health);
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace DalbeVel.Patches
         private const float EFFECT_COOLDOWN = 0.15f;
         public static bool IsCalledFromOutOfBounds()
         {
+            if (OobImmunityState.IsOobFrame) return true;
             var stackTrace = new StackTrace();
             var frames = stackTrace.GetFrames();
             if (frames == null) return false;
