@@ -49,7 +49,8 @@ namespace DalbeVel.Cards
             }
             else if (gun.reflects > 0 && gun.reflects < 11)
             {
-                characterStats.health *= 1 + (buff_value * gun.reflects);
+                data.maxHealth *= 1 + (buff_value * gun.reflects);
+                data.health *= 1 + (buff_value * gun.reflects);
                 gun.damage *= 1 + (buff_value * gun.reflects);
                 gun.projectileSpeed *= 1 + (buff_value * gun.reflects);
                 gun.reflects = 0;
@@ -57,7 +58,8 @@ namespace DalbeVel.Cards
             }
             else
             {
-                characterStats.health *= 2;
+                data.maxHealth *= 2;
+                data.health *= 2;
                 gun.damage *= 2;
                 gun.projectileSpeed *= 2;
                 gun.reflects = 0;

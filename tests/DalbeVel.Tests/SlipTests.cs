@@ -51,5 +51,19 @@ namespace DalbeVel.Tests
             Assert.True(Enemy.data.health < 100f);
             Assert.Equal(Enemy.data.health, Me.data.health);
         }
+
+        // Bounce Converter trades bounces for max health, health with it: one bounce +10%, eleven or more double.
+        [Fact]
+        public void BounceConverterMultipliesMaxHealthAndHealth()
+        {
+            Pick(Enemy, "Destroyer", "Bounce Converter");
+            Assert.Equal(110f, Enemy.data.maxHealth, 3);
+            Assert.Equal(110f, Enemy.data.health, 3);
+
+            Me.data.weaponHandler.gun.reflects = 11;
+            Pick(Me, "Bounce Converter");
+            Assert.Equal(200f, Me.data.maxHealth, 3);
+            Assert.Equal(200f, Me.data.health, 3);
+        }
     }
 }
