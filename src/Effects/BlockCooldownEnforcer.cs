@@ -13,6 +13,8 @@ namespace DalbeVel.Effects
         private const float MIN_COOLDOWN_TIME = 1.5f;
         private float updateTimer = 0f;
         private Player player;
+        private float raisedFrom;
+        private float raisedTo = -1f;
 
         private void Start()
         {
@@ -31,9 +33,16 @@ namespace DalbeVel.Effects
             // Add additionalBlocks * 0.2s to MIN_COOLDOWN_TIME
             float minCooldownForBlocks = player.data.block.additionalBlocks * 0.2f + MIN_COOLDOWN_TIME;
 
+            // A raise of the base that nothing changed since is given back first, so a short boost leaves no raise behind.
+            if (player.data.block.cooldown == raisedTo)
+            {
+                player.data.block.cooldown = raisedFrom;
+            }
             if (player.data.block.Cooldown() < minCooldownForBlocks)
             {
+                raisedFrom = player.data.block.cooldown;
                 player.data.block.cooldown = minCooldownForBlocks / player.data.block.cdMultiplier - player.data.block.cdAdd;
+                raisedTo = player.data.block.cooldown;
             }
         }
     }

@@ -167,7 +167,6 @@ namespace DalbeVel.Tests
             Me.data.block.counter = 100f;
             Vector3 landed = Me.transform.position;
             Me.data.block.TryBlock();
-            Host.Advance(0.05f);
 
             Assert.True(Vector3.Distance(landed, Me.transform.position) < 0.5f);
         }

@@ -9,7 +9,8 @@ namespace DalbeVel.Tests
     public class SlipTests : GameTest
     {
         // Five Step Back take the cooldown in force under 1.5 s: Dominion's mono (alone, without the
-        // GARRALORBalanceMono every player gets) and GARRALORBalanceMono each raise it back to the floor.
+        // GARRALORBalanceMono every player gets) and GARRALORBalanceMono each raise it back to the floor, and only
+        // while it is under.
         [Fact]
         public void TheBlockCooldownFloorHoldsTheCooldownInForce()
         {
@@ -21,6 +22,16 @@ namespace DalbeVel.Tests
             Assert.NotNull(Me.GetComponent<DominionMono>());
             Assert.Equal(1.5f, Me.data.block.Cooldown(), 3);
             Assert.Equal(1.5f, Enemy.data.block.Cooldown(), 3);
+
+            // A boost held at the floor while it lasts leaves no raise behind once it ends.
+            foreach (float boost in new[] { 0.2f, 5f })
+            {
+                Me.data.block.cdMultiplier *= boost;
+                Enemy.data.block.cdMultiplier *= boost;
+                Host.Advance(1.1f);
+                Assert.Equal(1.5f, Me.data.block.Cooldown(), 3);
+                Assert.Equal(1.5f, Enemy.data.block.Cooldown(), 3);
+            }
         }
 
         // A bullet (with knockback enough to show) pushes the enemy but not the Rooted holder; dropped below
@@ -28,7 +39,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void RootedBlocksBulletKnockbackButNotTheEdgePush()
         {
-            Pick(Me, "Immunity: Rooted");
+            Pick(Me, "Immunize", "Immunity: Rooted");
             Host.Advance(0.5f);
             foreach (Player shooter in new[] { Enemy, Me })
             {

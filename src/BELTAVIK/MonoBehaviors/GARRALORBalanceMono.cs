@@ -10,6 +10,8 @@ namespace DalbeVel.Cards
         private float updateDelay = 00.10f;
         private CardInfo[] newCards;
         private Player player;
+        private float raisedFrom;
+        private float raisedTo = -1f;
 
         private void Start()
         {
@@ -25,9 +27,16 @@ namespace DalbeVel.Cards
                 return;
             }
             float target = (float)(player.data.block.additionalBlocks * 0.2f + 1.5f);
+            // A raise of the base that nothing changed since is given back first, so a short boost leaves no raise behind.
+            if (player.data.block.cooldown == raisedTo)
+            {
+                player.data.block.cooldown = raisedFrom;
+            }
             if (player.data.block.Cooldown() <= target)
             {
+                raisedFrom = player.data.block.cooldown;
                 player.data.block.cooldown = target / player.data.block.cdMultiplier - player.data.block.cdAdd;
+                raisedTo = player.data.block.cooldown;
             }
             updateDelay = 0;
         }
