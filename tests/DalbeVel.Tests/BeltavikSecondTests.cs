@@ -180,7 +180,7 @@ namespace DalbeVel.Tests
             Assert.Equal(130f, Me.data.maxHealth, 3);
 
             Me.data.block.TryBlock();
-            Host.Advance(0.4f);
+            Host.Advance(0.5f);
             Assert.True(Vector3.Distance(Me.transform.position, Enemy.transform.position) < 2f);
             Assert.True(Enemy.data.isStunned);
         }
@@ -318,6 +318,7 @@ namespace DalbeVel.Tests
 
             Me.data.block.TryBlock();
             BombermanMine mine = Object.FindObjectsOfType<BombermanMine>().Single();
+            Me.transform.position += new Vector3(5f, 0f, 0f); // off the mine, which would go off under its owner
             Host.Advance(2.1f);
             Enemy.transform.position = mine.transform.position + Vector3.right;
             Host.Advance(0.1f);

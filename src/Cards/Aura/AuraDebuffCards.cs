@@ -82,6 +82,33 @@ namespace DalbeVel.Cards
         }
     }
 
+    /// <summary>
+    /// Blood Rot: each hit the victim deals takes a share of its damage from the victim's own health, through BloodRotEffect.
+    /// </summary>
+    public abstract class BloodRotDebuffCardBase : AuraDebuffCardBase
+    {
+        protected abstract float Drain { get; }
+
+        public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            BloodRotEffect rot = player.gameObject.GetComponent<BloodRotEffect>();
+            if (rot == null)
+            {
+                rot = player.gameObject.AddComponent<BloodRotEffect>();
+            }
+            rot.drain += Drain;
+        }
+
+        public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            BloodRotEffect rot = player.gameObject.GetComponent<BloodRotEffect>();
+            if (rot != null)
+            {
+                rot.drain -= Drain;
+            }
+        }
+    }
+
     public class WeakenedDebuffCard : WeakenedDebuffCardBase
     {
         protected override float HealReduction => 0.3f;
@@ -204,13 +231,9 @@ namespace DalbeVel.Cards
         }
     }
 
-    public class BloodRotDebuffCard : AuraDebuffCardBase
+    public class BloodRotDebuffCard : BloodRotDebuffCardBase
     {
-        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
-        {
-            base.SetupCard(cardInfo, gun, cardStats, statModifiers, block);
-            statModifiers.lifeSteal = -0.15f;
-        }
+        protected override float Drain => 0.15f;
         protected override string GetTitle() => "Blood Rot";
         protected override string GetDescription() => "Damage you deal drains 15% of it from your own health. Given by an enemy's Aura: Blood Rot.";
         protected override CardInfoStat[] GetStats()
@@ -376,13 +399,9 @@ namespace DalbeVel.Cards
         }
     }
 
-    public class BloodRotBossDebuffCard : AuraDebuffCardBase
+    public class BloodRotBossDebuffCard : BloodRotDebuffCardBase
     {
-        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
-        {
-            base.SetupCard(cardInfo, gun, cardStats, statModifiers, block);
-            statModifiers.lifeSteal = -0.3f;
-        }
+        protected override float Drain => 0.3f;
         protected override string GetTitle() => "Blood Rot (Boss)";
         protected override string GetDescription() => "Damage you deal drains 30% of it from your own health. Given by an enemy's Aura: Blood Rot, held with another aura.";
         protected override CardInfoStat[] GetStats()

@@ -358,6 +358,9 @@ namespace DalbeVel.Patches
 
             var slow = __instance.GetComponent<SlowStepEffect>();
             if (slow != null) slow.ResetAfterFullReset(__instance.data);
+
+            var rot = __instance.GetComponent<BloodRotEffect>();
+            if (rot != null) rot.ResetAfterFullReset();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game ROUNDS: the game's own cards that mods read: Empower (the Resources prefab "0 cards/Empower") and Target Bounce (in the card pool).
+// Stand-in for the game ROUNDS: the game's own cards that mods read: Empower (the Resources prefab "0 cards/Empower"), Overpower and Target Bounce (in the card pool).
 using UnityEngine;
 
 internal static class GameCards
@@ -18,6 +18,20 @@ internal static class GameCards
         empowerCard.GetComponent<CharacterStatModifiers>().AddObjectToPlayer = empower;
         Resources.Add("0 cards/Empower", empowerCard);
 
+        // Overpower (in the card pool): its player object's SpawnObjects holds the blast, whose first two children are
+        // the game's particles and ring; here they draw nothing.
+        GameObject overpowerCard = Card("Overpower");
+        overpowerCard.GetComponent<CardInfo>().cardName = "Overpower";
+        GameObject overpower = new GameObject("A_Overpower");
+        overpower.SetActive(false);
+        overpower.transform.SetParent(overpowerCard.transform, false);
+        GameObject blast = new GameObject("E_Overpower");
+        blast.transform.SetParent(overpowerCard.transform, false);
+        new GameObject("Particles").transform.SetParent(blast.transform, false);
+        new GameObject("Ring").transform.SetParent(blast.transform, false);
+        overpower.AddComponent<SpawnObjects>().objectToSpawn = new[] { blast };
+        overpowerCard.GetComponent<CharacterStatModifiers>().AddObjectToPlayer = overpower;
+
         GameObject targetBounce = Card("TargetBounce");
         targetBounce.GetComponent<CardInfo>().cardName = "Target Bounce";
         GameObject bounce = new GameObject("A_ScreenEdgeBounce");
@@ -28,7 +42,8 @@ internal static class GameCards
         gun.reflects = 1;
         gun.objectsToSpawn = new[] { new ObjectsToSpawn { AddToProjectile = bounce } };
         CardInfo[] pool = CardChoice.instance.cards;
-        System.Array.Resize(ref pool, pool.Length + 1);
+        System.Array.Resize(ref pool, pool.Length + 2);
+        pool[pool.Length - 2] = overpowerCard.GetComponent<CardInfo>();
         pool[pool.Length - 1] = targetBounce.GetComponent<CardInfo>();
         CardChoice.instance.cards = pool;
     }

@@ -1,5 +1,6 @@
 // Stand-in for the game ROUNDS: HealthHandler, a player's damage, healing, knockback, death and revival.
 using System;
+using System.Collections;
 using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
@@ -140,7 +141,9 @@ public class HealthHandler : Damagable
         PlayerManager.instance.PlayerDied(player);
     }
 
-    // The game's phoenix death: one respawn fewer, and the player comes back at full health.
+    // The game's phoenix death: one respawn fewer, and the player comes back at full health a moment after it.
+    private const float PhoenixReviveDelay = 0.5f;
+
     [PunRPC]
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RPCA_Die_Phoenix(Vector2 deathDirection)
@@ -155,7 +158,16 @@ public class HealthHandler : Damagable
         {
             dot.StopAllCoroutines();
         }
-        Revive(false);
+        StartCoroutine(ReviveAfterPhoenixDeath());
+    }
+
+    private IEnumerator ReviveAfterPhoenixDeath()
+    {
+        yield return new WaitForSeconds(PhoenixReviveDelay);
+        if (isRespawning)
+        {
+            Revive(false);
+        }
     }
 
     public void Revive(bool isFullRevive = true)
@@ -180,7 +192,7 @@ public class HealthHandler : Damagable
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Heal(float healAmount)
     {
-        if (healAmount == 0f || data.dead)
+        if (healAmount == 0f || data.dead || data.health >= data.maxHealth)
         {
             return;
         }

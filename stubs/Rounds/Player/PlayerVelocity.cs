@@ -3,7 +3,9 @@ using UnityEngine;
 
 public class PlayerVelocity : MonoBehaviour
 {
-    // Run speed and jump speed in units per second at movementSpeed 1 and jump 1.
+    // Run speed and jump speed in units per second at movementSpeed 1 and jump 1. velocity.x approaches its target by a
+    // share of the difference each second (10 on the ground, 4 in the air, 2 toward 0 when stunned: 100, 40 and 20 u/s²
+    // off run speed), so a steady force leaves a steady drift of force / share.
     public const float BaseSpeed = 10f;
     public const float BaseJump = 22f;
 
@@ -52,7 +54,7 @@ public class PlayerVelocity : MonoBehaviour
         if (!data.isStunned)
         {
             float target = data.input.direction.x * BaseSpeed * data.stats.movementSpeed * (1f - data.stats.slow);
-            velocity.x = Mathf.MoveTowards(velocity.x, target, (data.isGrounded ? 100f : 40f) * dt);
+            velocity.x += (target - velocity.x) * (data.isGrounded ? 10f : 4f) * dt;
             if (data.input.jumpWasPressed)
             {
                 data.input.jumpWasPressed = false;
@@ -61,7 +63,7 @@ public class PlayerVelocity : MonoBehaviour
         }
         else
         {
-            velocity.x = Mathf.MoveTowards(velocity.x, 0f, 20f * dt);
+            velocity.x -= velocity.x * 2f * dt;
         }
 
         Vector2 to = position + velocity * dt;

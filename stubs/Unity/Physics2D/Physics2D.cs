@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
 
+        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+
         private static bool stepping;
         private static readonly HashSet<(int, int)> ignoredPairs = new HashSet<(int, int)>();
         private static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
@@ -181,6 +183,11 @@ namespace UnityEngine
             }
         }
 
+        internal static bool Ignored(Collider2D a, Collider2D b)
+        {
+            return ignoredPairs.Contains(PairKey(a, b));
+        }
+
         private static (int, int) PairKey(Collider2D a, Collider2D b)
         {
             int x = a.GetInstanceID();
@@ -190,7 +197,7 @@ namespace UnityEngine
 
         // ---- the fixed step ----
 
-        // Moves each body by its velocity (no gravity, no collision response), then sends OnTriggerEnter2D
+        // Moves each body by its velocity (Rigidbody2D.Advance: gravity, stopping on solid colliders), then sends OnTriggerEnter2D
         // for each new overlap of a trigger with another collider when either has a Rigidbody2D.
         private static void Simulate()
         {

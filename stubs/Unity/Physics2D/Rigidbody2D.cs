@@ -75,6 +75,10 @@ namespace UnityEngine
 
         internal void Advance(float dt)
         {
+            if (!isKinematic)
+            {
+                velocityValue += Physics2D.gravity * gravityScale * dt;
+            }
             if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0)
             {
                 velocityValue.x = 0f;
@@ -89,12 +93,32 @@ namespace UnityEngine
             }
             if (velocityValue.x != 0f || velocityValue.y != 0f)
             {
-                position = position + velocityValue * dt;
+                position = position + Step(velocityValue * dt);
             }
             if (angularVelocity != 0f)
             {
                 transform.rotation = transform.rotation * Quaternion.Euler(0f, 0f, angularVelocity * dt);
             }
+        }
+
+        // A non-kinematic body's collider stops on the first solid collider in its step: no trigger, on no body, not ignored with it.
+        private Vector2 Step(Vector2 step)
+        {
+            Collider2D own = isKinematic ? null : GetComponent<Collider2D>();
+            if (own == null || own.isTrigger)
+            {
+                return step;
+            }
+            own.GetWorldCircle(out _, out float radius);
+            foreach (RaycastHit2D hit in Physics2D.CircleCastAll(position, radius, step, step.magnitude, ~0))
+            {
+                if (!hit.collider.isTrigger && hit.collider.attachedRigidbody == null && !Physics2D.Ignored(own, hit.collider))
+                {
+                    velocityValue = Vector2.zero;
+                    return step.normalized * hit.distance;
+                }
+            }
+            return step;
         }
     }
 
