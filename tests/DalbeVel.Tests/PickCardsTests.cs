@@ -93,6 +93,7 @@ namespace DalbeVel.Tests
         [InlineData("Phenomenal Balance", "BalanceCard", "NonBalanceCard")]
         public void ClassCardsGiveOneExtraPickAmongTheirCardsOnly(string title, string sub, string non)
         {
+            Random.InitState(1);
             Pick(Me, title);
             RandomPick(Me);
 
