@@ -17,6 +17,15 @@ namespace DalbeVel.Tests
             GameManager.instance.battleOngoing = true;
         }
 
+        // The holder dies with the enemy 16 m away, out of Kamikaze's 15 m, and the enemy is then brought within 5 m.
+        private void DieAndBringTheEnemyIn()
+        {
+            Me.data.healthHandler.CallTakeDamage(Vector2.up * 1000f, Me.transform.position, null, Enemy, true);
+            Host.Advance(0.1f);
+            Assert.Equal(100f, Enemy.data.health, 3);
+            Enemy.transform.position = Me.transform.position + new Vector3(5f, 0f, 0f);
+        }
+
         // The mine is tossed up, falls back onto the floor (top at y -9), arms and goes off under its owner and the
         // enemy beside it: the enemy takes the blast, the owner (Safety Detonator) none.
         [Fact]
@@ -50,18 +59,14 @@ namespace DalbeVel.Tests
             Assert.True(Enemy.data.health < 100f, "enemy health " + Enemy.data.health);
         }
 
-        // The enemy, out of the death blast's 15 m, is brought within 10 m before the revive: the revive's blast hits it.
+        // The enemy is brought within 10 m before the revive: the revive's blast hits it.
         [Fact]
         public void PhoenixSurgesReviveBlastHitsAnEnemyBroughtInAfterTheDeath()
         {
             Pick(Me, "Kamikaze");
             ModdingUtils.Utils.Cards.instance.AddCardToPlayer(Me, DalbeVel.hiddenCards.Single(c => c.cardName == "Phoenix Surge"), false, "", 0f, 0f, true);
             Begin();
-
-            Me.data.healthHandler.CallTakeDamage(Vector2.up * 1000f, Me.transform.position, null, Enemy, true);
-            Host.Advance(0.1f);
-            Assert.Equal(100f, Enemy.data.health, 3);
-            Enemy.transform.position = Me.transform.position + new Vector3(5f, 0f, 0f);
+            DieAndBringTheEnemyIn();
 
             Host.Advance(1f);
             Assert.False(Me.data.dead);
@@ -70,14 +75,12 @@ namespace DalbeVel.Tests
 
         // Kamikaze's own blast (its mono going while its holder lies dead) takes its visual from the game's Overpower card.
         [Fact]
-        public void KamikazesBlastBuildsItsVisualFromOverpower()
+        public void KamikazesOwnBlastGoesOffWithItsVisualFromOverpower()
         {
             Pick(Me, "Kamikaze");
             Begin();
-            Me.data.healthHandler.CallTakeDamage(Vector2.up * 1000f, Me.transform.position, null, Enemy, true);
-            Host.Advance(0.1f);
+            DieAndBringTheEnemyIn();
             Assert.True(Me.data.dead);
-            Enemy.transform.position = Me.transform.position + new Vector3(5f, 0f, 0f);
 
             ModdingUtils.Utils.Cards.instance.RemoveCardFromPlayer(Me, Me.data.currentCards.Single(c => c.cardName == "Kamikaze"));
             Host.Advance(0.1f);

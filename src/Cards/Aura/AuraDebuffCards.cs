@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnboundLib;
 using UnboundLib.Cards;
 
 namespace DalbeVel.Cards
@@ -91,21 +92,12 @@ namespace DalbeVel.Cards
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            BloodRotEffect rot = player.gameObject.GetComponent<BloodRotEffect>();
-            if (rot == null)
-            {
-                rot = player.gameObject.AddComponent<BloodRotEffect>();
-            }
-            rot.drain += Drain;
+            player.gameObject.GetOrAddComponent<BloodRotEffect>().drain += Drain;
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            BloodRotEffect rot = player.gameObject.GetComponent<BloodRotEffect>();
-            if (rot != null)
-            {
-                rot.drain -= Drain;
-            }
+            player.gameObject.GetOrAddComponent<BloodRotEffect>().drain -= Drain;
         }
     }
 
