@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnboundLib;
 using UnboundLib.Cards;
 
 namespace DalbeVel.Cards
@@ -79,6 +80,24 @@ namespace DalbeVel.Cards
             {
                 slow.RemoveSlow(MovementFactor);
             }
+        }
+    }
+
+    /// <summary>
+    /// Blood Rot: each hit the victim deals takes a share of its damage from the victim's own health, through BloodRotEffect.
+    /// </summary>
+    public abstract class BloodRotDebuffCardBase : AuraDebuffCardBase
+    {
+        protected abstract float Drain { get; }
+
+        public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            player.gameObject.GetOrAddComponent<BloodRotEffect>().drain += Drain;
+        }
+
+        public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
+        {
+            player.gameObject.GetOrAddComponent<BloodRotEffect>().drain -= Drain;
         }
     }
 
@@ -204,13 +223,9 @@ namespace DalbeVel.Cards
         }
     }
 
-    public class BloodRotDebuffCard : AuraDebuffCardBase
+    public class BloodRotDebuffCard : BloodRotDebuffCardBase
     {
-        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
-        {
-            base.SetupCard(cardInfo, gun, cardStats, statModifiers, block);
-            statModifiers.lifeSteal = -0.15f;
-        }
+        protected override float Drain => 0.15f;
         protected override string GetTitle() => "Blood Rot";
         protected override string GetDescription() => "Damage you deal drains 15% of it from your own health. Given by an enemy's Aura: Blood Rot.";
         protected override CardInfoStat[] GetStats()
@@ -376,13 +391,9 @@ namespace DalbeVel.Cards
         }
     }
 
-    public class BloodRotBossDebuffCard : AuraDebuffCardBase
+    public class BloodRotBossDebuffCard : BloodRotDebuffCardBase
     {
-        public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
-        {
-            base.SetupCard(cardInfo, gun, cardStats, statModifiers, block);
-            statModifiers.lifeSteal = -0.3f;
-        }
+        protected override float Drain => 0.3f;
         protected override string GetTitle() => "Blood Rot (Boss)";
         protected override string GetDescription() => "Damage you deal drains 30% of it from your own health. Given by an enemy's Aura: Blood Rot, held with another aura.";
         protected override CardInfoStat[] GetStats()
