@@ -156,7 +156,6 @@ namespace DalbeVel.Tests
         [Fact]
         public void RandomTeleportMovesTheBlockerOnlyOffCooldown()
         {
-            UnityEngine.Random.InitState(3); // a point above the floor, where the player lands
             Take(Me, "Random Teleport");
             Vector3 start = Me.transform.position;
             Me.data.block.TryBlock();

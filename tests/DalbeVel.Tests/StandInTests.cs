@@ -50,7 +50,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void OnePlanetDrawsTheEnemyIntoArcField()
         {
-            Pick(Me, "Arc Field", "Planet");
+            Pick(Me, "Thunder Core", "Planet", "Arc Field");
             Begin();
 
             Host.Advance(9f);
@@ -63,8 +63,7 @@ namespace DalbeVel.Tests
         [Fact]
         public void PhoenixSurgesReviveBlastHitsAnEnemyBroughtInAfterTheDeath()
         {
-            Pick(Me, "Kamikaze");
-            ModdingUtils.Utils.Cards.instance.AddCardToPlayer(Me, DalbeVel.hiddenCards.Single(c => c.cardName == "Phoenix Surge"), false, "", 0f, 0f, true);
+            Pick(Me, "Kamikaze", "Phoenix Surge");
             Begin();
             DieAndBringTheEnemyIn();
 
