@@ -215,6 +215,7 @@ namespace DalbeVel.Cards
         {
             if (victim == null || victim.data == null || victim.data.dead) return;
             if (owner == null || owner.data == null || owner.data.dead) return;
+            if (!owner.data.view.IsMine) return;
             
             float damageAmount = victim.data.maxHealth * burnDamagePerTick;
             victim.data.healthHandler.CallTakeDamage(

@@ -314,7 +314,8 @@ namespace DalbeVel.Cards
                     float falloff = 1f - dist / radius;
                     float dmg = damage * falloff;
                     Vector2 direction = (playerFeet - (Vector2)impactPos).normalized;
-                    player.data.healthHandler.CallTakeDamage(direction * dmg, impactPos, null, owner, true);
+                    if (owner.data.view.IsMine)
+                        player.data.healthHandler.CallTakeDamage(direction * dmg, impactPos, null, owner, true);
                 }
             }
         }

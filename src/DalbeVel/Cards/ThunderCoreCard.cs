@@ -341,7 +341,8 @@ namespace DalbeVel.Cards
                     Vector2 hitDirection = (playerPos - fluctuationCenter).normalized;
                     
                     // Наносим электрический урон через нативную систему CallTakeDamage
-                    player.data.healthHandler.CallTakeDamage(hitDirection * electricDamage, fluctuationCenter, null, owner, true);
+                    if (owner.data.view.IsMine)
+                        player.data.healthHandler.CallTakeDamage(hitDirection * electricDamage, fluctuationCenter, null, owner, true);
                     
                     // Создаём молнию от флуктуации к игроку
                     CreateLightningArc(player, fluctuationCenter);
