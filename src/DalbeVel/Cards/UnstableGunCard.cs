@@ -15,7 +15,7 @@ namespace DalbeVel.Cards
             Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             gun.projectileColor = new Color(1f,0f,0f,1f);
-            System.Random rnd = new System.Random();
+            System.Random rnd = new System.Random(player.playerID * 1000 + data.currentCards.Count);
 
             int multi_dmg = rnd.Next(3, 5);
             gun.damage *= (multi_dmg * 1f);
