@@ -183,6 +183,16 @@ namespace DalbeVel.Tests
             Assert.True(Me.data.health < 100f);
         }
 
+        // A new game clears Anti Radar's cache; the held card answers for it again.
+        [Fact]
+        public void AntiRadarHoldsAfterItsCacheIsCleared()
+        {
+            Pick(Me, "Immunize", "Immunity: Anti Radar");
+            Trigger(GameModeHooks.HookGameStart);
+
+            Assert.False(Afflicted(Me, "Immunity: Anti Radar"));
+        }
+
         // Controlled Fire ("Any Immunity + Any Immunity") is opened by the second immunity card, closed again below two.
         [Fact]
         public void ControlledFireIsOpenedOnlyWhileThePlayerHoldsTwoImmunities()

@@ -47,7 +47,7 @@ namespace DalbeVel.Cards
             if (player.data?.currentCards == null) return false;
 
             bool has = player.data.currentCards.Any(c =>
-                c != null && c.cardName == "Anti Radar"
+                c != null && c.cardName == "Immunity: Anti Radar"
             );
 
             _immunityCache[player.playerID] = has;
