@@ -119,7 +119,16 @@ namespace DalbeVel.MonoBehaviors
             cooldownRemaining = COOLDOWN;
 
             Vector2 target = GetAimPoint();
-            SunStrikeWarningEffect.Create(target, RADIUS, STRIKE_DELAY, WarningColor);
+            if (PhotonNetwork.OfflineMode)
+                RPCA_BeginSunStrike(player.playerID, target.x, target.y);
+            else
+                NetworkingManager.RPC(
+                    typeof(SunStrikeMono),
+                    nameof(RPCA_BeginSunStrike),
+                    player.playerID,
+                    target.x,
+                    target.y
+                );
             StartImpactDelay(player.playerID, target);
         }
 
