@@ -78,6 +78,11 @@ namespace DalbeVel.Cards
                 return;
             }
 
+            if (iconRoot != null && !iconRoot.activeSelf)
+            {
+                iconRoot.SetActive(true);
+            }
+
             if (followTarget == null)
             {
                 followTarget = ResolveFollowTarget(player, out anchorLocalPosition);
