@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DalbeVel.Tests
 {
-    // BELTAVIK, the first group: Soul Piercer to Rollback (issue 15).
+    // BELTAVIK, the first group: Soul Piercer to Rollback.
     public class BeltavikFirstTests : GameTest
     {
         // The picked cards' Start runs, then battle and point start as the game runs them.

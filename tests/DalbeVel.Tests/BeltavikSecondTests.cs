@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DalbeVel.Tests
 {
-    // The BELTAVIK cards of the second group (issue 16), each picked by title and played.
+    // The BELTAVIK cards of the second group, each picked by title and played.
     public class BeltavikSecondTests : GameTest
     {
         // Picks the titles for Me, then the battle, a point start and a frame (the new components start).

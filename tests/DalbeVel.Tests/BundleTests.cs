@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DalbeVel.Tests
 {
-    // The IS, DRON and GARRALOR stand-alone cards (issue 14).
+    // The IS, DRON and GARRALOR stand-alone cards.
     public class BundleTests : GameTest
     {
         private Gun MyGun => Me.data.weaponHandler.gun;

@@ -1,4 +1,4 @@
-// Issue 22: picks by title only as the game offers them, and the mouse on the aimed enemy (Sun Strike).
+// The example host: picks by title only as the game offers them, and the mouse on the aimed enemy (Sun Strike).
 using System;
 using System.IO;
 using System.Linq;

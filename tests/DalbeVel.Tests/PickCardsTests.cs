@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DalbeVel.Tests
 {
-    // Issue 12: Calibrate, Immunize and the immunities, Phenomenal Balance, chess, the Necronomicon chain.
+    // Calibrate, Immunize and the immunities, Phenomenal Balance, chess, the Necronomicon chain.
     public class PickCardsTests : GameTest
     {
         // One pick round with no title queued: a random card that the player's blacklist allows.

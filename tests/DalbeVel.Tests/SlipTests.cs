@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DalbeVel.Tests
 {
-    // Issue 21: slips in the mod seen in play (the block cooldown floor, Immunity: Rooted at the map's edge, Bounce Converter's health).
+    // Slips in the mod seen in play (the block cooldown floor, Immunity: Rooted at the map's edge, Bounce Converter's health).
     public class SlipTests : GameTest
     {
         // Five Step Back take the cooldown in force under 1.5 s: Dominion's mono (alone, without the

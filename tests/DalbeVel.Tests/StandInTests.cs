@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DalbeVel.Tests
 {
-    // Issue 20: the game and engine stand-ins where cards depend on them.
+    // The game and engine stand-ins where cards depend on them.
     public class StandInTests : GameTest
     {
         private static void Begin()
