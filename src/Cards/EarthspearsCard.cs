@@ -380,7 +380,7 @@ namespace DalbeVel.Cards
         {
             // For large/small players, adjust ray range and filter out invalid surfaces
             float rayRange = 0.5f + (playerSize * 0.5f);
-            Vector2 rayStart = new Vector2(groundPos.x, groundPos.y + MIN_AIR_TIME);
+            Vector2 rayStart = new Vector2(groundPos.x, groundPos.y + 0.2f);
             RaycastHit2D[] hits = Physics2D.RaycastAll(rayStart, Vector2.down, rayRange);
             
             foreach (RaycastHit2D hit in hits)
@@ -434,7 +434,7 @@ namespace DalbeVel.Cards
             // Fallback: use ray bounds
             float raySearchHeight = 0.1f + ((playerSize - 1f) * 0.2f);
             float rayDistance = 0.5f + ((playerSize - 1f) * 0.3f);
-            Vector2 rayStart = (Vector2)(groundPos + Vector3.up * raySearchHeight);
+            Vector2 rayStart = groundPos + Vector3.up * raySearchHeight;
             RaycastHit2D[] hits = Physics2D.RaycastAll(rayStart, Vector2.down, rayDistance);
 
             foreach (RaycastHit2D hit in hits)
@@ -456,13 +456,13 @@ namespace DalbeVel.Cards
         {
             if (collider == null || collider.isTrigger) return false;
             
-            GameObject obj = collider.gameObject;
-            int layerIndex = obj.layer;
+            GameObject go = collider.gameObject;
+            int layerIndex = go.layer;
             string layerName = LayerMask.LayerToName(layerIndex);
             
             // Background check
             if (layerName == "BackgroundObject") return false;
-            if (obj.name.Contains("_BG")) return false;
+            if (go.name.Contains("_BG")) return false;
             
             // Player check
             if (collider.GetComponent<Player>() != null) return false;
@@ -571,7 +571,7 @@ namespace DalbeVel.Cards
                     {
                         // Brightness is highest at the center line and falls off toward the edges
                         float brightness = 1f - (distFromCenter / Mathf.Max(1f, halfWidth));
-                        float alpha = DAMAGE_PER_SPEED + brightness * 0.3f; // 0.7-1.0
+                        float alpha = 0.7f + brightness * 0.3f; // 0.7-1.0
                         alpha = alpha * (0.6f + progress * 0.4f); // Scaled by height
                         
                         // Soft edges
