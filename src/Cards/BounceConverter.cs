@@ -29,11 +29,11 @@ namespace DalbeVel.Cards
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
 
-         var allcards = typeof(CardManager).GetField("activeCards", BindingFlags.Static | BindingFlags.NonPublic)
+         var activeCards = typeof(CardManager).GetField("activeCards", BindingFlags.Static | BindingFlags.NonPublic)
               .GetValue(null) as ObservableCollection<CardInfo>;
          var inactiveCards = (List<CardInfo>)typeof(CardManager).GetField("inactiveCards", BindingFlags.Static | BindingFlags.NonPublic)
            .GetValue(null);
-         ObjectsToSpawn objectToSpawn = new List<ObjectsToSpawn>(allcards.ToList().Concat(inactiveCards).ToList().Where(card => card.gameObject.name == "TargetBounce").ToList()[0].GetComponent<Gun>().objectsToSpawn).Where(
+         ObjectsToSpawn objectToSpawn = new List<ObjectsToSpawn>(activeCards.ToList().Concat(inactiveCards).ToList().Where(card => card.gameObject.name == "TargetBounce").ToList()[0].GetComponent<Gun>().objectsToSpawn).Where(
                  objectToSpawn => objectToSpawn.AddToProjectile.GetComponent<ScreenEdgeBounce>() != null).ToList()[0];
 
             List<ObjectsToSpawn> list = gun.objectsToSpawn.ToList<ObjectsToSpawn>();
