@@ -31,15 +31,15 @@ namespace DalbeVel.Cards
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            DancerMono stack = player.gameObject.GetComponent<DancerMono>();
+            DancerMono dancer = player.gameObject.GetComponent<DancerMono>();
 
-            if (stack != null)
+            if (dancer != null)
             {
-                stack.RemoveStack();
+                dancer.RemoveStack();
 
-                if (stack.stackCount <= 0)
+                if (dancer.stackCount <= 0)
                 {
-                    Object.Destroy(stack);
+                    Object.Destroy(dancer);
                 }
             }
         }
