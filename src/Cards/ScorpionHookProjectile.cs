@@ -57,7 +57,7 @@ namespace DalbeVel.Cards
 			spawnPosition = base.transform.position;
 			lastPosition = base.transform.position;
 			ActiveHooks[hookID] = this;
-			if ((UnityEngine.Object)projectileHit != (UnityEngine.Object)null && projectileHit.effects != null && !projectileHit.effects.Contains(this))
+			if (projectileHit != null && projectileHit.effects != null && !projectileHit.effects.Contains(this))
 			{
 				projectileHit.effects.Insert(0, this);
 			}
@@ -78,7 +78,7 @@ namespace DalbeVel.Cards
 			{
 				lastPosition = base.transform.position;
 			}
-			if ((UnityEngine.Object)projectileHit != (UnityEngine.Object)null && projectileHit.effects != null && !projectileHit.effects.Contains(this))
+			if (projectileHit != null && projectileHit.effects != null && !projectileHit.effects.Contains(this))
 			{
 				projectileHit.effects.Insert(0, this);
 			}
@@ -100,21 +100,21 @@ namespace DalbeVel.Cards
 				return;
 			}
 			elapsed += Time.deltaTime;
-			Player playerWithID = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
-			Player playerWithID2 = ScorpionHookMono.GetPlayerWithID(targetPlayerID);
-			if (!IsValidTarget(playerWithID, playerWithID2) || elapsed >= 1.35f)
+			Player owner = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
+			Player target = ScorpionHookMono.GetPlayerWithID(targetPlayerID);
+			if (!IsValidTarget(owner, target) || elapsed >= MAX_LIFETIME)
 			{
 				ClearHook();
 				return;
 			}
-			if (HasOwnerAuthority(playerWithID))
+			if (HasOwnerAuthority(owner))
 			{
-				if (CheckInitialOverlap(playerWithID) || MoveAndCheckCollision(playerWithID))
+				if (CheckInitialOverlap(owner) || MoveAndCheckCollision(owner))
 				{
 					return;
 				}
 			}
-			else if (CheckInitialOverlapVisual(playerWithID) || MoveAndPredictCollisionVisual(playerWithID))
+			else if (CheckInitialOverlapVisual(owner) || MoveAndPredictCollisionVisual(owner))
 			{
 				return;
 			}
@@ -142,7 +142,7 @@ namespace DalbeVel.Cards
 		private void UpdateDetachedFade()
 		{
 			fadeElapsed += Time.deltaTime;
-			float a = Mathf.Clamp01(fadeElapsed / 0.65f);
+			float a = Mathf.Clamp01(fadeElapsed / DETACHED_FADE_LIFETIME);
 			ApplyAlpha(Mathf.Lerp(0.35f, 0f, a));
 			if (move != null)
 			{
@@ -164,17 +164,17 @@ namespace DalbeVel.Cards
 			{
 				return true;
 			}
-			Player obj = owner ?? ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
-			Photon.Pun.PhotonView val = ((obj != null) ? obj.data?.view : null);
-			return val != null && obj.data.view.IsMine;
+			Player ownerPlayer = owner ?? ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
+			Photon.Pun.PhotonView view = ((ownerPlayer != null) ? ownerPlayer.data?.view : null);
+			return view != null && ownerPlayer.data.view.IsMine;
 		}
 
 		private void EnforceHookStats()
 		{
-			RayHitReflect component = GetComponent<RayHitReflect>();
-			if (component != null)
+			RayHitReflect reflect = GetComponent<RayHitReflect>();
+			if (reflect != null)
 			{
-				component.reflects = 0;
+				reflect.reflects = 0;
 			}
 			if (projectileHit != null)
 			{
@@ -215,50 +215,50 @@ namespace DalbeVel.Cards
 
 		private void ConfigureProjectileCompatibility()
 		{
-			Player playerWithID = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
+			Player owner = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
 			if (projectileHit != null)
 			{
-				projectileHit.ownPlayer = playerWithID;
-				projectileHit.ownWeapon = (((UnityEngine.Object)((playerWithID != null) ? playerWithID.data?.weaponHandler?.gun : null) != (UnityEngine.Object)null) ? playerWithID.data.weaponHandler.gun.gameObject : playerWithID?.gameObject);
+				projectileHit.ownPlayer = owner;
+				projectileHit.ownWeapon = ((((owner != null) ? owner.data?.weaponHandler?.gun : null) != null) ? owner.data.weaponHandler.gun.gameObject : owner?.gameObject);
 				if (projectileHit.effects == null)
 				{
 					projectileHit.effects = new List<RayHitEffect>();
 				}
 			}
-			RayHitReflect component = GetComponent<RayHitReflect>();
-			if (component != null)
+			RayHitReflect reflect = GetComponent<RayHitReflect>();
+			if (reflect != null)
 			{
-				component.reflects = 0;
+				reflect.reflects = 0;
 			}
-			RayCastTrail component2 = GetComponent<RayCastTrail>();
-			if (component2 != null)
+			RayCastTrail trail = GetComponent<RayCastTrail>();
+			if (trail != null)
 			{
-				component2.enabled = false;
-				component2.teamID = ownerPlayerID;
-				component2.mask = (LayerMask)GetWallLayerMask();
-				component2.playerMask = (LayerMask)GetPlayerLayerMask();
+				trail.enabled = false;
+				trail.teamID = ownerPlayerID;
+				trail.mask = (LayerMask)GetWallLayerMask();
+				trail.playerMask = (LayerMask)GetPlayerLayerMask();
 			}
 		}
 
 		private bool MoveAndCheckCollision(Player owner)
 		{
-			Vector2 vector = base.transform.position;
-			float num = fixedSpeed * Time.deltaTime;
-			if (num <= 0.001f)
+			Vector2 position = base.transform.position;
+			float frameDistance = fixedSpeed * Time.deltaTime;
+			if (frameDistance <= 0.001f)
 			{
 				return false;
 			}
-			float num2 = Vector2.Distance(spawnPosition, vector);
-			float num3 = 50f - num2;
-			if (num3 <= 0f)
+			float travelled = Vector2.Distance(spawnPosition, position);
+			float remainingRange = 50f - travelled;
+			if (remainingRange <= 0f)
 			{
 				DetachAfterRange();
 				return true;
 			}
-			float num4 = Mathf.Min(num, num3);
-			Vector2 vector2 = initialDirection;
-			RaycastHit2D firstWallHit = GetFirstWallHit(vector, vector2, num4);
-			PlayerHit firstPlayerHit = GetFirstPlayerHit(owner, vector, vector2, num4);
+			float stepDistance = Mathf.Min(frameDistance, remainingRange);
+			Vector2 direction = initialDirection;
+			RaycastHit2D firstWallHit = GetFirstWallHit(position, direction, stepDistance);
+			PlayerHit firstPlayerHit = GetFirstPlayerHit(owner, position, direction, stepDistance);
 			if (firstWallHit.collider != null && (!firstPlayerHit.HasHit || firstWallHit.distance <= firstPlayerHit.Distance))
 			{
 				SendWallHit(firstWallHit.point);
@@ -268,7 +268,7 @@ namespace DalbeVel.Cards
 			{
 				if (firstPlayerHit.Target.data?.block != null && firstPlayerHit.Target.data.block.IsBlocking())
 				{
-					SendBlockHit(firstPlayerHit.Target.playerID, firstPlayerHit.Point, -vector2);
+					SendBlockHit(firstPlayerHit.Target.playerID, firstPlayerHit.Point, -direction);
 				}
 				else
 				{
@@ -276,52 +276,52 @@ namespace DalbeVel.Cards
 				}
 				return true;
 			}
-			Vector2 vector3 = vector + vector2 * num4;
-			base.transform.position = new Vector3(vector3.x, vector3.y, base.transform.position.z);
-			base.transform.rotation = Quaternion.LookRotation(new Vector3(vector2.x, vector2.y, 0f), Vector3.forward);
+			Vector2 next = position + direction * stepDistance;
+			base.transform.position = new Vector3(next.x, next.y, base.transform.position.z);
+			base.transform.rotation = Quaternion.LookRotation(new Vector3(direction.x, direction.y, 0f), Vector3.forward);
 			lastPosition = base.transform.position;
 			return false;
 		}
 
 		private void MoveVisualOnly()
 		{
-			float num = Vector2.Distance(spawnPosition, base.transform.position);
-			float num2 = 50f - num;
-			if (num2 <= 0f)
+			float travelled = Vector2.Distance(spawnPosition, base.transform.position);
+			float remainingRange = 50f - travelled;
+			if (remainingRange <= 0f)
 			{
 				DetachAfterRange();
 				return;
 			}
-			float num3 = Mathf.Min(fixedSpeed * Time.deltaTime, num2);
-			Vector2 vector = base.transform.position;
-			Vector2 vector2 = vector + initialDirection * num3;
-			base.transform.position = new Vector3(vector2.x, vector2.y, base.transform.position.z);
+			float stepDistance = Mathf.Min(fixedSpeed * Time.deltaTime, remainingRange);
+			Vector2 position = base.transform.position;
+			Vector2 next = position + initialDirection * stepDistance;
+			base.transform.position = new Vector3(next.x, next.y, base.transform.position.z);
 			base.transform.rotation = Quaternion.LookRotation(new Vector3(initialDirection.x, initialDirection.y, 0f), Vector3.forward);
 			lastPosition = base.transform.position;
 		}
 
 		private bool MoveAndPredictCollisionVisual(Player owner)
 		{
-			Vector2 vector = base.transform.position;
-			float num = fixedSpeed * Time.deltaTime;
-			if (num <= 0.001f)
+			Vector2 position = base.transform.position;
+			float frameDistance = fixedSpeed * Time.deltaTime;
+			if (frameDistance <= 0.001f)
 			{
 				return false;
 			}
-			float num2 = Vector2.Distance(spawnPosition, vector);
-			float num3 = 50f - num2;
-			if (num3 <= 0f)
+			float travelled = Vector2.Distance(spawnPosition, position);
+			float remainingRange = 50f - travelled;
+			if (remainingRange <= 0f)
 			{
 				DetachAfterRange();
 				return true;
 			}
-			float num4 = Mathf.Min(num, num3);
-			Vector2 vector2 = initialDirection;
-			RaycastHit2D firstWallHit = GetFirstWallHit(vector, vector2, num4);
-			PlayerHit firstPlayerHit = GetFirstPlayerHit(owner, vector, vector2, num4);
+			float stepDistance = Mathf.Min(frameDistance, remainingRange);
+			Vector2 direction = initialDirection;
+			RaycastHit2D firstWallHit = GetFirstWallHit(position, direction, stepDistance);
+			PlayerHit firstPlayerHit = GetFirstPlayerHit(owner, position, direction, stepDistance);
 			if (firstWallHit.collider != null && (!firstPlayerHit.HasHit || firstWallHit.distance <= firstPlayerHit.Distance))
 			{
-				ScorpionChainVisual.DetachFromHook(hookID, firstWallHit.point, vector2);
+				ScorpionChainVisual.DetachFromHook(hookID, firstWallHit.point, direction);
 				StopLocal(firstWallHit.point, fadeOut: true);
 				return true;
 			}
@@ -342,21 +342,21 @@ namespace DalbeVel.Cards
 			{
 				return false;
 			}
-			Collider2D[] array = Physics2D.OverlapCircleAll(base.transform.position, HIT_DISTANCE, GetPlayerLayerMask());
-			foreach (Collider2D val2 in array)
+			Collider2D[] overlaps = Physics2D.OverlapCircleAll(base.transform.position, HIT_DISTANCE, GetPlayerLayerMask());
+			foreach (Collider2D col in overlaps)
 			{
-				Transform transform = ((val2 != null) ? val2.transform : null);
-				Player val3 = ((transform != null) ? (transform.GetComponent<Player>() ?? transform.GetComponentInParent<Player>()) : null);
-				if (IsValidTarget(owner, val3))
+				Transform transform = ((col != null) ? col.transform : null);
+				Player target = ((transform != null) ? (transform.GetComponent<Player>() ?? transform.GetComponentInParent<Player>()) : null);
+				if (IsValidTarget(owner, target))
 				{
-					Vector2 point = val3.transform.position;
-					if (val3.data?.block != null && val3.data.block.IsBlocking())
+					Vector2 point = target.transform.position;
+					if (target.data?.block != null && target.data.block.IsBlocking())
 					{
-						SendBlockHit(val3.playerID, point, -initialDirection);
+						SendBlockHit(target.playerID, point, -initialDirection);
 					}
 					else
 					{
-						TryStartPull(owner, val3);
+						TryStartPull(owner, target);
 					}
 					return true;
 				}
@@ -370,15 +370,15 @@ namespace DalbeVel.Cards
 			{
 				return false;
 			}
-			Collider2D[] array = Physics2D.OverlapCircleAll(base.transform.position, HIT_DISTANCE, GetPlayerLayerMask());
-			foreach (Collider2D val2 in array)
+			Collider2D[] overlaps = Physics2D.OverlapCircleAll(base.transform.position, HIT_DISTANCE, GetPlayerLayerMask());
+			foreach (Collider2D col in overlaps)
 			{
-				Transform transform = ((val2 != null) ? val2.transform : null);
-				Player val3 = ((transform != null) ? (transform.GetComponent<Player>() ?? transform.GetComponentInParent<Player>()) : null);
-				if (IsValidTarget(owner, val3))
+				Transform transform = ((col != null) ? col.transform : null);
+				Player target = ((transform != null) ? (transform.GetComponent<Player>() ?? transform.GetComponentInParent<Player>()) : null);
+				if (IsValidTarget(owner, target))
 				{
 					hitPlayer = true;
-					ScorpionChainVisual.RetargetHookToPlayer(hookID, val3.playerID);
+					ScorpionChainVisual.RetargetHookToPlayer(hookID, target.playerID);
 					DestroyLocal();
 					return true;
 				}
@@ -388,11 +388,11 @@ namespace DalbeVel.Cards
 
 		private static RaycastHit2D GetFirstWallHit(Vector2 from, Vector2 direction, float distance)
 		{
-			RaycastHit2D[] array = Physics2D.RaycastAll(from, direction, distance, GetWallLayerMask());
-			RaycastHit2D val = default(RaycastHit2D);
-			foreach (RaycastHit2D val3 in array.OrderBy((RaycastHit2D h) => h.distance))
+			RaycastHit2D[] hits = Physics2D.RaycastAll(from, direction, distance, GetWallLayerMask());
+			RaycastHit2D noHit = default(RaycastHit2D);
+			foreach (RaycastHit2D hit in hits.OrderBy((RaycastHit2D h) => h.distance))
 			{
-				Collider2D collider = val3.collider;
+				Collider2D collider = hit.collider;
 				if (!(collider == null))
 				{
 					if (collider.GetComponentInParent<Player>() != null)
@@ -403,27 +403,27 @@ namespace DalbeVel.Cards
 					{
 						continue;
 					}
-					return val3;
+					return hit;
 				}
 			}
-			return val;
+			return noHit;
 		}
 
 		private PlayerHit GetFirstPlayerHit(Player owner, Vector2 from, Vector2 direction, float distance)
 		{
-			RaycastHit2D[] array = Physics2D.CircleCastAll(from, HIT_DISTANCE, direction, distance, GetPlayerLayerMask());
+			RaycastHit2D[] hits = Physics2D.CircleCastAll(from, HIT_DISTANCE, direction, distance, GetPlayerLayerMask());
 			PlayerHit result = default(PlayerHit);
-			foreach (RaycastHit2D item in array.OrderBy((RaycastHit2D h) => h.distance))
+			foreach (RaycastHit2D hit in hits.OrderBy((RaycastHit2D h) => h.distance))
 			{
-				Transform transform = item.transform;
-				Player val = ((transform != null) ? (transform.GetComponent<Player>() ?? transform.GetComponentInParent<Player>()) : null);
-				if (!IsValidTarget(owner, val))
+				Transform transform = hit.transform;
+				Player target = ((transform != null) ? (transform.GetComponent<Player>() ?? transform.GetComponentInParent<Player>()) : null);
+				if (!IsValidTarget(owner, target))
 				{
 					continue;
 				}
-				result.Target = val;
-				result.Point = ((item.point != Vector2.zero) ? item.point : ((Vector2)val.transform.position));
-				result.Distance = item.distance;
+				result.Target = target;
+				result.Point = ((hit.point != Vector2.zero) ? hit.point : ((Vector2)target.transform.position));
+				result.Distance = hit.distance;
 				result.HasHit = true;
 				break;
 			}
@@ -457,28 +457,28 @@ namespace DalbeVel.Cards
 		[UnboundRPC]
 		public static void RPCA_StopHookAtPoint(int hookID, float x, float y, float dirX, float dirY)
 		{
-			if (ActiveHooks.TryGetValue(hookID, out var value) && !(value == null))
+			if (ActiveHooks.TryGetValue(hookID, out var hook) && !(hook == null))
 			{
 				ScorpionChainVisual.DetachFromHook(hookID, new Vector3(x, y, 0f), new Vector3(dirX, dirY, 0f));
-				value.StopLocal(new Vector2(x, y), fadeOut: true);
+				hook.StopLocal(new Vector2(x, y), fadeOut: true);
 			}
 		}
 
 		[UnboundRPC]
 		public static void RPCA_BlockHook(int hookID, int blockerPlayerID, float x, float y, float normalX, float normalY)
 		{
-			if (!ActiveHooks.TryGetValue(hookID, out var value) || value == null)
+			if (!ActiveHooks.TryGetValue(hookID, out var hook) || hook == null)
 			{
 				return;
 			}
-			Player val = ScorpionHookMono.GetPlayerWithID(blockerPlayerID);
-			Vector2 vector = new Vector2(x, y);
-			Vector2 vector2 = new Vector2(normalX, normalY);
-			if (((val != null) ? val.data?.block : null) != null && value.projectileHit != null && value.projectileHit.ownPlayer != null)
+			Player blocker = ScorpionHookMono.GetPlayerWithID(blockerPlayerID);
+			Vector2 point = new Vector2(x, y);
+			Vector2 normal = new Vector2(normalX, normalY);
+			if (((blocker != null) ? blocker.data?.block : null) != null && hook.projectileHit != null && hook.projectileHit.ownPlayer != null)
 			{
-				val.data.block.DoBlock(value.gameObject, new Vector3(vector2.x, vector2.y, 0f), vector);
+				blocker.data.block.DoBlock(hook.gameObject, new Vector3(normal.x, normal.y, 0f), point);
 			}
-			value.StopLocal(vector, fadeOut: true);
+			hook.StopLocal(point, fadeOut: true);
 		}
 
 		private void StopLocal(Vector2 point, bool fadeOut)
@@ -538,90 +538,85 @@ namespace DalbeVel.Cards
 
 		private void ApplyVisuals()
 		{
-			if ((UnityEngine.Object)projectileHit != (UnityEngine.Object)null)
+			if (projectileHit != null)
 			{
 				projectileHit.projectileColor = SCORPION_YELLOW;
 			}
-			SpriteRenderer[] componentsInChildren = GetComponentsInChildren<SpriteRenderer>();
-			foreach (SpriteRenderer val in componentsInChildren)
+			foreach (SpriteRenderer sprite in GetComponentsInChildren<SpriteRenderer>())
 			{
-				if (!((UnityEngine.Object)val == (UnityEngine.Object)null))
+				if (!(sprite == null))
 				{
-					val.color = SCORPION_YELLOW;
+					sprite.color = SCORPION_YELLOW;
 				}
 			}
-			TrailRenderer[] componentsInChildren2 = GetComponentsInChildren<TrailRenderer>();
-			foreach (TrailRenderer val2 in componentsInChildren2)
+			foreach (TrailRenderer trail in GetComponentsInChildren<TrailRenderer>())
 			{
-				if (!((UnityEngine.Object)val2 == (UnityEngine.Object)null))
+				if (!(trail == null))
 				{
-					val2.startColor = SCORPION_YELLOW;
-					val2.endColor = new Color(SCORPION_YELLOW.r, SCORPION_YELLOW.g, SCORPION_YELLOW.b, 0f);
+					trail.startColor = SCORPION_YELLOW;
+					trail.endColor = new Color(SCORPION_YELLOW.r, SCORPION_YELLOW.g, SCORPION_YELLOW.b, 0f);
 				}
 			}
-			SetTeamColor[] componentsInChildren3 = GetComponentsInChildren<SetTeamColor>();
-			foreach (SetTeamColor val3 in componentsInChildren3)
+			foreach (SetTeamColor teamColor in GetComponentsInChildren<SetTeamColor>())
 			{
-				if ((UnityEngine.Object)val3 != (UnityEngine.Object)null)
+				if (teamColor != null)
 				{
-					val3.enabled = false;
+					teamColor.enabled = false;
 				}
 			}
 		}
 
 		private void ApplyAlpha(float alpha)
 		{
-			SpriteRenderer[] componentsInChildren = GetComponentsInChildren<SpriteRenderer>();
-			foreach (SpriteRenderer val in componentsInChildren)
+			foreach (SpriteRenderer sprite in GetComponentsInChildren<SpriteRenderer>())
 			{
-				if (!((UnityEngine.Object)val == (UnityEngine.Object)null))
+				if (!(sprite == null))
 				{
-					Color color = val.color;
+					Color color = sprite.color;
 					color.a = alpha;
-					val.color = color;
+					sprite.color = color;
 				}
 			}
-			TrailRenderer[] componentsInChildren2 = GetComponentsInChildren<TrailRenderer>();
-			foreach (TrailRenderer val2 in componentsInChildren2)
+			foreach (TrailRenderer trail in GetComponentsInChildren<TrailRenderer>())
 			{
-				if (!((UnityEngine.Object)val2 == (UnityEngine.Object)null))
+				if (!(trail == null))
 				{
-					Color startColor = val2.startColor;
-					Color endColor = val2.endColor;
+					Color startColor = trail.startColor;
+					Color endColor = trail.endColor;
 					startColor.a = alpha;
 					endColor.a = 0f;
-					val2.startColor = startColor;
-					val2.endColor = endColor;
+					trail.startColor = startColor;
+					trail.endColor = endColor;
 				}
 			}
 		}
 
 		public override HasToReturn DoHitEffect(HitInfo hit)
 		{
-			if (hitPlayer || hit == null || (UnityEngine.Object)hit.transform == (UnityEngine.Object)null)
+			if (hitPlayer || hit == null || hit.transform == null)
 			{
 				return HasToReturn.canContinue;
 			}
-			Player val = hit.transform.GetComponent<Player>() ?? hit.transform.GetComponentInParent<Player>();
-			if ((UnityEngine.Object)val == (UnityEngine.Object)null || val.playerID == ownerPlayerID)
+			Player target = hit.transform.GetComponent<Player>() ?? hit.transform.GetComponentInParent<Player>();
+			if (target == null || target.playerID == ownerPlayerID)
 			{
 				return HasToReturn.canContinue;
 			}
-			Player playerWithID = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
-			if (!IsValidTarget(playerWithID, val))
+			Player owner = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
+			if (!IsValidTarget(owner, target))
 			{
 				return HasToReturn.canContinue;
 			}
-			bool flag = PhotonNetwork.OfflineMode;
-			if (!flag && (UnityEngine.Object)playerWithID.data?.view != (UnityEngine.Object)null)
+			bool isOwnerLocal = PhotonNetwork.OfflineMode;
+			if (!isOwnerLocal && owner.data?.view != null)
 			{
-				flag = playerWithID.data.view.IsMine;
+				isOwnerLocal = owner.data.view.IsMine;
 			}
-			if (!flag)
+			if (!isOwnerLocal)
 			{
 				return HasToReturn.canContinue;
 			}
-			TryStartPull(playerWithID, val);
+			TryStartPull(owner, target);
 			return HasToReturn.canContinue;
 		}
 
@@ -631,12 +626,12 @@ namespace DalbeVel.Cards
 			{
 				return;
 			}
-			bool flag = PhotonNetwork.OfflineMode;
-			if (!flag && (UnityEngine.Object)owner.data?.view != (UnityEngine.Object)null)
+			bool isOwnerLocal = PhotonNetwork.OfflineMode;
+			if (!isOwnerLocal && owner.data?.view != null)
 			{
-				flag = owner.data.view.IsMine;
+				isOwnerLocal = owner.data.view.IsMine;
 			}
-			if (flag)
+			if (isOwnerLocal)
 			{
 				hitPlayer = true;
 				if (PhotonNetwork.OfflineMode)
@@ -652,7 +647,7 @@ namespace DalbeVel.Cards
 
 		private void ClearHook()
 		{
-			if ((UnityEngine.Object)base.gameObject == (UnityEngine.Object)null)
+			if (base.gameObject == null)
 			{
 				return;
 			}
@@ -661,8 +656,8 @@ namespace DalbeVel.Cards
 				RPCA_ClearHook(hookID);
 				return;
 			}
-			Player playerWithID = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
-			if (HasOwnerAuthority(playerWithID))
+			Player owner = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
+			if (HasOwnerAuthority(owner))
 			{
 				NetworkingManager.RPC(typeof(ScorpionHookProjectile), "RPCA_ClearHook", hookID);
 			}
@@ -675,67 +670,63 @@ namespace DalbeVel.Cards
 		[UnboundRPC]
 		public static void RPCA_StartPull(int ownerPlayerID, int targetPlayerID, int hookID)
 		{
-			Player playerWithID = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
-			Player playerWithID2 = ScorpionHookMono.GetPlayerWithID(targetPlayerID);
-			if (IsValidTarget(playerWithID, playerWithID2))
+			Player owner = ScorpionHookMono.GetPlayerWithID(ownerPlayerID);
+			Player target = ScorpionHookMono.GetPlayerWithID(targetPlayerID);
+			if (IsValidTarget(owner, target))
 			{
 				ScorpionChainVisual.RetargetHookToPlayer(hookID, targetPlayerID);
 				RPCA_ClearHook(hookID);
-				TextEffectPool<ScorpionGetOverHereTextEffect>.Show(playerWithID.transform.position + new Vector3(0f, 0.5f, 0f));
-				BELTAVIKSoundHelper.PlayScorpionGetOverHere(playerWithID);
-				bool flag = PhotonNetwork.OfflineMode;
-				if (!flag && (UnityEngine.Object)((playerWithID2 != null) ? playerWithID2.data?.view : null) != (UnityEngine.Object)null)
+				TextEffectPool<ScorpionGetOverHereTextEffect>.Show(owner.transform.position + new Vector3(0f, 0.5f, 0f));
+				BELTAVIKSoundHelper.PlayScorpionGetOverHere(owner);
+				bool isTargetLocal = PhotonNetwork.OfflineMode;
+				if (!isTargetLocal && ((target != null) ? target.data?.view : null) != null)
 				{
-					flag = playerWithID2.data.view.IsMine;
+					isTargetLocal = target.data.view.IsMine;
 				}
-				if (flag)
+				if (isTargetLocal)
 				{
 					ScorpionPullEffect.StartOrRefresh(ownerPlayerID, targetPlayerID, hookID);
 				}
-				ScorpionImpactEffect.Create(playerWithID2.transform.position, playerWithID2.transform.localScale.x);
+				ScorpionImpactEffect.Create(target.transform.position, target.transform.localScale.x);
 			}
 		}
 
 		[UnboundRPC]
 		public static void RPCA_ClearHook(int hookID)
 		{
-			if (ActiveHooks.TryGetValue(hookID, out var value) && !(value == null))
+			if (ActiveHooks.TryGetValue(hookID, out var hook) && !(hook == null))
 			{
-				value.DestroyLocal();
+				hook.DestroyLocal();
 			}
 		}
 
 		public static Transform GetHookTransform(int hookID)
 		{
-			if (!ActiveHooks.TryGetValue(hookID, out var value) || value == null)
+			if (!ActiveHooks.TryGetValue(hookID, out var hook) || hook == null)
 			{
 				return null;
 			}
-			return value.transform;
+			return hook.transform;
 		}
 
 		public static void ClearOwnerLocal(int ownerPlayerID)
 		{
-			ScorpionHookProjectile[] array = ActiveHooks.Values.ToArray();
-			ScorpionHookProjectile[] array2 = array;
-			foreach (ScorpionHookProjectile val in array2)
+			foreach (ScorpionHookProjectile hook in ActiveHooks.Values.ToArray())
 			{
-				if ((UnityEngine.Object)val != (UnityEngine.Object)null && val.ownerPlayerID == ownerPlayerID)
+				if (hook != null && hook.ownerPlayerID == ownerPlayerID)
 				{
-					val.DestroyLocal();
+					hook.DestroyLocal();
 				}
 			}
 		}
 
 		public static void ClearAllLocal()
 		{
-			ScorpionHookProjectile[] array = ActiveHooks.Values.ToArray();
-			ScorpionHookProjectile[] array2 = array;
-			foreach (ScorpionHookProjectile val in array2)
+			foreach (ScorpionHookProjectile hook in ActiveHooks.Values.ToArray())
 			{
-				if ((UnityEngine.Object)val != (UnityEngine.Object)null)
+				if (hook != null)
 				{
-					val.DestroyLocal();
+					hook.DestroyLocal();
 				}
 			}
 			ActiveHooks.Clear();
@@ -747,7 +738,7 @@ namespace DalbeVel.Cards
 			{
 				ActiveHooks.Remove(hookID);
 			}
-			if ((UnityEngine.Object)base.gameObject != (UnityEngine.Object)null)
+			if (base.gameObject != null)
 			{
 				UnityEngine.Object.Destroy(base.gameObject);
 			}
@@ -755,7 +746,7 @@ namespace DalbeVel.Cards
 
 		private void OnDestroy()
 		{
-			if (hookID >= 0 && ActiveHooks.TryGetValue(hookID, out var value) && value == this)
+			if (hookID >= 0 && ActiveHooks.TryGetValue(hookID, out var hook) && hook == this)
 			{
 				ActiveHooks.Remove(hookID);
 			}
@@ -763,7 +754,7 @@ namespace DalbeVel.Cards
 
 		private static bool IsValidTarget(Player owner, Player target)
 		{
-			return !((UnityEngine.Object)owner == (UnityEngine.Object)null || (UnityEngine.Object)target == (UnityEngine.Object)null || owner == target || owner.teamID == target.teamID || (UnityEngine.Object)owner.data == (UnityEngine.Object)null || (UnityEngine.Object)target.data == (UnityEngine.Object)null || (owner.data.dead || target.data.dead || !owner.data.isPlaying || !target.data.isPlaying));
+			return !(owner == null || target == null || owner == target || owner.teamID == target.teamID || owner.data == null || target.data == null || (owner.data.dead || target.data.dead || !owner.data.isPlaying || !target.data.isPlaying));
 		}
 	}
 }
