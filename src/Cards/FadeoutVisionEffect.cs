@@ -113,8 +113,8 @@ namespace DalbeVel.Cards
             
             // Переводим мировые единицы (CLEAR_RADIUS, FADE_WIDTH) в пиксели текстуры
             // pixels = world units * (textureSize / SPRITE_SIZE)
-            float clearRadiusWorldUnits = CLEAR_RADIUS * (size / SPRITE_SIZE);
-            float fadeEndWorldUnits = (CLEAR_RADIUS + FADE_WIDTH) * (size / SPRITE_SIZE);
+            float clearRadiusPixels = CLEAR_RADIUS * (size / SPRITE_SIZE);
+            float fadeEndPixels = (CLEAR_RADIUS + FADE_WIDTH) * (size / SPRITE_SIZE);
             
             for (int y = 0; y < size; y++)
             {
@@ -127,15 +127,15 @@ namespace DalbeVel.Cards
                     
                     float alpha;
                     
-                    if (distance <= clearRadiusWorldUnits)
+                    if (distance <= clearRadiusPixels)
                     {
                         // Inside clear circle
                         alpha = 0f;
                     }
-                    else if (distance <= fadeEndWorldUnits)
+                    else if (distance <= fadeEndPixels)
                     {
                         // In gradient zone
-                        float fadeProgress = (distance - clearRadiusWorldUnits) / (fadeEndWorldUnits - clearRadiusWorldUnits);
+                        float fadeProgress = (distance - clearRadiusPixels) / (fadeEndPixels - clearRadiusPixels);
                         alpha = fadeProgress * fadeProgress * (3f - 2f * fadeProgress);
                     }
                     else
