@@ -612,14 +612,14 @@ namespace DalbeVel.Cards
                 new[]
                 {
                     new GradientColorKey(new Color(0.95f, 1f, 1f), 0f),
-                    new GradientColorKey(new Color(0.05f, 1f, 0.95f), FallSpeed),
+                    new GradientColorKey(new Color(0.05f, 1f, 0.95f), 0.25f),
                     new GradientColorKey(new Color(0.00f, 0.35f, 1.00f), 0.65f),
                     new GradientColorKey(new Color(0.02f, 0.02f, 0.12f), 1f)
                 },
                 new[]
                 {
                     new GradientAlphaKey(1f, 0f),
-                    new GradientAlphaKey(0.9f, FallSpeed),
+                    new GradientAlphaKey(0.9f, 0.25f),
                     new GradientAlphaKey(0.45f, 0.7f),
                     new GradientAlphaKey(0f, 1f)
                 });
