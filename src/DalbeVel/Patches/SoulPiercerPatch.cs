@@ -215,7 +215,7 @@ namespace DalbeVel.Patches
         {
             coreStartWidth = 0.13f * visualScale;
             coreEndWidth = 0.02f * visualScale;
-            glowStartWidth = Duration * visualScale;
+            glowStartWidth = 0.42f * visualScale;
             glowEndWidth = 0.08f * visualScale;
 
             coreLine = gameObject.AddComponent<LineRenderer>();
