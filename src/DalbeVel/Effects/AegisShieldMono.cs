@@ -242,7 +242,7 @@ namespace DalbeVel.Effects
             circleRenderer.loop = true; // Замкнутый круг
             circleRenderer.startWidth = 0.1f;
             circleRenderer.endWidth = 0.1f;
-            circleRenderer.positionCount = ORBIT_SEGMENTS; // 48 сегментов
+            circleRenderer.positionCount = CIRCLE_SEGMENTS; // 48 сегментов
             circleRenderer.material = sharedMaterial; // Используем общую маску
             circleRenderer.sortingLayerID = sortingLayerID;
             circleRenderer.sortingOrder = sortingOrder;
@@ -313,9 +313,9 @@ namespace DalbeVel.Effects
             // Обновляем плоский круг
             if (circleRenderer != null)
             {
-                for (int segment = 0; segment < ORBIT_SEGMENTS; segment++)
+                for (int segment = 0; segment < CIRCLE_SEGMENTS; segment++)
                 {
-                    float angle = (float)segment / ORBIT_SEGMENTS * Mathf.PI * 2f;
+                    float angle = (float)segment / CIRCLE_SEGMENTS * Mathf.PI * 2f;
                     Vector3 pos = new Vector3(
                         Mathf.Cos(angle) * pulseRadius,
                         Mathf.Sin(angle) * pulseRadius,
