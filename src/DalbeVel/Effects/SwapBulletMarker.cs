@@ -70,14 +70,14 @@ namespace DalbeVel.Effects
             if (hasSwapped) return HasToReturn.canContinue;
             if (hit == null || hit.transform == null) return HasToReturn.canContinue;
 
-            var attackerHP = hit.transform.GetComponent<Player>() ?? hit.transform.GetComponentInParent<Player>();
-            if (attackerHP == null) return HasToReturn.canContinue;
-            if (attackerHP.playerID == ownerPlayerID) return HasToReturn.canContinue;
+            var target = hit.transform.GetComponent<Player>() ?? hit.transform.GetComponentInParent<Player>();
+            if (target == null) return HasToReturn.canContinue;
+            if (target.playerID == ownerPlayerID) return HasToReturn.canContinue;
 
             var attacker = PlayerManager.instance.players.FirstOrDefault(p => p.playerID == ownerPlayerID);
             if (attacker == null) return HasToReturn.canContinue;
             if (attacker.data == null || attacker.data.dead) return HasToReturn.canContinue;
-            if (attackerHP.data == null || attackerHP.data.dead) return HasToReturn.canContinue;
+            if (target.data == null || target.data.dead) return HasToReturn.canContinue;
 
             bool isMine = PhotonNetwork.OfflineMode;
             if (!isMine && attacker.data.view != null)
@@ -86,16 +86,16 @@ namespace DalbeVel.Effects
 
             hasSwapped = true;
             var swapAttackerPos = attacker.transform.position;
-            var swapTargetPos = attackerHP.transform.position;
+            var swapTargetPos = target.transform.position;
             if (PhotonNetwork.OfflineMode)
             {
-                RPC_DoSwap(ownerPlayerID, attackerHP.playerID,
+                RPC_DoSwap(ownerPlayerID, target.playerID,
                            swapAttackerPos.x, swapAttackerPos.y, swapAttackerPos.z,
                            swapTargetPos.x, swapTargetPos.y, swapTargetPos.z);
             }
             else
             {
-                NetworkingManager.RPC(typeof(SwapBulletMarker), nameof(RPC_DoSwap), ownerPlayerID, attackerHP.playerID,
+                NetworkingManager.RPC(typeof(SwapBulletMarker), nameof(RPC_DoSwap), ownerPlayerID, target.playerID,
                                       swapAttackerPos.x, swapAttackerPos.y, swapAttackerPos.z,
                                       swapTargetPos.x, swapTargetPos.y, swapTargetPos.z);
             }
@@ -114,8 +114,8 @@ namespace DalbeVel.Effects
             if (attacker == null || victim == null) return;
             if (attacker.data.dead || victim.data.dead) return;
 
-            Vector3 victimPos   = new Vector3(ax, ay, az);
-            Vector3 attackerPos = new Vector3(tx, ty, tz);
+            Vector3 attackerStartPos = new Vector3(ax, ay, az);
+            Vector3 victimStartPos   = new Vector3(tx, ty, tz);
 
             var attackerCollision = attacker.GetComponent<PlayerCollision>();
             if (attackerCollision != null) attackerCollision.IgnoreWallForFrames(5);
@@ -123,7 +123,7 @@ namespace DalbeVel.Effects
             var attackerRb = attacker.GetComponent<Rigidbody2D>();
             if (attackerRb != null) attackerRb.velocity = Vector2.zero;
 
-            attacker.transform.position = attackerPos;
+            attacker.transform.position = victimStartPos;
 
             var victimCollision = victim.GetComponent<PlayerCollision>();
             if (victimCollision != null) victimCollision.IgnoreWallForFrames(5);
@@ -131,18 +131,18 @@ namespace DalbeVel.Effects
             var victimRb = victim.GetComponent<Rigidbody2D>();
             if (victimRb != null) victimRb.velocity = Vector2.zero;
 
-            victim.transform.position = victimPos;
+            victim.transform.position = attackerStartPos;
 
             var swapColor = new Color(1f, 0.54f, 0.12f, 1f);
 
-            TeleportPlayerGhostEffect.Create(attacker, victimPos);
-            TeleportPlayerGhostEffect.Create(victim, attackerPos);
+            TeleportPlayerGhostEffect.Create(attacker, attackerStartPos);
+            TeleportPlayerGhostEffect.Create(victim, victimStartPos);
 
-            TeleportPathEffect.Create(victimPos, attackerPos, swapColor, attacker.transform.localScale.x, 0.45f, attacker);
-            TeleportPathEffect.Create(attackerPos, victimPos, swapColor, victim.transform.localScale.x, 0.45f, victim);
+            TeleportPathEffect.Create(attackerStartPos, victimStartPos, swapColor, attacker.transform.localScale.x, 0.45f, attacker);
+            TeleportPathEffect.Create(victimStartPos, attackerStartPos, swapColor, victim.transform.localScale.x, 0.45f, victim);
 
-            SpawnSwapWave(attacker, victimPos, attacker.transform.localScale.x);
-            SpawnSwapWave(victim, attackerPos, victim.transform.localScale.x);
+            SpawnSwapWave(attacker, attackerStartPos, attacker.transform.localScale.x);
+            SpawnSwapWave(victim, victimStartPos, victim.transform.localScale.x);
         }
 
         private static void SpawnSwapWave(Player owner, Vector3 position, float playerScale = 1f)
