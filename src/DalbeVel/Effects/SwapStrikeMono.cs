@@ -121,11 +121,11 @@ namespace DalbeVel.Effects
             }
         }
 
-        private void OnBlock(BlockTrigger.BlockTriggerType toPrint)
+        private void OnBlock(BlockTrigger.BlockTriggerType triggerType)
         {
-            if (toPrint == BlockTrigger.BlockTriggerType.Echo
-                || toPrint == BlockTrigger.BlockTriggerType.Wall
-                || toPrint == BlockTrigger.BlockTriggerType.ShieldCharge) return;
+            if (triggerType == BlockTrigger.BlockTriggerType.Echo
+                || triggerType == BlockTrigger.BlockTriggerType.Wall
+                || triggerType == BlockTrigger.BlockTriggerType.ShieldCharge) return;
 
             if (data == null || data.dead) return;
 
