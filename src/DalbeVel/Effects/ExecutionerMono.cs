@@ -45,8 +45,7 @@ namespace DalbeVel.Effects
         {
             float randomValue = UnityEngine.Random.value;
             float chance = GetExecuteChance();
-            bool result = randomValue < chance;
-            return result;
+            return randomValue < chance;
         }
         // Регистрирует потенциальную эксекуцию
         public static void RegisterPendingExecution(int targetPlayerID, int attackerPlayerID, Vector3 position)
