@@ -202,7 +202,7 @@ namespace DalbeVel.Effects
                 CreateBlinkEffect();
                 Vector3 toTarget = GetTargetCenter() - transform.position;
                 toTarget.z = 0f;
-                homingDir = toTarget.sqrMagnitude > 0.0001f ? toTarget.normalized : (Vector3)transform.right;
+                homingDir = toTarget.sqrMagnitude > 0.0001f ? toTarget.normalized : transform.right;
                 if (blinkRenderer != null) blinkRenderer.enabled = true;
             }
 
