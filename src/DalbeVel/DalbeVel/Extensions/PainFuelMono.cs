@@ -182,8 +182,7 @@ namespace DalbeVel.Effects
                 for (int i = 0; i < boostTrails.Length; i++)
                 {
                     if (boostTrails[i] == null) continue;
-                    bool buffActive = visualBoostActive;
-                    bool emit = buffActive && Mathf.Sin(Time.time * 4f + (float)i * 1.2f) > 0f;
+                    bool emit = visualBoostActive && Mathf.Sin(Time.time * 4f + (float)i * 1.2f) > 0f;
                     boostTrails[i].emitting = emit;
                 }
             }
@@ -296,7 +295,7 @@ namespace DalbeVel.Effects
             if (!reflexPending || reflexStacks <= 0 || projectile == null) return;
             reflexPending = false;
             var proj = projectile.GetComponent<ProjectileHit>();
-            if (proj != null) proj.damage *= 1f + (0.5f * reflexStacks);
+            if (proj != null) proj.damage *= 1f + (reflexDamageBonus * reflexStacks);
         }
 
         private IEnumerator HealDelayed(int viewID, float healAmount)
