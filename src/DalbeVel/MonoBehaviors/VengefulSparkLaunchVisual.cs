@@ -268,7 +268,7 @@ namespace DalbeVel.MonoBehaviors
         {
             if (dotSprite != null) return dotSprite;
 
-            int size = RingSegments;
+            int size = 32;
             UnityEngine.Texture2D texture = new UnityEngine.Texture2D(size, size);
             UnityEngine.Color[] pixels = new UnityEngine.Color[size * size];
             UnityEngine.Vector2 center = new UnityEngine.Vector2(size * 0.5f, size * 0.5f);
