@@ -692,9 +692,9 @@ namespace DalbeVel
             });
 
             List<DestroyerChunk> selected = new List<DestroyerChunk>(seedTarget);
-            Bounds mapBounds = CalculateChunkBounds(candidates);
-            float polygonArea = Mathf.Max(MinChunkPolygonArea, mapBounds.size.x * mapBounds.size.y);
-            float ideal = Mathf.Sqrt(polygonArea / Mathf.Max(1, seedTarget)) * 0.65f;
+            Bounds candidateBounds = CalculateChunkBounds(candidates);
+            float candidateArea = Mathf.Max(MinChunkPolygonArea, candidateBounds.size.x * candidateBounds.size.y);
+            float ideal = Mathf.Sqrt(candidateArea / Mathf.Max(1, seedTarget)) * 0.65f;
             float[] relaxedDistances = new float[] { ideal, ideal * 0.75f, ideal * 0.5f, 0f };
 
             for (int distanceIndex = 0; distanceIndex < relaxedDistances.Length && selected.Count < seedTarget; distanceIndex++)
@@ -731,7 +731,7 @@ namespace DalbeVel
                 Vector2 size = chunk.Size;
                 Bounds chunkBounds = new Bounds(
                     new Vector3(center.x, center.y, 0f),
-                    new Vector3(Mathf.Max(MinChunkPolygonArea, size.x), Mathf.Max(MinChunkPolygonArea, size.y), 0f));
+                    new Vector3(Mathf.Max(0.01f, size.x), Mathf.Max(0.01f, size.y), 0f));
                 if (!hasAny)
                 {
                     result = chunkBounds;
