@@ -130,7 +130,7 @@ namespace DalbeVel.MonoBehaviors
 
             // Damage calculation: based on damage received (higher damage = stronger bullet)
             // Scale: 1 damage = 0.3 damage on bullet
-            float damageMultiplier = damage.magnitude * 0.3f;
+            float sparkDamage = damage.magnitude * 0.3f;
 
             if (player.data.view.IsMine)
             {
@@ -144,7 +144,7 @@ namespace DalbeVel.MonoBehaviors
 
                 // Fire the spark via RPC
                 player.data.view.RPC("RPC_FireSpark", RpcTarget.All,
-                    startPosition, shootDirection, damageMultiplier, attacker.playerID, seed, visualStartTime);
+                    startPosition, shootDirection, sparkDamage, attacker.playerID, seed, visualStartTime);
 
                     lastShootTime = Time.time;
             }
@@ -248,14 +248,14 @@ namespace DalbeVel.MonoBehaviors
             StartCoroutine(PlaySynchronizedParticles(particleObj, particleSystem, visualStartTime));
         }
 
-        private IEnumerator PlaySynchronizedParticles(GameObject obj, ParticleSystem ps, double visualStartTime)
+        private IEnumerator PlaySynchronizedParticles(GameObject particleObj, ParticleSystem ps, double visualStartTime)
         {
             while (GetSynchronizedTime() < visualStartTime)
             {
                 yield return null;
             }
 
-            if (obj == null || ps == null)
+            if (particleObj == null || ps == null)
                 yield break;
 
             float elapsed = Mathf.Max(0f, (float)(GetSynchronizedTime() - visualStartTime));
@@ -265,7 +265,7 @@ namespace DalbeVel.MonoBehaviors
             }
 
             ps.Play();
-            Destroy(obj, Mathf.Max(0.05f, 1f - elapsed));
+            Destroy(particleObj, Mathf.Max(0.05f, 1f - elapsed));
         }
 
         private IEnumerator FireSparkCoroutine(Vector3 position, Vector3 direction, float damage, int attackerPlayerID)
@@ -367,16 +367,16 @@ namespace DalbeVel.MonoBehaviors
                 var view = PhotonView.Find(bulletViewID);
                 if (view == null) return;
 
-                var gameObject = view.gameObject;
-                if (gameObject == null) return;
+                var bullet = view.gameObject;
+                if (bullet == null) return;
 
-                VengefulSparkMarker.AttachTo(gameObject);
+                VengefulSparkMarker.AttachTo(bullet);
 
                 // Use the spark gun to initialize this bullet
                 if (sparkGun != null)
                 {
-                    sparkGun.BulletInit(gameObject, numProj, damageMultiplier, seed, false);
-                    VengefulSparkMarker.AttachTo(gameObject);
+                    sparkGun.BulletInit(bullet, numProj, damageMultiplier, seed, false);
+                    VengefulSparkMarker.AttachTo(bullet);
                 }
             }
             catch (System.Exception ex)
