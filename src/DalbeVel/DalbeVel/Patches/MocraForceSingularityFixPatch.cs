@@ -166,10 +166,10 @@ namespace DalbeVel.Patches
                 // Кешируем поля
                 CacheFields();
                 
-                var postfix = typeof(ReversibleEffectUniversalPatch).GetMethod("ApplyModifiers_Prefix", 
+                var prefixMethod = typeof(ReversibleEffectUniversalPatch).GetMethod("ApplyModifiers_Prefix", 
                     System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
                     
-                harmony.Patch(applyModifiersMethod, prefix: new HarmonyMethod(postfix) { priority = Priority.First });
+                harmony.Patch(applyModifiersMethod, prefix: new HarmonyMethod(prefixMethod) { priority = Priority.First });
                 initialized = true;
                 
             }
@@ -269,8 +269,8 @@ namespace DalbeVel.Patches
                 if (player == null) return;
                 
                 // Есть ли у игрока AntiSlowCard?
-                var antiSlowCard = player.GetComponent<global::DalbeVel.Effects.AntiSlowMono>();
-                if (antiSlowCard == null) return;
+                var antiSlowMono = player.GetComponent<global::DalbeVel.Effects.AntiSlowMono>();
+                if (antiSlowMono == null) return;
                 
                 var characterStatModifiersModifier = characterStatModifiersModifierField.GetValue(__instance);
                 if (characterStatModifiersModifier == null) return;
