@@ -213,10 +213,10 @@ namespace DalbeVel.Helper
                 if (File.Exists(nearDll)) return nearDll;
             }
 
-            string currentDirectory = Path.Combine(Environment.CurrentDirectory, "scorpion_get_over_here.wav");
-            if (File.Exists(currentDirectory)) return currentDirectory;
+            string inCurrentDirectory = Path.Combine(Environment.CurrentDirectory, "scorpion_get_over_here.wav");
+            if (File.Exists(inCurrentDirectory)) return inCurrentDirectory;
 
-            return string.IsNullOrEmpty(modFolder) ? currentDirectory : Path.Combine(modFolder, "scorpion_get_over_here.wav");
+            return string.IsNullOrEmpty(modFolder) ? inCurrentDirectory : Path.Combine(modFolder, "scorpion_get_over_here.wav");
         }
 
         private static AudioClip LoadWav(string path, string clipName)
