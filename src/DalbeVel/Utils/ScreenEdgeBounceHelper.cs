@@ -34,23 +34,23 @@ namespace DalbeVel
 
         public static void Add(Gun gun)
         {
-            var obj = GetSpawnObject();
-            if (obj == null || gun == null) return;
+            var bounceSpawn = GetSpawnObject();
+            if (bounceSpawn == null || gun == null) return;
 
             var list = (gun.objectsToSpawn ?? new ObjectsToSpawn[0]).ToList();
-            if (list.Any(o => o != null && o.AddToProjectile == obj.AddToProjectile)) return;
+            if (list.Any(o => o != null && o.AddToProjectile == bounceSpawn.AddToProjectile)) return;
 
-            list.Add(obj);
+            list.Add(bounceSpawn);
             gun.objectsToSpawn = list.ToArray();
         }
 
         public static void Remove(Gun gun)
         {
-            var obj = GetSpawnObject();
-            if (obj == null || gun == null) return;
+            var bounceSpawn = GetSpawnObject();
+            if (bounceSpawn == null || gun == null) return;
 
             var list = (gun.objectsToSpawn ?? new ObjectsToSpawn[0]).ToList();
-            if (list.Remove(obj))
+            if (list.Remove(bounceSpawn))
                 gun.objectsToSpawn = list.ToArray();
         }
     }
