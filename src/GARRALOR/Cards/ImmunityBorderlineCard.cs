@@ -10,8 +10,8 @@ namespace DalbeVel.Cards
     {
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
         {
-            var immunityZoneCategory = CardChoiceSpawnUniqueCardPatch.CustomCategories.CustomCardCategories.instance.CardCategory("ImmunityCards");
-            cardInfo.categories = new CardCategory[] { immunityZoneCategory };
+            var immunityCategory = CardChoiceSpawnUniqueCardPatch.CustomCategories.CustomCardCategories.instance.CardCategory("ImmunityCards");
+            cardInfo.categories = new CardCategory[] { immunityCategory };
             cardInfo.allowMultiple = false;
         }
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
@@ -24,10 +24,10 @@ namespace DalbeVel.Cards
         }
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            OobImmunityMono aslp = player.gameObject.GetComponent<OobImmunityMono>();
-            if (aslp != null)
+            OobImmunityMono mono = player.gameObject.GetComponent<OobImmunityMono>();
+            if (mono != null)
             {
-                GameObject.Destroy(aslp);
+                GameObject.Destroy(mono);
             }
             ImmunityHelper.CheckLockImmunityMaster(player);
         }

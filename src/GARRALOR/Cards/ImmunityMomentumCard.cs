@@ -8,8 +8,8 @@ namespace DalbeVel.Cards
     {
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block)
         {
-            var immunityZoneCategory = CardChoiceSpawnUniqueCardPatch.CustomCategories.CustomCardCategories.instance.CardCategory("ImmunityCards");
-            cardInfo.categories = new CardCategory[] { immunityZoneCategory };
+            var immunityCategory = CardChoiceSpawnUniqueCardPatch.CustomCategories.CustomCardCategories.instance.CardCategory("ImmunityCards");
+            cardInfo.categories = new CardCategory[] { immunityCategory };
             cardInfo.allowMultiple = false;
         }
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
@@ -22,10 +22,10 @@ namespace DalbeVel.Cards
         }
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            AntiSlowMono aslp = player.gameObject.GetComponent<AntiSlowMono>();
-            if (aslp != null)
+            AntiSlowMono mono = player.gameObject.GetComponent<AntiSlowMono>();
+            if (mono != null)
             {
-                GameObject.Destroy(aslp);
+                GameObject.Destroy(mono);
             }
             ImmunityHelper.CheckLockImmunityMaster(player);
         }
