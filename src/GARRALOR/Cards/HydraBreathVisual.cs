@@ -43,7 +43,7 @@ namespace DalbeVel.Cards
             outlineArc = CreateArcLine("ArcOutline", 0.095f, OUTLINE_COLOR, 3);
             arcs = new LineRenderer[ARC_COUNT];
             for (int i = 0; i < ARC_COUNT; i++)
-                arcs[i] = CreateArcLine($"Arc_{i}", 0.05f, i == 0 ? CORE_COLOR : ARC_COLOR, ARC_POINTS + i);
+                arcs[i] = CreateArcLine($"Arc_{i}", 0.05f, i == 0 ? CORE_COLOR : ARC_COLOR, 5 + i);
         }
 
         private LineRenderer CreateArcLine(string name, float width, Color color, int sortingOrder)
