@@ -394,7 +394,7 @@ namespace DalbeVel.Effects
                 flameLines[i].widthCurve = widthCurve;
             }
 
-            sparkColorCalc.a = SIZE_MULT - 0.5f;
+            sparkColorCalc.a = 1f;
 
             for (int i = 0; i < SPARK_COUNT; i++)
             {
@@ -467,8 +467,6 @@ namespace DalbeVel.Effects
 
         private void UpdateFlames(float fadeMultiplier)
         {
-            float heightMult = SIZE_MULT;
-
             for (int i = 0; i < FLAME_COUNT; i++)
             {
                 LineRenderer line = flameLines[i];
@@ -476,7 +474,7 @@ namespace DalbeVel.Effects
 
                 float time = Time.time * flameSpeeds[i] + flameOffsets[i];
                 float height = flameHeights[i] * fadeMultiplier;
-                float xOffset = (i - heightMult) * flameBaseOffsetMultiplier +
+                float xOffset = (i - 1.5f) * flameBaseOffsetMultiplier +
                                Mathf.Sin(time * 0.5f) * 0.015f * SIZE_MULT;
 
                 line.SetPosition(0, new Vector3(xOffset, 0.01f, 0f));
