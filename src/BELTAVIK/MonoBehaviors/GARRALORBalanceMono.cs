@@ -26,7 +26,7 @@ namespace DalbeVel.Cards
             {
                 return;
             }
-            float target = (float)(player.data.block.additionalBlocks * 0.2f + 1.5f);
+            float target = player.data.block.additionalBlocks * 0.2f + 1.5f;
             // A raise of the base that nothing changed since is given back first, so a short boost leaves no raise behind.
             if (player.data.block.cooldown == raisedTo)
             {
