@@ -9,7 +9,7 @@ namespace DalbeVel.Cards
     public class NecronomiconMono : MonoBehaviour
     {
 
-        public static SoundEvent fieldsound;
+        public static SoundEvent demonRiseSound;
 
         public CharacterStatModifiers stats;
         private bool canTrigger;
@@ -80,15 +80,15 @@ namespace DalbeVel.Cards
                             
 
                             newSounds.setting.volumeIntensityEnable = true; 
-                            fieldsound = ScriptableObject.CreateInstance<SoundEvent>();
-                            fieldsound.soundContainerArray[0] = newSounds;
+                            demonRiseSound = ScriptableObject.CreateInstance<SoundEvent>();
+                            demonRiseSound.soundContainerArray[0] = newSounds;
 
                             
-                            soundParameterIntensity.intensity = (float)(this.transform.localScale.x * Optionshandler.vol_Master *
+                            soundParameterIntensity.intensity = (this.transform.localScale.x * Optionshandler.vol_Master *
                                                                  Optionshandler.vol_Sfx / 1.2f) *
                                            1.15f;
 
-                            SoundManager.Instance.Play(fieldsound, this.transform, soundParameterIntensity);
+                            SoundManager.Instance.Play(demonRiseSound, this.transform, soundParameterIntensity);
 
 
                             canTrigger = false;
