@@ -22,8 +22,8 @@ namespace DalbeVel.Cards
             var go = new GameObject($"LootRunnerPickup_{pickupId}");
             go.transform.position = position;
             go.transform.localScale = Vector3.one * 0.77f;
-            var residentLayer = LayerMask.NameToLayer("PlayerObjectCollider");
-            if (residentLayer >= 0) go.layer = residentLayer;
+            var pickupLayer = LayerMask.NameToLayer("PlayerObjectCollider");
+            if (pickupLayer >= 0) go.layer = pickupLayer;
 
             var ownerColor = GetOwnerColor(ownerPlayerId);
             var readableOwnerColor = GetReadableOwnerColor(ownerColor);
@@ -146,7 +146,7 @@ namespace DalbeVel.Cards
             var iconColor = GetBuffIconColor(buffType);
             var outlineColor = new Color(0.02f, 0.02f, 0.02f, 0.95f);
             var fillColor = new Color(iconColor.r, iconColor.g, iconColor.b, 1f);
-            var innerGlyphColor = Color.white;
+            var glyphColor = Color.white;
             var center = new Vector2(23.5f, 23.5f);
 
             for (var y = 0; y < 48; y++)
@@ -155,8 +155,8 @@ namespace DalbeVel.Cards
                 {
                     var point = new Vector2(x, y);
                     var distance = Vector2.Distance(point, center);
-                    var glyph = distance <= 18f;
-                    var innerGlyph = distance > 15.5f && distance <= 18.5f;
+                    var disc = distance <= 18f;
+                    var rim = distance > 15.5f && distance <= 18.5f;
                     var icon = IsBuffIconPixel(buffType, x - 24, y - 24);
                     var outline = IsBuffIconPixel(buffType, x - 25, y - 24)
                         || IsBuffIconPixel(buffType, x - 23, y - 24)
@@ -165,17 +165,17 @@ namespace DalbeVel.Cards
 
                     if (icon)
                     {
-                        texture.SetPixel(x, y, innerGlyphColor);
+                        texture.SetPixel(x, y, glyphColor);
                     }
                     else if (outline)
                     {
                         texture.SetPixel(x, y, outlineColor);
                     }
-                    else if (innerGlyph)
+                    else if (rim)
                     {
-                        texture.SetPixel(x, y, innerGlyphColor);
+                        texture.SetPixel(x, y, glyphColor);
                     }
-                    else if (glyph)
+                    else if (disc)
                     {
                         texture.SetPixel(x, y, fillColor);
                     }
