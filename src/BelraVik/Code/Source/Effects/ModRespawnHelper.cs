@@ -37,10 +37,10 @@ namespace DalbeVel.Patches
             if (player == null || player.data == null || player.data.stats == null)
                 return false;
 
-            int before = player.data.stats.remainingRespawns;
-            int ourBefore = GetOurRemainingRespawns(player);
+            int remaining = player.data.stats.remainingRespawns;
+            int ourRemaining = GetOurRemainingRespawns(player);
 
-            return before < ourBefore;
+            return remaining < ourRemaining;
         }
     }
 }
