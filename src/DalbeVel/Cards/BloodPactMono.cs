@@ -365,9 +365,9 @@ namespace DalbeVel.Cards
         {
             if (!this.bloodReflexPending || this.bloodReflexStacks <= 0 || projectile == null) return;
             this.bloodReflexPending = false;
-            ProjectileHit component = projectile.GetComponent<ProjectileHit>();
-            if (component != null)
-                component.damage *= 1f + 0.5f * this.bloodReflexStacks;
+            ProjectileHit projectileHit = projectile.GetComponent<ProjectileHit>();
+            if (projectileHit != null)
+                projectileHit.damage *= 1f + 0.5f * this.bloodReflexStacks;
         }
 
         private void UpdateOverdrawCooldown()
@@ -484,9 +484,9 @@ namespace DalbeVel.Cards
         {
             Player target = FindPlayer(playerID);
             if (target == null) return;
-            BloodPactMono mO = target.GetComponent<BloodPactMono>();
-            if (active) mO?.ActivateOverdrawLocal(true);
-            else mO?.CompleteOverdrawLocal(true);
+            BloodPactMono mono = target.GetComponent<BloodPactMono>();
+            if (active) mono?.ActivateOverdrawLocal(true);
+            else mono?.CompleteOverdrawLocal(true);
         }
 
         [UnboundRPC]
@@ -494,8 +494,8 @@ namespace DalbeVel.Cards
         {
             Player target = FindPlayer(playerID);
             if (target == null) return;
-            BloodPactMono mO = target.GetComponent<BloodPactMono>();
-            if (mO != null) mO.FailOverdrawLocal(true);
+            BloodPactMono mono = target.GetComponent<BloodPactMono>();
+            if (mono != null) mono.FailOverdrawLocal(true);
             else BloodPactOverdrawVisual.PlayFail(target);
         }
 
@@ -504,8 +504,8 @@ namespace DalbeVel.Cards
         {
             Player target = FindPlayer(playerID);
             if (target == null) return;
-            BloodPactMono mO = target.GetComponent<BloodPactMono>();
-            if (mO != null) mO.CancelOverdrawLocal();
+            BloodPactMono mono = target.GetComponent<BloodPactMono>();
+            if (mono != null) mono.CancelOverdrawLocal();
             else BloodPactOverdrawVisual.Cancel(target);
         }
 
@@ -546,14 +546,14 @@ namespace DalbeVel.Cards
             // Clean mark: a circle and four ticks, drawn over a near-black outline.
             // Mark colour itself is vivid (skin-driven, alpha 1) for quick recognition.
             markColor.a = 1f;
-            Color chocolateOutline = new Color(0f, 0f, 0f, 0.95f);
-            CreateMarkCircle(visualRoot.transform, targetMaterial, chocolateOutline, sortingLayerID, sortingOrder - 1, 0.06f);
-            CreateMarkReticle(visualRoot.transform, targetMaterial, chocolateOutline, sortingLayerID, sortingOrder - 1, 0.13f);
+            Color blackOutline = new Color(0f, 0f, 0f, 0.95f);
+            CreateMarkCircle(visualRoot.transform, targetMaterial, blackOutline, sortingLayerID, sortingOrder - 1, 0.06f);
+            CreateMarkReticle(visualRoot.transform, targetMaterial, blackOutline, sortingLayerID, sortingOrder - 1, 0.13f);
             CreateMarkCircle(visualRoot.transform, targetMaterial, markColor, sortingLayerID, sortingOrder, 0.03f);
             CreateMarkReticle(visualRoot.transform, targetMaterial, markColor, sortingLayerID, sortingOrder, 0.07f);
 
             BloodPactMarkVisual marker = visualRoot.AddComponent<BloodPactMarkVisual>();
-            marker.Init(markColor, ownerID, OverdrawDuration * 2f);
+            marker.Init(markColor, ownerID, PublicMarkRevealDuration);
             this.markVisual = visualRoot;
         }
 
@@ -676,9 +676,9 @@ namespace DalbeVel.Cards
             }
         }
 
-        private static LineRenderer SetupMarkLine(GameObject obj, Material material, Color color, int sortingLayerID, int sortingOrder, float width, bool loop, int points)
+        private static LineRenderer SetupMarkLine(GameObject lineObject, Material material, Color color, int sortingLayerID, int sortingOrder, float width, bool loop, int points)
         {
-            LineRenderer line = obj.AddComponent<LineRenderer>();
+            LineRenderer line = lineObject.AddComponent<LineRenderer>();
             line.useWorldSpace = false;
             line.loop = loop;
             line.positionCount = points;
