@@ -507,13 +507,13 @@ namespace DalbeVel.Cards
         {
             if (!hasSyncTarget || frozen) return;
 
-            float age = Mathf.Clamp(Time.time - lastSyncReceiveTime, 0f, 0.12f);
-            Vector2 predictedPosition = targetSyncedPosition + targetSyncedVelocity * age;
+            float syncAge = Mathf.Clamp(Time.time - lastSyncReceiveTime, 0f, 0.12f);
+            Vector2 predictedPosition = targetSyncedPosition + targetSyncedVelocity * syncAge;
             Vector3 targetPosition = new Vector3(predictedPosition.x, predictedPosition.y, transform.position.z);
             float smoothing = 1f - Mathf.Exp(-24f * TimeHandler.deltaTime);
             transform.position = Vector3.Lerp(transform.position, targetPosition, smoothing);
 
-            float predictedRotation = targetSyncedRotation + targetSyncedAngularVelocity * age;
+            float predictedRotation = targetSyncedRotation + targetSyncedAngularVelocity * syncAge;
             float rotation = Mathf.LerpAngle(transform.eulerAngles.z, predictedRotation, smoothing);
             transform.rotation = Quaternion.Euler(0f, 0f, rotation);
         }
