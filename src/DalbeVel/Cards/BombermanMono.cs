@@ -274,7 +274,7 @@ namespace DalbeVel.Cards
             // Единый колбэк-взрыв: и у владельца, и у остальных клиентов.
             // Так мина исчезает одновременно у всех.
             BombermanMine.RemoveMine(mineID);
-            BombermanExplosionEffect.Create(pos, 2f);
+            BombermanExplosionEffect.Create(pos, BombermanMine.ExplosionRadius);
 
             // Чужой урон должен применять только владелец мины.
             if (!BombermanMine.ShouldApplyDamage(ownerPlayerID))
@@ -302,7 +302,7 @@ namespace DalbeVel.Cards
                     }
 
                     float distance = BombermanMine.GetDistanceToPlayer(pos, target);
-                    if (distance > 2f)
+                    if (distance > BombermanMine.ExplosionRadius)
                     {
                         continue;
                     }
