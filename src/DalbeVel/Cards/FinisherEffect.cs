@@ -82,8 +82,8 @@ namespace DalbeVel.Cards
             float emitRadius = 0.58f * s;
             float emitSpeedMin = 0.25f * s;
             float emitSpeedMax = 0.6f * s;
-            float sizeMin = 0.18f * s;
-            float sizeMax = 0.45f * s;
+            float glowSpeedMin = 0.18f * s;
+            float glowSpeedMax = 0.45f * s;
 
             Texture2D softTex = CreateSoftCircleTexture();
             Material spriteMat = new Material(Shader.Find("Sprites/Default"));
@@ -104,7 +104,7 @@ namespace DalbeVel.Cards
             glowParticles = glowObj.AddComponent<ParticleSystem>();
             var glowMain = glowParticles.main;
             glowMain.startLifetime = new ParticleSystem.MinMaxCurve(0.5f, 0.9f);
-            glowMain.startSpeed = new ParticleSystem.MinMaxCurve(sizeMin, sizeMax);
+            glowMain.startSpeed = new ParticleSystem.MinMaxCurve(glowSpeedMin, glowSpeedMax);
             glowMain.startSize = new ParticleSystem.MinMaxCurve(0.18f * s, 0.35f * s);
             glowMain.startColor = new ParticleSystem.MinMaxGradient(
                 new Color(1f, 0.7f, 0.4f, 1f),
