@@ -33,13 +33,13 @@ namespace DalbeVel.Cards
                 return;
             }
 
-            LootRunnerBuffEffect component = target.gameObject.GetComponent<LootRunnerBuffEffect>();
-            if (component == null)
+            LootRunnerBuffEffect effect = target.gameObject.GetComponent<LootRunnerBuffEffect>();
+            if (effect == null)
             {
-                component = target.gameObject.AddComponent<LootRunnerBuffEffect>();
+                effect = target.gameObject.AddComponent<LootRunnerBuffEffect>();
             }
 
-            component.SetTimedEffect(buffType, duration, isBuff);
+            effect.SetTimedEffect(buffType, duration, isBuff);
         }
 
         public override void OnAwake()
@@ -178,8 +178,8 @@ namespace DalbeVel.Cards
             }
 
             int baseAmmo = gunAmmo != null ? gunAmmo.maxAmmo : 1;
-            int minimumAmmo = Mathf.Max(0, baseAmmo + buffDelta - 1);
-            return buffDelta - Mathf.Min(AmmoBonus, minimumAmmo);
+            int removableAmmo = Mathf.Max(0, baseAmmo + buffDelta - 1);
+            return buffDelta - Mathf.Min(AmmoBonus, removableAmmo);
         }
 
         private void ClearCurrentModifiers()
