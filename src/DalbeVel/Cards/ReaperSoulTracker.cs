@@ -181,9 +181,9 @@ namespace DalbeVel.Cards
             float targetVirtualMaxHp = Mathf.Max(0f, targetRawMaxHp - targetCursedPenaltyRaw);
 
             // Жертва сохраняет минимум 25 HP от своего (уже уменьшенного) персонального MaxHP
-            float rawMinimumReserved = Mathf.Max(0f, targetVirtualMaxHp - 25f);
+            float rawStealableAboveReserve = Mathf.Max(0f, targetVirtualMaxHp - 25f);
             float targetSoulSize = Mathf.Max(targetRawHp * 0.15f, 1f);
-            targetSoulSize = Mathf.Min(targetSoulSize, rawMinimumReserved);
+            targetSoulSize = Mathf.Min(targetSoulSize, rawStealableAboveReserve);
 
             return ClampSteal(targetSoulSize);
         }
