@@ -33,15 +33,15 @@ namespace DalbeVel.Cards
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            ThornShieldMono stack = player.gameObject.GetComponent<ThornShieldMono>();
+            ThornShieldMono thornShield = player.gameObject.GetComponent<ThornShieldMono>();
 
-            if (stack != null)
+            if (thornShield != null)
             {
-                stack.RemoveStack();
+                thornShield.RemoveStack();
                 
-                if (stack.stackCount <= 0)
+                if (thornShield.stackCount <= 0)
                 {
-                    Object.Destroy(stack);
+                    Object.Destroy(thornShield);
                 }
             }
         }
