@@ -54,10 +54,10 @@ namespace DalbeVel.Cards
         private Mesh clockFillMesh;
 
 
-        public void Initialize(Player t)
+        public void Initialize(Player targetPlayer)
         {
-            target = t;
-            data = t.data;
+            target = targetPlayer;
+            data = targetPlayer.data;
 
             if (data.healthHandler != null)
                 data.healthHandler.reviveAction += OnRevive;
@@ -68,7 +68,7 @@ namespace DalbeVel.Cards
             active = true;
             CreateUI();
 
-            AddCurse(3, 0.5f);
+            AddCurse(TrafficLightCard.AFFECTED_BLOCKS, TrafficLightCard.PENALTY_PER_HIT);
             UpdateUIPosition();
         }
 
@@ -325,7 +325,7 @@ namespace DalbeVel.Cards
             for (int i = 0; i < blockPenalties.Count; i++)
             {
                 float offsetX = startX + i * DOT_SPACING;
-                int level = Mathf.RoundToInt(blockPenalties[i] / 0.5f);
+                int level = Mathf.RoundToInt(blockPenalties[i] / TrafficLightCard.PENALTY_PER_HIT);
                 int colorIndex = Mathf.Clamp(level - 1, 0, STACK_COLORS.Length - 1);
                 var color = STACK_COLORS[colorIndex];
 
