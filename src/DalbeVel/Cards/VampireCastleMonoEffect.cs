@@ -37,8 +37,8 @@ namespace DalbeVel.Cards
             rainObj.transform.SetParent(effectsRoot.transform);
             rainObj.transform.localPosition = new Vector3(0f, 1.5f, 0f);
             
-            var rainRenderer = rainObj.AddComponent<ParticleSystem>();
-            var rainMain = rainRenderer.main;
+            var rainParticles = rainObj.AddComponent<ParticleSystem>();
+            var rainMain = rainParticles.main;
             rainMain.loop = true;
             rainMain.playOnAwake = false;
             rainMain.startLifetime = new ParticleSystem.MinMaxCurve(0.5f, 0.8f);
@@ -52,15 +52,15 @@ namespace DalbeVel.Cards
             rainMain.gravityModifier = 1.5f;
             rainMain.maxParticles = 300;
 
-            var rainEmission = rainRenderer.emission;
+            var rainEmission = rainParticles.emission;
             rainEmission.rateOverTime = 120f;
 
-            var rainShape = rainRenderer.shape;
+            var rainShape = rainParticles.shape;
             rainShape.shapeType = ParticleSystemShapeType.Circle;
             rainShape.rotation = new Vector3(-90f, 0f, 0f);
             rainShape.radius = 0.8f * scaleMultiplier;
 
-            var sizeOverLifetime = rainRenderer.sizeOverLifetime;
+            var sizeOverLifetime = rainParticles.sizeOverLifetime;
             sizeOverLifetime.enabled = true;
             var curve = new AnimationCurve(
                 new Keyframe(0f, 0f),
@@ -70,7 +70,7 @@ namespace DalbeVel.Cards
             );
             sizeOverLifetime.size = new ParticleSystem.MinMaxCurve(1f, curve);
 
-            var colorOverLifetime = rainRenderer.colorOverLifetime;
+            var colorOverLifetime = rainParticles.colorOverLifetime;
             colorOverLifetime.enabled = true;
             
             var gradient = new Gradient();
@@ -94,7 +94,7 @@ namespace DalbeVel.Cards
             rainParticleRenderer.sortingOrder = -100;
             rainParticleRenderer.material = material;
 
-            rainRenderer.Play();
+            rainParticles.Play();
         }
 
         private static Texture2D CreateSoftCircleTexture()
