@@ -17,16 +17,13 @@ namespace DalbeVel.Cards
             gun.projectileColor = new Color(1f,0f,0f,1f);
             System.Random rnd = new System.Random(player.playerID * 1000 + data.currentCards.Count);
 
-            int multi_dmg = rnd.Next(3, 5);
-            gun.damage *= (multi_dmg * 1f);
+            gun.damage *= rnd.Next(3, 5);
 
-            int multi_spd = rnd.Next(3, 5);
-            gun.projectileSpeed *= (multi_spd * 1f);
+            gun.projectileSpeed *= rnd.Next(3, 5);
 
             gunAmmo.reloadTimeMultiplier *= 2.5f;
 
-            int maxAmmo = rnd.Next(1, 3);
-            gunAmmo.maxAmmo = maxAmmo;
+            gunAmmo.maxAmmo = rnd.Next(1, 3);
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health,
