@@ -120,7 +120,7 @@ namespace DalbeVel.Cards
             if (glowRing != null)
             {
                 glowRing.transform.Rotate(Vector3.forward, Time.deltaTime * 145f);
-                float ringPulse = IconSize + (Mathf.Sin(Time.time * 10f) * 0.22f);
+                float ringPulse = 0.58f + (Mathf.Sin(Time.time * 10f) * 0.22f);
                 Color glowColor = IceBlue;
                 Color glowEnd = FrostWhite;
                 glowColor.a = ringPulse;
