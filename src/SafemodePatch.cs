@@ -21,8 +21,8 @@ namespace DalbeVel.Cards
             if (damagingPlayer != ___player) return true;
             if (damagingWeapon == null) return true;
 
-            SafemodeEffect tcsp = ___player.GetComponent<SafemodeEffect>();
-            if (tcsp == null) return true;
+            SafemodeEffect safemode = ___player.GetComponent<SafemodeEffect>();
+            if (safemode == null) return true;
 
             PlayResistEffect(___player);
             return false;
