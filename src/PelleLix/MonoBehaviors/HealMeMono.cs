@@ -17,19 +17,17 @@ namespace DalbeVel.MonoBehaviors
         internal Block block;
         private float startTime;
         private readonly float updateDelay = 0.1f;
-        public int numcheck;
+        public int healMeCardCount;
         public bool active;
 
         void Start()
         {
             data = GetComponentInParent<CharacterData>();
-            var healthHandler = data.healthHandler;
-            healthHandler.reviveAction += new System.Action(this.ResetTimer);
+            data.healthHandler.reviveAction += new System.Action(this.ResetTimer);
         }
         void OnDestroy()
         {
-            var healthHandler = data.healthHandler;
-            healthHandler.reviveAction -= new System.Action(this.ResetTimer);
+            data.healthHandler.reviveAction -= new System.Action(this.ResetTimer);
         }
 
         public void Destroy()
@@ -45,7 +43,7 @@ namespace DalbeVel.MonoBehaviors
             gravity = player.GetComponent<Gravity>();
             block = player.GetComponent<Block>();
             gunAmmo = gun.GetComponentInChildren<GunAmmo>();
-            numcheck = 0;
+            healMeCardCount = 0;
         }
 
         void Update()
@@ -57,10 +55,10 @@ namespace DalbeVel.MonoBehaviors
                 {
                     if (player.data.currentCards[i].cardName == "Heal me")
                     {
-                        numcheck += 1;
+                        healMeCardCount += 1;
                     }
                 }
-                if (numcheck > 0)
+                if (healMeCardCount > 0)
                 { ResetTimer(); if (player.data.health < player.data.maxHealth && !active) { active = true; player.transform.gameObject.AddComponent<HealMeRegenMono>(); } }
             }
         }
@@ -68,7 +66,7 @@ namespace DalbeVel.MonoBehaviors
         private void ResetTimer()
         {
             startTime = Time.time;
-            numcheck = 0;
+            healMeCardCount = 0;
         }
     }
     public class HealMeRegenMono : ReversibleEffect
