@@ -21,12 +21,12 @@ namespace DalbeVel.Cards
         [UnboundRPC]
         public static void RPCA_ApplyExecuteReward(int playerID)
         {
-            Player victim = PlayerManager.instance?.players?.Find(pl => pl != null && pl.playerID == playerID);
-            if (victim == null || victim.data == null) return;
-            victim.data.health = victim.data.maxHealth;
-            victim.data.weaponHandler?.gun?.GetComponentInChildren<GunAmmo>()?.ReloadAmmo(false);
-            BloodPactMono.StartPulse(victim.transform, new Color(0.6f, 0f, 0.1f, 0.85f), 1.4f, 0.3f);
-            BloodPactMono.StartPulse(victim.transform, new Color(0.15f, 0.95f, 0.3f, 0.9f), 1.9f, 0.55f);
+            Player executor = PlayerManager.instance?.players?.Find(pl => pl != null && pl.playerID == playerID);
+            if (executor == null || executor.data == null) return;
+            executor.data.health = executor.data.maxHealth;
+            executor.data.weaponHandler?.gun?.GetComponentInChildren<GunAmmo>()?.ReloadAmmo(false);
+            BloodPactMono.StartPulse(executor.transform, new Color(0.6f, 0f, 0.1f, 0.85f), 1.4f, 0.3f);
+            BloodPactMono.StartPulse(executor.transform, new Color(0.15f, 0.95f, 0.3f, 0.9f), 1.9f, 0.55f);
         }
     }
 
