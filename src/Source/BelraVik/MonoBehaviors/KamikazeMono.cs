@@ -21,7 +21,7 @@ public class KamikazeMono : MonoBehaviour
     public Player player;
     public CharacterData data;
     public Gun gun;
-    private System.Action<BlockTrigger.BlockTriggerType> basic;
+    private System.Action<BlockTrigger.BlockTriggerType> originalBlockAction;
     
     private bool hasDied = false;
 
@@ -30,7 +30,7 @@ public class KamikazeMono : MonoBehaviour
     private float timeOfLastEffect;
     private bool canTrigger;
     private bool hasTriggered;
-    private int numcheck;
+    private int kamikazeCardCount;
 
     void Start()
     {
@@ -42,7 +42,7 @@ public class KamikazeMono : MonoBehaviour
         ResetTimer();
         canTrigger = true;
         hasTriggered = false;
-        basic = block.BlockAction;
+        originalBlockAction = block.BlockAction;
     }
 
     public void OnDestroy()
@@ -55,7 +55,7 @@ public class KamikazeMono : MonoBehaviour
 
         if (block != null)
         {
-            block.BlockAction = basic;
+            block.BlockAction = originalBlockAction;
         }
     }
 
@@ -75,31 +75,31 @@ public class KamikazeMono : MonoBehaviour
         );
 
         Vector2 playerPosition = player.transform.position;
-        Player[] enemyPlayers = PlayerManager.instance.players.ToArray();
+        Player[] players = PlayerManager.instance.players.ToArray();
         
-        for (int i = 0; i < enemyPlayers.Length; i++)
+        for (int i = 0; i < players.Length; i++)
         {
-            if (enemyPlayers[i].teamID == player.teamID)
+            if (players[i].teamID == player.teamID)
                 continue;
             
-            float distance = Vector2.Distance(playerPosition, enemyPlayers[i].transform.position);
-            bool isVisible = PlayerManager.instance.CanSeePlayer(player.transform.position, enemyPlayers[i]).canSee;
+            float distance = Vector2.Distance(playerPosition, players[i].transform.position);
+            bool isVisible = PlayerManager.instance.CanSeePlayer(player.transform.position, players[i]).canSee;
             
             if (distance < maxDistance && isVisible)
             {
-                HealthHandler healthHandler = enemyPlayers[i].GetComponent<HealthHandler>();
+                HealthHandler healthHandler = players[i].GetComponent<HealthHandler>();
                 if (healthHandler != null && canTrigger)
                 {
                     healthHandler.TakeDamage(
                         200f * Vector2.down,
-                        enemyPlayers[i].transform.position,
+                        players[i].transform.position,
                         player.data.weaponHandler.gameObject,
                         player,
                         true
                     );
                     
                     healthHandler.TakeForce(
-                        (enemyPlayers[i].transform.position - (Vector3)playerPosition).normalized * 12000f,
+                        (players[i].transform.position - (Vector3)playerPosition).normalized * 12000f,
                         ForceMode2D.Impulse,
                         true,
                         false,
@@ -122,16 +122,16 @@ public class KamikazeMono : MonoBehaviour
         if (Time.time < startTime + updateDelay)
             return;
 
-        numcheck = 0;
+        kamikazeCardCount = 0;
         for (int i = 0; i < player.data.currentCards.Count; i++)
         {
             if (player.data.currentCards[i].cardName == "Kamikaze")
             {
-                numcheck++;
+                kamikazeCardCount++;
             }
         }
 
-        if (numcheck > 0)
+        if (kamikazeCardCount > 0)
         {
             ResetTimer();
             if (Time.time >= timeOfLastEffect + effectCooldown)
