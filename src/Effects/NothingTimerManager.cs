@@ -112,7 +112,6 @@ namespace DalbeVel.Effects
         public static void ClearAllTimers(Player player)
         {
             var data = GetOrCreatePlayerData(player.playerID);
-            int oldCount = data.timerStartTimes.Count;
             data.timerStartTimes.Clear();
             data.isTransforming = false;
         }
