@@ -182,8 +182,8 @@ public class SidePortalEffect : MonoBehaviour
         if (oobHandler != null || ownerPlayer == null) return;
         foreach (var h in FindObjectsOfType<OutOfBoundsHandler>())
         {
-            var player = (Traverse.Create(h).Field("data").GetValue() as CharacterData)?.player?.playerID;
-            if (player == ownerPlayer.playerID)
+            var playerID = (Traverse.Create(h).Field("data").GetValue() as CharacterData)?.player?.playerID;
+            if (playerID == ownerPlayer.playerID)
             {
                 oobHandler          = h;
                 oobHandler.enabled  = false;
@@ -271,7 +271,7 @@ public class SidePortalEffect : MonoBehaviour
 
         // Safety pre-check: compute the exit position, then wall-check it.
         // The portal is suppressed when the exit overlaps a wall or the cooldown is running.
-        float destX = Mathf.Clamp(newXPos, xMin_ + WALL_CHECK_Y_OFFSET, xMax_ - WALL_CHECK_Y_OFFSET);
+        float destX = Mathf.Clamp(newXPos, xMin_ + 0.2f, xMax_ - 0.2f);
         float destY = isXAxis
             ? Mathf.Clamp(newYPos, yMin_ + 2f, yMax_ - 2f)
             : (fromTop ? yMin_ + 2f : yMax_ - 2f);
@@ -307,7 +307,7 @@ public class SidePortalEffect : MonoBehaviour
     private void TryWrap(Vector3 destPos, bool isXAxis, bool fromTop, bool fromBottom)
     {
         GetBounds(out float xMin_, out float xMax_, out float yMin_, out float yMax_);
-        destPos.x = Mathf.Clamp(destPos.x, xMin_ + WALL_CHECK_Y_OFFSET, xMax_ - WALL_CHECK_Y_OFFSET);
+        destPos.x = Mathf.Clamp(destPos.x, xMin_ + 0.2f, xMax_ - 0.2f);
 
         if (!isXAxis)
             destPos.y = fromTop ? yMin_ + 2f : yMax_ - 2f;
@@ -382,7 +382,7 @@ public class SidePortalEffect : MonoBehaviour
                        & ~(1 << targetPlayer.gameObject.layer);
         var circleCol = targetPlayer.GetComponent<CircleCollider2D>();
         float radius  = circleCol != null ? circleCol.radius * targetPlayer.transform.localScale.x : 0.5f;
-        if (Physics2D.OverlapCircle(new Vector2(x, y), radius + HP_COST_PERCENT, wallMask) != null)
+        if (Physics2D.OverlapCircle(new Vector2(x, y), radius + 0.1f, wallMask) != null)
         {
             Vector2 exit = FindSafeExit(new Vector2(x, y), radius, wallMask);
             DalbeVel.Log($"[SidePortal] WALL PENETRATION: inside wall at ({x:F2},{y:F2}) → safe exit ({exit.x:F2},{exit.y:F2})");
