@@ -217,7 +217,7 @@ namespace DalbeVel.MonoBehaviors
                     continue;
 
                 float bulletDamage = GetOwnerBulletDamage(owner);
-                float damage = bulletDamage * 3f;
+                float damage = bulletDamage * DAMAGE_MULTIPLIER;
                 Vector2 direction = (Vector2)(target.transform.position - center);
                 if (direction.sqrMagnitude < 0.001f)
                     direction = Vector2.down;
