@@ -293,14 +293,14 @@ namespace DalbeVel.MonoBehaviors
             //  Target: waves contract toward the target.
             float targetScale = target.transform.localScale.x;
             float ownerScale = owner.transform.localScale.x;
-            GameObject blueEffect;
-            GameObject purpleEffect;
-            blueEffect = CircleWaveEffect.CreatePulsingEffect(target.transform, default(Vector3), 2f, 3, 0.5f, 2f * targetScale, 0.2f, Color.white, 0.2f);
-            TrackRunner(blueEffect);
+            GameObject targetPulses;
+            GameObject ownerPulses;
+            targetPulses = CircleWaveEffect.CreatePulsingEffect(target.transform, default(Vector3), TELEPORT_DELAY, 3, 0.5f, 2f * targetScale, 0.2f, Color.white, 0.2f);
+            TrackRunner(targetPulses);
 
             //  Owner: waves expand from the owner.
-            purpleEffect = CircleWaveEffect.CreatePulsingEffect(owner.transform, default(Vector3), 2f, 3, 0.5f, 0.2f, 2f * ownerScale, Color.white, 0.2f);
-            TrackRunner(purpleEffect);
+            ownerPulses = CircleWaveEffect.CreatePulsingEffect(owner.transform, default(Vector3), TELEPORT_DELAY, 3, 0.5f, 0.2f, 2f * ownerScale, Color.white, 0.2f);
+            TrackRunner(ownerPulses);
         }
 
         private void ShowRangePreviewForOwner()
