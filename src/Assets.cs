@@ -217,7 +217,7 @@ namespace DalbeVel
         public static GameObject Fadeout_Art                { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_FADEOUT");                }
         public static GameObject Dominion_Art               { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_DOMINION");               }
         public static GameObject AuraBloodRot_Art           { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_BLOOD_ROT");        }
-        public static GameObject AuraBrokenBurstRot_Art     { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_BROKEN_BURST");     }
+        public static GameObject AuraBrokenBurst_Art        { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_BROKEN_BURST");     }
         public static GameObject AuraColdWater_Art          { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_COLD_WATER");       }
         public static GameObject AuraDeathSentence_Art      { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_DEATH_SENTENCE");   }
         public static GameObject AuraHeavyHands_Art         { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_HEAVY_HANDS");      }
@@ -225,7 +225,7 @@ namespace DalbeVel
         public static GameObject AuraSlowSleep_Art          { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_SLOW_SLEEP");       }
         public static GameObject AuraSoftRicochet_Art       { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_SOFT_RICOCHET");    }
         public static GameObject AuraWeakening_Art          { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_AURA_WEAKENING");        }
-        public static GameObject ThunderCode_Art            { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_THUNDER_CORE");          }
+        public static GameObject ThunderCore_Art            { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_THUNDER_CORE");          }
         public static GameObject EarthSpears_Art             { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_EARTHSPEARS");           }
         public static GameObject Dancer_Art                 { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_DANCER");                }
         public static GameObject Momentum_Art               { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_MOMENTUM");              }
@@ -235,7 +235,7 @@ namespace DalbeVel
         public static GameObject SonicRiot_Art              { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_SONIC_RIOT");              }
         public static GameObject ControlledFire_Art              { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_CONTROLLED_FIRE");              }
         public static GameObject Unstoppable_Art              { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_UNSTOPPABLE");              }
-        public static GameObject SaferyDetonator_Art              { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_SAFETY_DETONATOR");              }
+        public static GameObject SafetyDetonator_Art              { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_SAFETY_DETONATOR");              }
         public static GameObject AntiRadar_Art              { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_ANTI_RADAR");              }
         public static GameObject Berserker_Art              { get => SafeLoadAsset(_bundleGARRALOR, BUNDLE_GARRALOR, "C_BERSERKER");              }
 

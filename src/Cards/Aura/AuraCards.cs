@@ -239,7 +239,7 @@ namespace DalbeVel.Cards
         protected override string DebuffTitle => "Broken Burst";
         protected override string GetTitle() => "Aura: Broken Burst";
         protected override string GetDescription() => "Enemies' guns hold 1 bullet less, 2 if you already hold another Aura.";
-        protected override GameObject GetCardArt() => Assets.AuraBrokenBurstRot_Art;
+        protected override GameObject GetCardArt() => Assets.AuraBrokenBurst_Art;
         protected override CardInfoStat[] GetStats()
         {
             return new CardInfoStat[]

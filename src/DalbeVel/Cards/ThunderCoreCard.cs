@@ -81,7 +81,7 @@ namespace DalbeVel.Cards
 
         protected override GameObject GetCardArt()
         {
-            return Assets.ThunderCode_Art;
+            return Assets.ThunderCore_Art;
         }
 
         protected override CardInfo.Rarity GetRarity()

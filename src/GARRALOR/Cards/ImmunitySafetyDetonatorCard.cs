@@ -32,7 +32,7 @@ namespace DalbeVel.Cards
         }
         protected override string GetTitle() => "Immunity: Safety Detonator";
         protected override string GetDescription() => "Your own explosions can't hurt you.\n<color=green>Explosion Self Damage Immunity</color>";
-        protected override UnityEngine.GameObject GetCardArt() => Assets.SaferyDetonator_Art;
+        protected override UnityEngine.GameObject GetCardArt() => Assets.SafetyDetonator_Art;
         protected override CardInfo.Rarity GetRarity() => CardInfo.Rarity.Common;
         protected override CardInfoStat[] GetStats()
         {
