@@ -136,6 +136,9 @@ namespace DalbeVel.Tests
             Me.data.healthHandler.CallTakeDamage(Vector2.up * 200f, Me.transform.position, null, Enemy);
             Assert.False(Me.data.dead);
             Assert.Equal(1f, Me.data.health, 3);
+            Host.Advance(0.2f);
+            Transform bang = GameObject.Find("BloodPactOverdrawActive").transform.Find("OverdrawBangBar");
+            Assert.Equal(new Vector3(0f, 1.48f, 0f), bang.localPosition); // the danger icon stays above, it doesn't orbit as a shard
 
             if (hitBack)
             {

@@ -392,9 +392,6 @@ namespace DalbeVel.Cards
             duration = Mathf.Max(0.1f, visualDuration);
 
             CreateRing(mode == Mode.Success ? new Color(0.2f, 1f, 0.28f, 0.92f) : new Color(1f, 0.03f, 0.02f, 0.94f), mode == Mode.Active ? 0.1f : 0.13f);
-            if (mode == Mode.Active)
-                CreateDangerIcon();
-
             int shardCount = mode == Mode.Active ? 8 : 12;
             for (int i = 0; i < shardCount; i++)
             {
@@ -407,6 +404,8 @@ namespace DalbeVel.Cards
                 SpriteRenderer shard = AddSprite("OverdrawShard_" + i, shardSprite ?? (shardSprite = CreateShardSprite()), localPosition, Vector3.one * 0.35f, color, 260 + i);
                 shard.transform.rotation = Quaternion.Euler(0f, 0f, angle * Mathf.Rad2Deg);
             }
+            if (mode == Mode.Active)
+                CreateDangerIcon();
         }
 
         private void CreateRing(Color color, float width)
